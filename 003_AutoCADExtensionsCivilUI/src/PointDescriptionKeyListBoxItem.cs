@@ -1,0 +1,21 @@
+using Autodesk.Civil.DatabaseServices;
+
+using AutoCAD.Extensions.DatabaseServices;
+
+namespace AutoCAD.Extensions.Civil.UI;
+
+/// <summary>
+/// List entry that shows the name of one point description key.
+/// </summary>
+public class PointDescriptionKeyListBoxItem : ListBoxItem<PointDescriptionKey>
+{
+  public PointDescriptionKeyListBoxItem(ObjectId<PointDescriptionKey> pPointDescriptionKeyId) : base(
+    pPointDescriptionKeyId, new SelectedPointDescriptionKey()) {}
+
+  /// <summary>
+  /// The cast relies on the constructor supplying a SelectedPointDescriptionKey.
+  /// </summary>
+  public string PointDescriptionKeyName => ((SelectedPointDescriptionKey)selectedDBObject).PointDescriptionKeyName;
+
+  static PointDescriptionKeyListBoxItem() => UpdateMetadata(typeof(PointDescriptionKeyListBoxItem));
+}
