@@ -89,6 +89,9 @@ namespace AutoCAD.Extensions.DatabaseServices
 			return !IsNull ? ta != null ? (T)ta.GetObject(TheId, openMode) : GetObject(openMode) : null;
 		}
 
+		public T GetObject(Transaction ta)
+			=> GetObject(ta, OpenMode.ForRead);
+
 		public T GetObject(OpenMode openMode, bool openErased)
 		{
 			TransactionHelper.Check();

@@ -27,7 +27,7 @@ namespace AutoCAD.Extensions.DatabaseServices
 			Wrap(HostApplicationServices.WorkingDatabase, todo, synchronize, openClose, createNew);
 		}
 
-		public static void Wrap(Database db, Action<Transaction> todo, bool synchronize = false, bool openClose = false, bool createNew = false)
+		public static void Wrap(this Database db, Action<Transaction> todo, bool synchronize = false, bool openClose = false, bool createNew = false)
 		{
 			// One shared lock serialises synchronized calls across threads. Monitor is re-entrant,
 			// so nested synchronized calls on one thread do not block.
@@ -67,12 +67,18 @@ namespace AutoCAD.Extensions.DatabaseServices
 			}
 		}
 
+		/// <summary>
+		/// Opens the current space of the transaction's database.
+		/// </summary>
+		public static BlockTableRecord ToCurrentSpace(this Transaction ta, bool forWrite)
+			=> (BlockTableRecord)ta.GetObject(HostApplicationServices.WorkingDatabase.CurrentSpaceId, forWrite ? OpenMode.ForWrite : OpenMode.ForRead);
+
 		public static T Wrap<T>(Func<Transaction, T> todo, bool synchronize = false, bool openClose = false, bool createNew = false)
 		{
 			return Wrap(HostApplicationServices.WorkingDatabase, todo, synchronize, openClose, createNew);
 		}
 
-		public static T Wrap<T>(Database db, Func<Transaction, T> todo, bool synchronize = false, bool openClose = false, bool createNew = false)
+		public static T Wrap<T>(this Database db, Func<Transaction, T> todo, bool synchronize = false, bool openClose = false, bool createNew = false)
 		{
 			if (synchronize)
 				Monitor.Enter(isBusy);
