@@ -77,6 +77,6 @@ public class OffsetAlignmentComboBox : ComboBox<Alignment>
     OnlyDynamicUpdateProperty = DependencyProperty.Register(nameof(OnlyDynamicUpdate), typeof(bool),
       typeof(OffsetAlignmentComboBox), new PropertyMetadata(OnlyDynamicUpdateChanged));
 
-    UpdateMetadata(typeof(AlignmentComboBox));
+    UpdateMetadata(typeof(OffsetAlignmentComboBox));
   }
 }

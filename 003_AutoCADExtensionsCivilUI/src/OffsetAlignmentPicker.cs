@@ -3,6 +3,7 @@ using Autodesk.Civil.DatabaseServices;
 using AutoCAD.Extensions.Civil.DatabaseServices;
 using AutoCAD.Extensions.Civil.Properties;
 using AutoCAD.Extensions.EditorInput;
+using AutoCAD.Extensions.EditorInput.Enums;
 
 using System.Windows;
 
@@ -20,7 +21,7 @@ public class OffsetAlignmentPicker : OffsetAlignmentComboBox
   /// </summary>
   public static readonly DependencyProperty PickMessageProperty = DependencyProperty.Register(nameof(PickMessage),
     typeof(string),
-    typeof(OffsetAlignmentPicker), new PropertyMetadata(Resources.PickOffsetAlignment));
+    typeof(OffsetAlignmentPicker), new PropertyMetadata(Properties.Resources.PickOffsetAlignment));
 
   public string PickMessage
   {

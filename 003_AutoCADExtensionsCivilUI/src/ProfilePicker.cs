@@ -39,7 +39,7 @@ namespace AutoCAD.Extensions.Civil.UI
 					// The pick is limited to the current AlignmentId; a cancelled or failed prompt
 					// leaves the selection unchanged.
 					var res = AlignmentId.PickProfile(PickMessage);
-					if (res.Status == EditorInput.Enums.PromptStatus.OK)
+					if (res.Status == Extensions.EditorInput.Enums.PromptStatus.OK)
 						SelectedItem = (ObjectId<Profile>)res.PickedEntity;
 
 				};

@@ -19,7 +19,7 @@ namespace AutoCAD.Extensions.Civil.UI
 	public class SurfacePicker : SurfaceComboBox
 	{
 		public static readonly DependencyProperty PickMessageProperty =
-			DependencyProperty.Register(nameof(PickMessage), typeof(string), typeof(SurfacePicker), new PropertyMetadata(Resources.PickSurface));
+			DependencyProperty.Register(nameof(PickMessage), typeof(string), typeof(SurfacePicker), new PropertyMetadata(Properties.Resources.PickSurface));
 
 		public string PickMessage
 		{

@@ -16,6 +16,9 @@ namespace Syleto.Import
 
         [DescriptionFromResource(typeof(Properties.Resources), "TangentSpiral")]
         TangentSpiral = 2,
+
+        [DescriptionFromResource(typeof(Properties.Resources), "Full")]
+        Full = 3,
     }
 
     /// <summary>

@@ -246,13 +246,13 @@ namespace AutoCAD.Extensions.DatabaseServices
                 {
                     // "Name()" becomes a call to the public parameterless method Name; a method
                     // with parameters, or one that is overloaded, fails here.
-                    return obj.GetValue(obj.GetType().GetMethod(subexpression.Replace("()","")).Invoke(obj, null), subexpressions.Skip(1), ta);
+                    return obj.GetType().GetMethod(subexpression.Replace("()","")).Invoke(obj, null).GetValue(subexpressions.Skip(1), ta);
                 }
                 else
                 {
                     // A missing property gives a null PropertyInfo here, so an unknown name raises
                     // an exception that the public GetValue wraps.
-                    return obj.GetValue(obj.GetType().GetReadProperty(subexpression).GetValue(obj), subexpressions.Skip(1), ta);
+                    return obj.GetType().GetReadProperty(subexpression).GetValue(obj).GetValue(subexpressions.Skip(1), ta);
                 }
             }
         }

@@ -36,7 +36,10 @@ namespace AutoCAD.Extensions.Geometry
                         // the whole call.
                         try
                         {
-                            extents.AddExtents(entity.GeometricExtents);
+                            if (extents.IsEqualTo(new Extents3d()))
+                                extents = entity.GeometricExtents;
+                            else
+                                extents.AddExtents(entity.GeometricExtents);
                         }
                         catch (AcException)
                         { }

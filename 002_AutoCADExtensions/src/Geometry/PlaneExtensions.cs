@@ -22,7 +22,7 @@ namespace AutoCAD.Extensions.Geometry
             var curve2 = curve.GetProjectedCurve(plane, plane.Normal);
             // The two zero arguments are the graphics system markers, meaning no subentity is
             // selected.
-            curve.IntersectWith(curve2, Intersect.OnBothOperands, result, IntPtr.Zero, IntPtr.Zero);
+            curve.IntersectWith(curve2, Intersect.OnBothOperands, result, System.IntPtr.Zero, System.IntPtr.Zero);
             return result;
         }
     }

@@ -62,7 +62,7 @@ public class CivilAlignment
 
                       if (IsFollowTangent)
                       {
-                          if (Entity.Type == TopoAlignmentEntityType.LineC)
+                          if (Entity.Type == TopoAlignmentEntityType.StraightLineD)
                           {
                               // The first entity that actually lands in the alignment has to be
                               // fixed, because a floating entity needs a previous entity to attach
@@ -243,7 +243,7 @@ public class CivilAlignment
                               }
                           }
 
-                          if (Entity.Type == TopoAlignmentEntityType.LineC)
+                          if (Entity.Type == TopoAlignmentEntityType.StraightLineD)
                           {
                               double AzimuthAngle = ConvertDirectionAngle(Entity.AzimuthAngleRadians);
                               Vector3d direction = Autodesk.AutoCAD.Geometry.Vector3d.XAxis;
@@ -563,7 +563,7 @@ public class CivilAlignment
 
                       if (IsFollowTangent)
                       {
-                          if (Entity.Type == TopoAlignmentEntityType.LineC)
+                          if (Entity.Type == TopoAlignmentEntityType.StraightLineD)
                           {
                               if (i == 0 || al.Entities.Count == 0)
                               {
@@ -709,7 +709,7 @@ public class CivilAlignment
                               }
                           }
 
-                          if (Entity.Type == TopoAlignmentEntityType.LineC)
+                          if (Entity.Type == TopoAlignmentEntityType.StraightLineD)
                           {
                               double AzimuthAngle = ConvertDirectionAngle(Entity.AzimuthAngleRadians);
                               Vector3d direction = Autodesk.AutoCAD.Geometry.Vector3d.XAxis;

@@ -111,7 +111,7 @@ namespace Welmeno.Model.Common
                         // line throws into the catch, so this entity's start cant is skipped.
                         var cs = align.CANTCriticalStaitons.FirstOrDefault(s => s.StationType == SuperelevationCriticalStationType.ElevationRail && s.Station.Equals4DigitPrecision(entity.Metraege));
                         var curve = align.CANTCurves.First(cv => cv.Name == cs.CANTCurveName);
-                        curve.CantPivotMethod = Autodesk.Civil.CantPivotMethodType.CenterBaseLine;
+                        curve.CantPivotMethod = Autodesk.Civil.CantPivotMethodType.CenterBaseline;
                         ApplyAppliedCANT(cs, entity.StartCant);
                     }
                     catch { }
@@ -125,7 +125,7 @@ namespace Welmeno.Model.Common
                         {
                             var cs = align.CANTCriticalStaitons.FirstOrDefault(s => s.StationType == SuperelevationCriticalStationType.ElevationRail && s.Station.Equals4DigitPrecision(endStation));
                             var curve = align.CANTCurves.First(cv => cv.Name == cs.CANTCurveName);
-                            curve.CantPivotMethod = Autodesk.Civil.CantPivotMethodType.CenterBaseLine;
+                            curve.CantPivotMethod = Autodesk.Civil.CantPivotMethodType.CenterBaseline;
                             ApplyAppliedCANT(cs, entity.EndCant);
                         }
                         catch { }
@@ -205,7 +205,7 @@ namespace Welmeno.Model.Common
                                 curve.CantPivotMethod = CantPivotMethodType.HighSideRail;
                                 break;
                             case PivotMethodType.CenterBaseline:
-                                curve.CantPivotMethod = CantPivotMethodType.CenterBaseLine;
+                                curve.CantPivotMethod = CantPivotMethodType.CenterBaseline;
                                 break;
                         }
                     }

@@ -206,9 +206,9 @@ namespace Welmeno.Model.Common
             {
                 this.EndRadius = Math.Round(spiral.RadiusOut, 5);
             }
-            // Every direction other than left flips the sign after rounding, so a 0 stays 0 and a
+            // A left-hand (counter-clockwise) spiral flips the sign after rounding, so a 0 stays 0 and a
             // finite radius becomes negative.
-            if (!spiral.Direction.Equals(SpiralDirectionType.DirectionLeft))
+            if (spiral.Direction.Equals(SpiralDirectionType.DirectionLeft))
             {
                 this.StartRadius = this.StartRadius * -1;
                 this.EndRadius = this.EndRadius * -1;
@@ -287,7 +287,7 @@ namespace Welmeno.Model.Common
             {
                 this.EndRadius = Math.Round(spiral.RadiusOut, 5);
             }
-            if (!spiral.Direction.Equals(SpiralDirectionType.DirectionLeft))
+            if (spiral.Direction.Equals(SpiralDirectionType.DirectionLeft))
             {
                 this.StartRadius = this.StartRadius * -1;
                 this.EndRadius = this.EndRadius * -1;

@@ -224,7 +224,7 @@ namespace Welmeno.Model.Common
             {
                 this.EndRadius = Math.Round(spiral.RadiusOut, 5);
             }
-            if (!spiral.Direction.Equals(SpiralDirectionType.DirectionLeft))
+            if (spiral.Direction.Equals(SpiralDirectionType.DirectionLeft))
             {
                 this.StartRadius = this.StartRadius * -1;
                 this.EndRadius = this.EndRadius * -1;
@@ -318,8 +318,8 @@ namespace Welmeno.Model.Common
             {
                 this.EndRadius = Math.Round(spiral.RadiusOut, 5);
             }
-            // Every direction other than left flips the sign, as in the base class.
-            if (!spiral.Direction.Equals(SpiralDirectionType.DirectionLeft))
+            // A left-hand spiral flips the sign, as in the base class.
+            if (spiral.Direction.Equals(SpiralDirectionType.DirectionLeft))
             {
                 this.StartRadius = this.StartRadius * -1;
                 this.EndRadius = this.EndRadius * -1;

@@ -90,7 +90,7 @@ namespace Welmeno.Model.Common
                         }
 
                     }
-                }, autoCommit: false, saveChanges: false, disableOnSystemVariable: false);
+                }, false, false, false);
         }
 
 

@@ -103,7 +103,7 @@ namespace Syleto.Import.CivilHelper
                 {
                 }
 
-            }, forceOpenOnLockedLayer: false, openErased: false, oddNumberTransaction: false);
+            }, false, false, false);
 
         }
 
@@ -146,7 +146,7 @@ namespace Syleto.Import.CivilHelper
 
             }
 
-            if (CurrentStation < chainageAtStart)
+            if (rawStationAtAlignment < chainageAtStart)
             {
                 return Alignment.StartingStation;
             }
@@ -161,7 +161,7 @@ namespace Syleto.Import.CivilHelper
 
             }
 
-            if (CurrentStation > chainageAtEnd)
+            if (rawStationAtAlignment > chainageAtEnd)
             {
                 return Alignment.EndingStation;
             }

@@ -62,7 +62,7 @@ public class TraEntities
                 foreach (var SE in align.StationEquations.ToList())
                 {
                     var station = SE.RawStationBack;
-                    var p = align.PointLocation(station);
+                    var p = align.PointLocation(station, 0);
                     align.Entities.EntityAtStation(station);
 
                     // Each station equation becomes an id 6 record at the back station with the
@@ -107,13 +107,13 @@ public class TraEntities
                         {
                             var ID = TrackRecord.GetSyletoSpiralID(spiral.SpiralDefinition);
                             // An infinite radius at a tangent end becomes 0 and stays unsigned; a
-                            // finite one is positive for left spirals and negative otherwise.
+                            // finite one is positive for right spirals and negative otherwise.
                             var radiusIn = double.IsInfinity(spiral.RadiusIn) ? 0 : spiral.RadiusIn;
                             var radiusOut = double.IsInfinity(spiral.RadiusOut) ? 0 : spiral.RadiusOut;
                             if (radiusIn != 0)
-                                radiusIn = spiral.Direction == SpiralDirectionType.DirectionLeft ? spiral.RadiusIn : -spiral.RadiusIn;
+                                radiusIn = spiral.Direction == SpiralDirectionType.DirectionRight ? spiral.RadiusIn : -spiral.RadiusIn;
                             if (radiusOut != 0)
-                                radiusOut = spiral.Direction == SpiralDirectionType.DirectionLeft ? spiral.RadiusOut : -spiral.RadiusOut;
+                                radiusOut = spiral.Direction == SpiralDirectionType.DirectionRight ? spiral.RadiusOut : -spiral.RadiusOut;
 
                             Collection.Add(new TrackRecord(radiusIn, radiusOut, spiral.StartPoint.X, spiral.StartPoint.Y, spiral.StartDirection, startStation.Value, ID, spiral.Length, cantStart, cantEnd, spiral.StartStation, spiral.EndPoint, spiral.EndDirection, endStation.Value));
                         }
@@ -157,9 +157,9 @@ public class TraEntities
                             var radiusIn = double.IsInfinity(spiral.RadiusIn) ? 0 : spiral.RadiusIn;
                             var radiusOut = double.IsInfinity(spiral.RadiusOut) ? 0 : spiral.RadiusOut;
                             if (radiusIn != 0)
-                                radiusIn = spiral.Direction == SpiralDirectionType.DirectionLeft ? spiral.RadiusIn : -spiral.RadiusIn;
+                                radiusIn = spiral.Direction == SpiralDirectionType.DirectionRight ? spiral.RadiusIn : -spiral.RadiusIn;
                             if (radiusOut != 0)
-                                radiusOut = spiral.Direction == SpiralDirectionType.DirectionLeft ? spiral.RadiusOut : -spiral.RadiusOut;
+                                radiusOut = spiral.Direction == SpiralDirectionType.DirectionRight ? spiral.RadiusOut : -spiral.RadiusOut;
 
                             Collection.Add(new TrackRecord(radiusIn, radiusOut, spiral.StartPoint.X, spiral.StartPoint.Y, spiral.StartDirection, startStation.Value, ID, spiral.Length, cantStart, cantEnd, spiral.StartStation, spiral.EndPoint, spiral.EndDirection, endStation.Value));
                         }

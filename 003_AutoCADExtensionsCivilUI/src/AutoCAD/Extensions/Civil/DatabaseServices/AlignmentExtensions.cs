@@ -215,7 +215,7 @@ public static class AlignmentExtensions
     /// <summary>
     /// The list offers only the child offset alignments of baseAlignment.
     /// </summary>
-    public static PromptEntityIdResult<Alignment> PickOffsetAlignment(ObjectId<Alignment> baseAlignment, string message, bool onlyDynamicUpdate)
+    public static PromptEntityIdResult<Alignment> PickOffsetAlignment(this ObjectId<Alignment> baseAlignment, string message, bool onlyDynamicUpdate)
         => Application.DocumentManager.CurrentDocument.Editor.GetEntityId(message, () => GetChildOffsetAlignmentIds(baseAlignment, onlyDynamicUpdate), "Name");
     public static PromptStationOffsetResult PickOffset(this Alignment alignment, string message, Station referenceStation)
         => alignment.PickStationOffset(message, PickOnAlignment.Offset, referenceStation);
