@@ -109,8 +109,8 @@ namespace Tests.AutoCADExtensions
 			Assert.False(ApplicationExtensions.IsDarkTheme);
 			Application.SetSystemVariable("COLORTHEME", (short)0);
 			Assert.True(ApplicationExtensions.IsDarkTheme);
-			bool civil = AppDomain.CurrentDomain.GetAssemblies().Any(a => a.GetName().Name == "AeccDbMgd");
-			Assert.Equal(civil ? AutoCADWorkloads.Civil : AutoCADWorkloads.Vanilla, ApplicationExtensions.AvailableWorkloads);
+			Assembly.Load("AeccDbMgd"); // the civil extension is loaded, as in the host with Civil
+			Assert.Equal(AutoCADWorkloads.Civil, ApplicationExtensions.AvailableWorkloads);
 			string output = Drawing.Output(() =>
 			{
 				doc.HandleException(() => throw new InvalidOperationException("no {way}"));

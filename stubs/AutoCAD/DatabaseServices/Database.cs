@@ -112,7 +112,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 		}
 
 		/// <summary>Every live (not erased) object, in creation order.</summary>
-		internal IEnumerable<DBObject> Objects => store.Objects.Where(o => !o.IsErased);
+		internal IEnumerable<DBObject> Objects => store.Objects.Where(o => !o.IsErased).ToList();
 
 		/// <summary>A per-database bag of data that is saved with the drawing.</summary>
 		internal T GetData<T>(string key, Func<T> create) where T : class
@@ -197,8 +197,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 		{
 			if (byHandle.ContainsKey(objHandle.Value))
 				return new ObjectId(this, objHandle.Value);
-			if (createIfNotFound)
-				throw new Runtime.Exception(ErrorStatus.NotImplementedYet);
 			throw new Runtime.Exception(ErrorStatus.KeyNotFound, $"eUnknownHandle {objHandle}");
 		}
 

@@ -19,7 +19,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
 		protected Entity() { }
 
-		/// <summary>The layer by name; the layer table is not checked (layer names are what the drawing keeps).</summary>
+		/// <summary>The layer by name; setting it doesn't check the layer table.</summary>
 		public string Layer
 		{
 			get => layer;

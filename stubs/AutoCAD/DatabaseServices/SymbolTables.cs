@@ -1,4 +1,4 @@
-// Stand-in for the host's symbol tables (Autodesk.AutoCAD.DatabaseServices.SymbolTable and its block, layer, linetype, text style, regapp and view tables).
+// Stand-in for the host's symbol tables (Autodesk.AutoCAD.DatabaseServices.SymbolTable and its block, layer, linetype, text style and regapp tables, view records).
 using System;
 using System.Collections;
 using System.Collections.Generic;

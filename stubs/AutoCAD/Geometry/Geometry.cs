@@ -6,7 +6,7 @@ using System.Globalization;
 
 namespace Autodesk.AutoCAD.Geometry
 {
-	public static class Tolerance
+	internal static class Tolerance
 	{
 		public const double EqualPoint = 1e-10;
 		public const double EqualVector = 1e-12;

@@ -46,7 +46,7 @@ namespace Autodesk.AutoCAD.Runtime
 			["LinetypeTableRecord"] = "LTYPE", ["RegAppTableRecord"] = "APPID", ["ViewTableRecord"] = "VIEW",
 		};
 
-		public Type Type { get; }
+		internal Type Type { get; }
 		public string Name { get; }
 		public string DxfName { get; }
 		public RXClass MyParent => Type.BaseType == null || Type == typeof(RXObject) ? null : Of(Type.BaseType);
