@@ -63,8 +63,12 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 
 	static string[] Lines(string text) => text.Replace("\r", "").Split('\n');
 
-	static Autodesk.AutoCAD.DatabaseServices.Database NewDrawing()
-		=> CoreApplication.DocumentManager.Open(Path.Combine(Path.GetTempPath(), "welmeno-" + Guid.NewGuid().ToString("N") + ".dwg")).Database;
+	static string NewDrawing()
+	{
+		string path = Path.Combine(Path.GetTempPath(), "welmeno-" + Guid.NewGuid().ToString("N") + ".dwg");
+		CoreApplication.DocumentManager.Open(path);
+		return path;
+	}
 
 	// The calls ReadWelmeNo makes per record: N and @KILB open an object, entity lines go to it until a blank line,
 	// A and B lines fill the project list, P lines are grouped by code.
@@ -180,10 +184,12 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 	}
 
 	// W1 and W2 as WELMENOEXPORT runs them, with the points of W5, the settings of W7 and the property sets of W8.
+	// Under Mono IsAllowedAlignment (it names WPF's MessageBox) throws into Execute's catch, so no N block is
+	// written here; the test above runs that body.
 	[Fact]
 	public void Export_WritesHeaderProjectsPointsAndKilometerLine()
 	{
-		NewDrawing();
+		string dwg = NewDrawing();
 		var civ = CivilApplication.ActiveDocument;
 		var read = Read(Lines(Sample));
 		ObjectId track = DrawTrack("Gleis 1", new Point3d(2600000, 1200000, 0), 500, true, true);
@@ -206,13 +212,13 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 		// as WELMENOIMPORT creates them, are then offered as point groups.
 		var model = new ExportModel(civ);
 		WelmenoImport.CreateCivilObject(read.points);
+		HostApplicationServices.WorkingDatabase.SaveAs(dwg, DwgVersion.Current);
 		model = new ExportModel(civ);
 		Assert.Equal(new[] { "Gleis 1", "Gleis 2" }, model.Alignments.Select(a => a.Name).OrderBy(n => n));
 		Assert.Equal("Achse Nord", model.KilometerAlignments.Single().Name);
 		Assert.Equal(new[] { "SBB_12", "SBB_34" }, model.PointGroups.Select(g => g.Name).OrderBy(n => n));
-		Assert.EndsWith(".xtr", model.FilePath);
+		Assert.Equal(Path.ChangeExtension(dwg, ".xtr"), model.FilePath);
 
-		model.FilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xtr");
 		WelmenoExport.Execute(model);
 		string[] lines = File.ReadAllLines(model.FilePath, Encoding.Default);
 
@@ -254,6 +260,8 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 
 		// No project "Gleis 2": the phases stay the raw numbers.
 		Assert.Equal(("Gleis 2", "0", "0"), (objects[1].Name, objects[1].PhaseConstruction, objects[1].PhaseDemolition));
+		// An N line without a name: the alignment (and its folder) get the resource text for it.
+		Assert.Equal("No Project", new WelmeNoObject("N\t0/0\t".Split('\t'), "", "", "", new List<ProjectInfo>()).Name);
 		Assert.Equal(3, objects[2].KilometerAlignment.Entities.Count);
 		Assert.Empty(objects[2].Alignment.Entities);
 
