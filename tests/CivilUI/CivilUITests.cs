@@ -71,15 +71,18 @@ namespace Tests.CivilUI
 			var b = CivilDrawing.Alignment("B", AlignmentType.Centerline, 0, 0, 100, 0);
 			var a = CivilDrawing.Alignment("A", AlignmentType.Centerline, 0, 10, 100, 10);
 			var r = CivilDrawing.Alignment("R", AlignmentType.Rail, 0, 20, 100, 20);
+			var o = new ObjectId<Alignment>(Alignment.CreateOffsetAlignment("B-4", b, 4, ObjectId.Null));
 			CivilDrawing.Corridor("C1", r, b);
 			CivilDrawing.Corridor("C2", b);
 			var doc = CivilApplication.ActiveDocument;
 
-			Assert.Equal(new[] { a, b, r }, doc.GetAllAlignments(false, FlaggedAlignmentType.All));
-			Assert.Equal(new[] { a, b }, doc.GetAllAlignments(false, FlaggedAlignmentType.Centerline | FlaggedAlignmentType.Offset));
+			Assert.Equal(new[] { a, b, o, r }, doc.GetAllAlignments(false, FlaggedAlignmentType.All));
+			Assert.Equal(new[] { a, b }, doc.GetAllAlignments(false, FlaggedAlignmentType.Centerline));
 			Assert.Equal(new[] { b, r }, doc.GetAllAlignments(true, FlaggedAlignmentType.All));
 			Assert.Equal(new[] { r }, AlignmentExtensions.GetAllAlignmentsFromActiveDwg(true, FlaggedAlignmentType.Rail));
-			Assert.Empty(b.GetChildOffsetAlignmentIds(false));
+			Assert.Equal(new[] { o }, b.GetChildOffsetAlignmentIds(false));
+			Assert.Empty(b.GetChildOffsetAlignmentIds(true));
+			Assert.Equal(new[] { o }, new SelectOffsetAlignment { BaseAlignmentId = b }.ProvideItemsSource());
 		}
 
 		[Theory]
@@ -197,6 +200,8 @@ namespace Tests.CivilUI
 			Assert.Equal(PromptStatus.Error, CivilDrawing.Answer(CivilDrawing.Handle(r) + "\n", () => AlignmentExtensions.PickAlignment("Achse", false, FlaggedAlignmentType.Centerline)).Status);
 			Assert.Equal(PromptStatus.None, CivilDrawing.Answer("\n", () => AlignmentExtensions.PickAlignment("Achse", false, FlaggedAlignmentType.All)).Status);
 			Assert.Equal(PromptStatus.Cancel, CivilDrawing.Answer("", () => AlignmentExtensions.PickAlignment("Achse", false, FlaggedAlignmentType.All)).Status);
+			var o = new ObjectId<Alignment>(Alignment.CreateOffsetAlignment("C+2", c, 2, ObjectId.Null));
+			Assert.Equal(o, CivilDrawing.Answer(CivilDrawing.Handle(o) + "\n", () => c.PickOffsetAlignment("Versatz", false)).PickedEntity);
 			Assert.Equal(PromptStatus.Error, CivilDrawing.Answer(CivilDrawing.Handle(c) + "\n", () => c.PickOffsetAlignment("Versatz", false)).Status);
 		}
 
