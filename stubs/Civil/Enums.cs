@@ -21,6 +21,12 @@ namespace Autodesk.Civil
 		Radius = 1,
 	}
 
+	/// <summary>How the spirals of a free spiral-curve-spiral are given; Length: by their lengths.</summary>
+	public enum SpiralParamType
+	{
+		Length = 1,
+	}
+
 	/// <summary>Thrown when a point lies beyond the station range of an alignment.</summary>
 	[Serializable]
 	public class PointNotOnEntityException : Exception

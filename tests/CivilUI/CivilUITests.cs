@@ -109,13 +109,33 @@ namespace Tests.CivilUI
 			Assert.Equal(new[] { pa, pb }, new SelectProfile().ProvideItemsSource());
 		}
 
+		/// <summary>Single entities give none; a spiral-arc-spiral laid between the two lines gives its three parts in travel order.</summary>
 		[Fact]
-		public void GetSubEntities_OfSingleEntities_IsEmpty()
+		public void GetSubEntities_SplitsCompoundEntities_NotSingleOnes()
 		{
 			CivilDrawing.New();
 			var a = CivilDrawing.Alignment("A", AlignmentType.Centerline, 0, 0, 100, 0, 100, 100);
 			Assert.Equal(2, CivilDrawing.Read(ta => a.GetObject(ta).GetEntities().Count()));
 			Assert.Empty(CivilDrawing.Read(ta => a.GetObject(ta).GetSubEntities().ToList()));
+
+			CivilDrawing.Read(ta =>
+			{
+				var alignment = a.GetObject(ta, OpenMode.ForWrite);
+				alignment.Entities.AddFreeSCS(1, 2, 20, 10, SpiralParamType.Length, 30, false, SpiralType.Clothoid);
+				var parts = alignment.GetSubEntities().ToList();
+				Assert.Equal("Spiral Arc Spiral", string.Join(" ", parts.Select(p => p.SubEntityType)));
+				var (first, last) = ((AlignmentLine)alignment.Entities.EntityAtId(1), (AlignmentLine)alignment.Entities.EntityAtId(2));
+				var spans = new[] { (first.StartStation, first.EndStation, first.StartPoint, first.EndPoint) }
+					.Concat(parts.Select(p => (p.StartStation, p.EndStation, p.StartPoint, p.EndPoint)))
+					.Append((last.StartStation, last.EndStation, last.StartPoint, last.EndPoint)).ToList();
+				for (int i = 1; i < spans.Count; i++)
+				{
+					Assert.Equal(spans[i - 1].Item2, spans[i].Item1, 9);
+					Assert.Equal(0, spans[i - 1].Item4.GetDistanceTo(spans[i].Item3), 6);
+				}
+				Assert.Equal(alignment.EndingStation, last.EndStation, 9);
+				return 0;
+			});
 		}
 	}
 

@@ -22,7 +22,8 @@ namespace Tests.Syleto
 	/// <summary>
 	/// The Syleto jobs on a drawing the test draws: a rail alignment east from (1000,1000), line 100, clothoid 60 into
 	/// a right arc R 500 of 100, clothoid 60, line 100 (raw 0..420), an equation at raw 150 going ahead to 1200, cant
-	/// 100 mm on the arc; a profile 0/400, 200/404 with a crest R 2000, 420/401.
+	/// 100 mm on the arc; a profile 0/400, 200/404 with a crest R 2000, 420/401. With scs the curve is redrawn as one free
+	/// spiral-arc-spiral between the two lines: the same geometry, exported through its sub-entities.
 	/// SYLETOIMPORT's helpers take the WPF-bound ImportModel (a Visibility field, no load under Mono), so S6 and S7
 	/// run their steps as CreateCivilAlignmentFromTraEntities and CreateCivilProfileFromGra do.
 	/// </summary>
@@ -40,7 +41,7 @@ namespace Tests.Syleto
 			return Alignment.Create(civDoc, name, ObjectId.Null, HostApplicationServices.WorkingDatabase.LayerZero, DrawingHelper.GetAlignmentStyles(civDoc).First().Key, DrawingHelper.GetAlignmentlabelStyles(civDoc).First().Key, AlignmentType.Rail);
 		}
 
-		private (ObjectId alignment, ObjectId profile) Draw()
+		private (ObjectId alignment, ObjectId profile) Draw(bool scs = false)
 		{
 			Application.DocumentManager.Open(Path.Combine(dir, "track.dwg"));
 			return TransactionHelper.Wrap(ta =>
@@ -52,6 +53,12 @@ namespace Tests.Syleto
 				al.Entities.AddFloatingCurve(al.Entities[1].EntityId, 500, 100, CurveParamType.Radius, true);
 				al.Entities.AddFloatSpiral(al.Entities[2].EntityId, double.PositiveInfinity, 60.0, true, SpiralType.Clothoid);
 				al.Entities.AddFloatingLine(al.Entities[3].EntityId, 100);
+				if (scs)
+				{
+					foreach (var curve in al.Entities.Skip(1).Take(3).ToList())
+						al.Entities.Remove(curve);
+					al.Entities.AddFreeSCS(al.Entities[0].EntityId, al.Entities[1].EntityId, 60, 60, SpiralParamType.Length, 500, false, SpiralType.Clothoid);
+				}
 				al.StationEquations.Add(150, 1200, StationEquationType.Increasing);
 				foreach (var (station, cant) in new[] { (100.0, 0.0), (160.0, 0.1), (260.0, 0.1), (320.0, 0.0) })
 				{
@@ -83,24 +90,26 @@ namespace Tests.Syleto
 			return new GraEntities(path);
 		}
 
-		[Fact]
-		public void ExportAlignment_WritesTrackRecordsThatReadBack()
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void ExportAlignment_WritesTrackRecordsThatReadBack(bool scs)
 		{
-			var alignment = Draw().alignment;
+			var alignment = Draw(scs).alignment;
 			var tra = ExportTra(alignment);
 
 			Assert.Equal("Track 1", tra.Name);
 			Assert.Equal(78 * tra.Collection.Count, new FileInfo(Path.Combine(dir, "Track 1.TRA")).Length);
-			// header, line, spiral, jump (raw 150 lies in the spiral), arc, spiral, line, closing
+			// header, line, spiral, jump (raw 150 lies in the spiral), arc, spiral, line, closing; right turn: positive radii
 			Assert.Equal(new short[] { 6, 0, 2, 6, 1, 2, 0, 0 }, tra.Collection.Select(r => r.id));
 			var (line, spiral, jump, arc, closing) = (tra.Collection[1], tra.Collection[2], tra.Collection[3], tra.Collection[4], tra.Collection[7]);
 			Assert.Equal(Math.PI / 2, line.tangentAngle, 9);
-			Assert.Equal((1000.0, 1000.0, 0.0, 100.0), (line.X, line.Y, line.chainage, line.length));
-			Assert.Equal((0.0, 500.0), (spiral.startRadius, spiral.endRadius));
+			Assert.Equal((1000.0, 1000.0, 0.0, 100.0), (line.X, line.Y, line.chainage, Math.Round(line.length, 9)));
+			Assert.Equal((0.0, 500.0, 500.0, 0.0), (spiral.startRadius, spiral.endRadius, tra.Collection[5].startRadius, tra.Collection[5].endRadius));
 			Assert.Equal((150.0, 1050.0), (jump.chainage, jump.length));
 			// the jump takes the end direction of the spiral before it, where the arc starts
 			Assert.Equal(arc.tangentAngle, jump.tangentAngle, 9);
-			Assert.Equal((500.0, 500.0, 1210.0, 100.0, 100.0), (arc.startRadius, arc.endRadius, arc.chainage, arc.startCant, arc.endCant));
+			Assert.Equal((500.0, 500.0, 1210.0, 100.0, 100.0), (arc.startRadius, arc.endRadius, arc.chainage, arc.startCant, Math.Round(arc.endCant, 6)));
 			Assert.Equal(1470.0, closing.chainage, 6);
 			using var ta = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction();
 			var end = ((Alignment)ta.GetObject(alignment, OpenMode.ForRead)).EndPoint;
@@ -170,11 +179,11 @@ namespace Tests.Syleto
 		}
 
 		[Theory]
-		[InlineData(AddhocCANTType.Full)]
-		[InlineData(AddhocCANTType.Tangent)]
-		public void TrackRecords_BuildRailAlignmentWithCantAndEquation(AddhocCANTType cantType)
+		[InlineData(AddhocCANTType.Full, false)]
+		[InlineData(AddhocCANTType.Tangent, true)]
+		public void TrackRecords_BuildRailAlignmentWithCantAndEquation(AddhocCANTType cantType, bool scs)
 		{
-			var original = Draw().alignment;
+			var original = Draw(scs).alignment;
 			var records = ExportTra(original).Collection;
 
 			TransactionHelper.Wrap(ta =>

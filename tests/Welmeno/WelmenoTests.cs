@@ -101,7 +101,8 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 	}
 
 	// A rail alignment drawn entity by entity: a 100 m line east, an entry spiral, an arc, an exit spiral and a 100 m line.
-	static ObjectId DrawTrack(string name, Point3d start, double radius, bool clockwise, bool spirals)
+	// With scs the curve is then redrawn as one free spiral-arc-spiral between the two lines (the same geometry).
+	static ObjectId DrawTrack(string name, Point3d start, double radius, bool clockwise, bool spirals, bool scs = false)
 	{
 		ObjectId id = ObjectId.Null;
 		TransactionHelper.Wrap(ta =>
@@ -115,17 +116,26 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 			e = al.Entities.AddFloatingCurve(e.EntityId, radius, 100, CurveParamType.Radius, clockwise);
 			if (spirals) e = al.Entities.AddFloatSpiral(e.EntityId, double.PositiveInfinity, 60.0, clockwise, SpiralType.Clothoid);
 			al.Entities.AddFloatingLine(e.EntityId, 100);
+			if (scs)
+			{
+				foreach (var curve in al.Entities.Skip(1).Take(3).ToList())
+					al.Entities.Remove(curve);
+				al.Entities.AddFreeSCS(al.Entities[0].EntityId, al.Entities[1].EntityId, 60, 60, SpiralParamType.Length, radius, false, SpiralType.Clothoid);
+			}
 		});
 		return id;
 	}
 
-	// W4 (cant, profile geometry) and the alignment body of W2, read back by the import classes.
-	[Fact]
-	public void Cant_IsCreatedFromQLines_AndTheExportedAlignmentReadsBack()
+	// W4 (cant, profile geometry) and the alignment body of W2, read back by the import classes; with scs the
+	// curve's R C R come from the sub-entities of one spiral-arc-spiral entity.
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void Cant_IsCreatedFromQLines_AndTheExportedAlignmentReadsBack(bool scs)
 	{
 		NewDrawing();
 		var sample = Read(Lines(Sample)).objects[0];
-		ObjectId id = DrawTrack("Gleis 1", new Point3d(2600000, 1200000, 0), 500, true, true);
+		ObjectId id = DrawTrack("Gleis 1", new Point3d(2600000, 1200000, 0), 500, true, true, scs);
 
 		// W4: the cant of the Q lines on the drawn alignment (CivilCANT, as CreateCivilObject calls it).
 		CivilCANT.ADDCANT(id, sample, PivotMethodType.HighSideRail, AddhocCANTType.None);

@@ -45,11 +45,11 @@ namespace Autodesk.Civil.DatabaseServices
 		internal double Start => Owner.StartStationOf(this);
 	}
 
-	/// <summary>A single line, arc or spiral.</summary>
+	/// <summary>A line, arc or spiral, or a compound entity (the project's code casts every entity to this); points, stations and length span all its parts.</summary>
 	[Serializable]
 	public abstract class AlignmentCurve : AlignmentEntity
 	{
-		internal AlignmentCurve(Alignment owner, int id, Segment geometry) : base(owner, id, geometry) { }
+		internal AlignmentCurve(Alignment owner, int id, params Segment[] parts) : base(owner, id, parts) { }
 
 		internal Segment Geometry => Parts[0];
 
@@ -59,16 +59,16 @@ namespace Autodesk.Civil.DatabaseServices
 		{
 			get
 			{
-				Geometry.EndPoint(out double x, out double y);
+				Parts[Parts.Length - 1].EndPoint(out double x, out double y);
 				return new Point2d(x, y);
 			}
 		}
 
 		public double StartStation => Start;
 
-		public double EndStation => Start + Geometry.Length;
+		public double EndStation => Start + TotalLength;
 
-		public double Length => Geometry.Length;
+		public double Length => TotalLength;
 	}
 
 	[Serializable]
@@ -117,10 +117,10 @@ namespace Autodesk.Civil.DatabaseServices
 		public double EndDirection => Segment.ToAzimuth(Geometry.EndHeading);
 	}
 
-	// Compound entities: groups of sub-entities in travel order. The creation calls the project makes give single
-	// entities only, so these are read through their sub-entities.
+	// Compound entities: groups of sub-entities in travel order, read through their sub-entities. AlignmentEntityCollection.AddFreeSCS
+	// lays an AlignmentSCS; the other kinds have no creation call here.
 	[Serializable]
-	public class AlignmentSCS : AlignmentEntity
+	public class AlignmentSCS : AlignmentCurve
 	{
 		internal AlignmentSCS(Alignment owner, int id, params Segment[] parts) : base(owner, id, parts) { }
 		public AlignmentSubEntitySpiral SpiralIn => (AlignmentSubEntitySpiral)this[0];
@@ -129,7 +129,7 @@ namespace Autodesk.Civil.DatabaseServices
 	}
 
 	[Serializable]
-	public class AlignmentSTS : AlignmentEntity
+	public class AlignmentSTS : AlignmentCurve
 	{
 		internal AlignmentSTS(Alignment owner, int id, params Segment[] parts) : base(owner, id, parts) { }
 		public AlignmentSubEntitySpiral SpiralIn => (AlignmentSubEntitySpiral)this[0];
@@ -138,7 +138,7 @@ namespace Autodesk.Civil.DatabaseServices
 	}
 
 	[Serializable]
-	public class AlignmentCRC : AlignmentEntity
+	public class AlignmentCRC : AlignmentCurve
 	{
 		internal AlignmentCRC(Alignment owner, int id, params Segment[] parts) : base(owner, id, parts) { }
 		public AlignmentSubEntityArc Arc1 => (AlignmentSubEntityArc)this[0];
@@ -146,7 +146,7 @@ namespace Autodesk.Civil.DatabaseServices
 	}
 
 	[Serializable]
-	public class AlignmentCCRC : AlignmentEntity
+	public class AlignmentCCRC : AlignmentCurve
 	{
 		internal AlignmentCCRC(Alignment owner, int id, params Segment[] parts) : base(owner, id, parts) { }
 		public AlignmentSubEntityArc Arc1 => (AlignmentSubEntityArc)this[0];
@@ -155,7 +155,7 @@ namespace Autodesk.Civil.DatabaseServices
 	}
 
 	[Serializable]
-	public class AlignmentCTC : AlignmentEntity
+	public class AlignmentCTC : AlignmentCurve
 	{
 		internal AlignmentCTC(Alignment owner, int id, params Segment[] parts) : base(owner, id, parts) { }
 		public AlignmentSubEntityArc Arc1 => (AlignmentSubEntityArc)this[0];
@@ -164,7 +164,7 @@ namespace Autodesk.Civil.DatabaseServices
 	}
 
 	[Serializable]
-	public class AlignmentSCSCS : AlignmentEntity
+	public class AlignmentSCSCS : AlignmentCurve
 	{
 		internal AlignmentSCSCS(Alignment owner, int id, params Segment[] parts) : base(owner, id, parts) { }
 		public AlignmentSubEntitySpiral Spiral1 => (AlignmentSubEntitySpiral)this[0];
@@ -175,7 +175,7 @@ namespace Autodesk.Civil.DatabaseServices
 	}
 
 	[Serializable]
-	public class AlignmentSCSSCS : AlignmentEntity
+	public class AlignmentSCSSCS : AlignmentCurve
 	{
 		internal AlignmentSCSSCS(Alignment owner, int id, params Segment[] parts) : base(owner, id, parts) { }
 		public AlignmentSubEntitySpiral Spiral1 => (AlignmentSubEntitySpiral)this[0];
@@ -187,7 +187,7 @@ namespace Autodesk.Civil.DatabaseServices
 	}
 
 	[Serializable]
-	public class AlignmentSSCSS : AlignmentEntity
+	public class AlignmentSSCSS : AlignmentCurve
 	{
 		internal AlignmentSSCSS(Alignment owner, int id, params Segment[] parts) : base(owner, id, parts) { }
 		public AlignmentSubEntitySpiral Spiral1 => (AlignmentSubEntitySpiral)this[0];

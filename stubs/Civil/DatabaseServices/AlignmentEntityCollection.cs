@@ -1,4 +1,4 @@
-// Stand-in for the host's alignment entity collection: fixed, floating and free lines, arcs and spirals laid as the creation calls ask.
+// Stand-in for the host's alignment entity collection: fixed, floating and free lines, arcs and spirals (and a free SCS) laid as the creation calls ask.
 //
 // Order: the indexer and the enumeration follow creation order; ids count from 1 in creation order and are not reused.
 // The geometric order (what stations follow) is kept apart: a fixed entity with no previous entity goes to the end (to the
@@ -7,6 +7,8 @@
 // Floating entities start at the end of the previous one with its end direction (tangent continuity); a floating spiral
 // also starts with the previous end curvature. A backward floating spiral ends at the next entity's start, with its
 // direction and curvature. Geometry is fixed once laid: removing an entity leaves the others where they are.
+// AddFreeSCS goes right after its previous line and trims (or extends) the two lines it joins: the previous line ends
+// where the SCS starts, the next one starts where it ends; their other ends stay where they are.
 // AddFixedSpiral(previous, R1, R2, L, type) takes the turn sense of the previous entity's end, clockwise after a straight.
 using System;
 using System.Collections;
@@ -114,6 +116,51 @@ namespace Autodesk.Civil.DatabaseServices
 			Spiral(0, 0, 0, length, k0, first.K0, spiralDefinition);
 			var geometry = Segment.Backward(first.X0, first.Y0, first.Theta0, length, k0, first.K0, spiralDefinition);
 			return Add(new AlignmentSpiral(Owner, _nextId, geometry), next, true);
+		}
+
+		/// <summary>
+		/// Free spiral-arc-spiral between two lines (spiralParamType Length: spiral1Param and spiral2Param are the spiral
+		/// lengths), one entity of three sub-entities, tangent to both lines. It turns by the lines' deflection (the other
+		/// way round, by more than 180°, if isGreaterThan180), so the radius and the spiral lengths fix the arc length; where it
+		/// meets the lines (the clothoid shift and tangent length) follows from solving start + a·u1 + SCS = nextStart + b·u2.
+		/// </summary>
+		public AlignmentSCS AddFreeSCS(int prevEntityId, int nextEntityId, double spiral1Param, double spiral2Param, SpiralParamType spiralParamType, double radius, bool isGreaterThan180, SpiralType spiralType)
+		{
+			AlignmentEntity previous = EntityAtId(prevEntityId), next = EntityAtId(nextEntityId);
+			if (!(previous is AlignmentLine) || !(next is AlignmentLine))
+				throw new ArgumentException("A free SCS joins two lines.");
+			Segment before = previous.Parts[0], after = next.Parts[0];
+			double deflection = Math.IEEERemainder(after.Theta0 - before.Theta0, 2 * Math.PI);
+			if (Math.Abs(Math.Sin(deflection)) < 1e-9)
+				throw new ArgumentException("The lines are parallel.");
+			double turn = isGreaterThan180 ? deflection - Math.Sign(deflection) * 2 * Math.PI : deflection;
+			double k = Segment.CurvatureOf(radius, turn < 0);
+			double arc = Math.Abs(turn / k) - (spiral1Param + spiral2Param) / 2;
+			if (!(arc > 0))
+				throw new ArgumentException("The spirals leave no arc for this radius.");
+			// Laid from the origin first, then moved to where it meets the previous line.
+			var spiralIn = Spiral(0, 0, before.Theta0, spiral1Param, 0, k, spiralType);
+			spiralIn.EndPoint(out double x, out double y);
+			var middle = new Segment(x, y, spiralIn.EndHeading, arc, k, k, SpiralType.Clothoid);
+			middle.EndPoint(out x, out y);
+			var spiralOut = Spiral(x, y, middle.EndHeading, spiral2Param, k, 0, spiralType);
+			spiralOut.EndPoint(out x, out y);
+			double u1x = Math.Cos(before.Theta0), u1y = Math.Sin(before.Theta0), u2x = Math.Cos(after.Theta0), u2y = Math.Sin(after.Theta0);
+			double rx = after.X0 - before.X0 - x, ry = after.Y0 - before.Y0 - y, cross = u1x * u2y - u1y * u2x;
+			double a = (rx * u2y - ry * u2x) / cross, b = (rx * u1y - ry * u1x) / cross;
+			if (!(a > 0) || !(b < after.Length))
+				throw new ArgumentException("The SCS does not fit between the lines.");
+			Owner.Changing();
+			before.Length = a;
+			after.X0 += b * u2x;
+			after.Y0 += b * u2y;
+			after.Length -= b;
+			foreach (var part in new[] { spiralIn, middle, spiralOut })
+			{
+				part.X0 += before.X0 + a * u1x;
+				part.Y0 += before.Y0 + a * u1y;
+			}
+			return Add(new AlignmentSCS(Owner, _nextId, spiralIn, middle, spiralOut), previous, false);
 		}
 
 		public void Remove(AlignmentEntity entity)
