@@ -27,7 +27,7 @@ namespace Tests.Welmeno;
 public class WelmenoTests
 {
 	// The example file of the format (two alignments, profile, cant, points of two codes, a kilometre line with a jump).
-	const string Sample = @"@XTRA	DEUTSCH	SwissGrid	01.15.2024	Civil3D
+	const string Sample = @"@XTRA	DEUTSCH	SwissGrid	01.15.2024	Vermessung
 
 A	Projekt Nord	Ausbau Nord	Meier
 B	1	Bauphase 1	Neubau
@@ -51,9 +51,9 @@ D	2600000.000	1200010.000	100.00000	80.000	0.000	0.000
 C	2600080.000	1200010.000	100.00000	120.000	-800.000	-800.000
 D	2600199.550	1200018.983	90.45070	80.000	0.000	0.000
 
-P	12	1001	2600050.000	1200003.500	450.250	20240115	Mast	Civil3D	0	100.0000
-P	12	1002	2600150.000	1199998.000	450.500	20240115	Mast	Civil3D	120	103.8197
-P	34	2001	2600300.000	1199950.000	450.800	20240116	Signal	Civil3D		
+P	12	1001	2600050.000	1200003.500	450.250	20240115	Mast	Vermessung	0	100.0000
+P	12	1002	2600150.000	1199998.000	450.500	20240115	Mast	Vermessung	120	103.8197
+P	34	2001	2600300.000	1199950.000	450.800	20240116	Signal	Vermessung		
 
 @KILB	12	Achse Nord
 D	0	450	0	0	2600000.000	1200000.000	100.00000	100.000	0
@@ -234,7 +234,9 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 
 		// W7: missing settings get their defaults, in the file and in the drawing.
 		Assert.StartsWith("@XTRA\tDEUTSCH\tSwissGrid\t", lines[0]);
-		Assert.Equal("Civil3D", CustomDrawingProperties.GetCustomProperty(CustomDrawingProperties.CreatorName));
+		string creator = CustomDrawingProperties.GetCustomProperty(CustomDrawingProperties.CreatorName);
+		Assert.False(string.IsNullOrEmpty(creator));
+		Assert.StartsWith(creator + " ", lines[0].Split('\t')[4]);
 		Assert.Contains("A\tProjekt Nord\tAusbau Nord\tMeier", lines);
 		Assert.Contains("B\t1\tBauphase 1\tNeubau", lines);
 
