@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using AutoCAD.Extensions.Civil.DatabaseServices;
 using AutoCAD.Extensions.Civil.EditorInput;
@@ -13,6 +12,7 @@ using Autodesk.Civil;
 using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
 using Autodesk.Civil.DatabaseServices.Styles;
+using Tests.AutoCADExtensions;
 using Xunit;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
@@ -21,8 +21,7 @@ namespace Tests.CivilUI
 	/// <summary>Draws Civil objects as a user would and answers prompts from a script.</summary>
 	internal static class CivilDrawing
 	{
-		internal static Database New()
-			=> Application.DocumentManager.Open(Path.Combine(Path.GetTempPath(), "civilui-" + Guid.NewGuid().ToString("N") + ".dwg")).Database;
+		internal static Database New() => Drawing.New().Database;
 
 		/// <summary>An alignment of fixed lines through the points x0,y0,x1,y1,...</summary>
 		internal static ObjectId<Alignment> Alignment(string name, AlignmentType type, params double[] xy)
@@ -47,16 +46,6 @@ namespace Tests.CivilUI
 			});
 
 		internal static string Handle<T>(ObjectId<T> id) where T : DBObject => id.TheId.Handle.ToString();
-
-		internal static T Answer<T>(string script, Func<T> prompt)
-		{
-			TextReader input = Console.In;
-			TextWriter output = Console.Out;
-			Console.SetIn(new StringReader(script));
-			Console.SetOut(new StringWriter());
-			try { return prompt(); }
-			finally { Console.SetIn(input); Console.SetOut(output); }
-		}
 
 		internal static T Read<T>(Func<Transaction, T> read) => TransactionHelper.Wrap(read);
 	}
@@ -215,14 +204,14 @@ namespace Tests.CivilUI
 			CivilDrawing.New();
 			var c = CivilDrawing.Alignment("C", AlignmentType.Centerline, 0, 0, 100, 0);
 			var r = CivilDrawing.Alignment("R", AlignmentType.Rail, 0, 10, 100, 10);
-			var picked = CivilDrawing.Answer(CivilDrawing.Handle(c) + "\n", () => AlignmentExtensions.PickAlignment("Achse", false, FlaggedAlignmentType.Centerline));
+			var picked = Drawing.Answer(CivilDrawing.Handle(c) + "\n", () => AlignmentExtensions.PickAlignment("Achse", false, FlaggedAlignmentType.Centerline));
 			Assert.Equal((PromptStatus.OK, c), (picked.Status, picked.PickedEntity));
-			Assert.Equal(PromptStatus.Error, CivilDrawing.Answer(CivilDrawing.Handle(r) + "\n", () => AlignmentExtensions.PickAlignment("Achse", false, FlaggedAlignmentType.Centerline)).Status);
-			Assert.Equal(PromptStatus.None, CivilDrawing.Answer("\n", () => AlignmentExtensions.PickAlignment("Achse", false, FlaggedAlignmentType.All)).Status);
-			Assert.Equal(PromptStatus.Cancel, CivilDrawing.Answer("", () => AlignmentExtensions.PickAlignment("Achse", false, FlaggedAlignmentType.All)).Status);
+			Assert.Equal(PromptStatus.Error, Drawing.Answer(CivilDrawing.Handle(r) + "\n", () => AlignmentExtensions.PickAlignment("Achse", false, FlaggedAlignmentType.Centerline)).Status);
+			Assert.Equal(PromptStatus.None, Drawing.Answer("\n", () => AlignmentExtensions.PickAlignment("Achse", false, FlaggedAlignmentType.All)).Status);
+			Assert.Equal(PromptStatus.Cancel, Drawing.Answer("", () => AlignmentExtensions.PickAlignment("Achse", false, FlaggedAlignmentType.All)).Status);
 			var o = new ObjectId<Alignment>(Alignment.CreateOffsetAlignment("C+2", c, 2, ObjectId.Null));
-			Assert.Equal(o, CivilDrawing.Answer(CivilDrawing.Handle(o) + "\n", () => c.PickOffsetAlignment("Versatz", false)).PickedEntity);
-			Assert.Equal(PromptStatus.Error, CivilDrawing.Answer(CivilDrawing.Handle(c) + "\n", () => c.PickOffsetAlignment("Versatz", false)).Status);
+			Assert.Equal(o, Drawing.Answer(CivilDrawing.Handle(o) + "\n", () => c.PickOffsetAlignment("Versatz", false)).PickedEntity);
+			Assert.Equal(PromptStatus.Error, Drawing.Answer(CivilDrawing.Handle(c) + "\n", () => c.PickOffsetAlignment("Versatz", false)).Status);
 		}
 
 		[Fact]
@@ -235,11 +224,11 @@ namespace Tests.CivilUI
 			var pb = CivilDrawing.Profile("PB", "B");
 			var tin = new ObjectId<Surface>(TinSurface.Create(Application.DocumentManager.MdiActiveDocument.Database, "DGM"));
 
-			Assert.Equal(pa, CivilDrawing.Answer(CivilDrawing.Handle(pa) + "\n", () => a.PickProfile("Längsschnitt")).PickedEntity);
-			Assert.Equal(PromptStatus.Error, CivilDrawing.Answer(CivilDrawing.Handle(pb) + "\n", () => a.PickProfile("Längsschnitt")).Status);
-			Assert.Equal(pb, CivilDrawing.Answer(CivilDrawing.Handle(pb) + "\n", () => ObjectId<Alignment>.Null.PickProfile("Längsschnitt")).PickedEntity);
-			Assert.Equal(tin, CivilDrawing.Answer(CivilDrawing.Handle(tin) + "\n", () => SurfaceExtensions.PickSurface("DGM", FlaggedSurfaceType.All)).PickedEntity);
-			Assert.Equal(PromptStatus.Error, CivilDrawing.Answer(CivilDrawing.Handle(tin) + "\n", () => SurfaceExtensions.PickSurface("DGM", FlaggedSurfaceType.Grid)).Status);
+			Assert.Equal(pa, Drawing.Answer(CivilDrawing.Handle(pa) + "\n", () => a.PickProfile("Längsschnitt")).PickedEntity);
+			Assert.Equal(PromptStatus.Error, Drawing.Answer(CivilDrawing.Handle(pb) + "\n", () => a.PickProfile("Längsschnitt")).Status);
+			Assert.Equal(pb, Drawing.Answer(CivilDrawing.Handle(pb) + "\n", () => ObjectId<Alignment>.Null.PickProfile("Längsschnitt")).PickedEntity);
+			Assert.Equal(tin, Drawing.Answer(CivilDrawing.Handle(tin) + "\n", () => SurfaceExtensions.PickSurface("DGM", FlaggedSurfaceType.All)).PickedEntity);
+			Assert.Equal(PromptStatus.Error, Drawing.Answer(CivilDrawing.Handle(tin) + "\n", () => SurfaceExtensions.PickSurface("DGM", FlaggedSurfaceType.Grid)).Status);
 		}
 
 		/// <summary>A typed number is the station (or offset); other text, or a point off the alignment, is an error.</summary>
@@ -254,7 +243,7 @@ namespace Tests.CivilUI
 			var pick = (PickOnAlignment)Enum.Parse(typeof(PickOnAlignment), pickOn);
 			CivilDrawing.New();
 			var a = CivilDrawing.Alignment("A", AlignmentType.Centerline, 0, 0, 200, 0);
-			var result = CivilDrawing.Read(ta => CivilDrawing.Answer(script, () => a.GetObject(ta).PickStationOffset("Station", pick)));
+			var result = CivilDrawing.Read(ta => Drawing.Answer(script, () => a.GetObject(ta).PickStationOffset("Station", pick)));
 			Assert.Equal((status, station, offset), (result.Status, result.Station.Value, result.Offset.Value));
 		}
 	}

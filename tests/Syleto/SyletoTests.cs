@@ -15,6 +15,7 @@ using Syleto.Import;
 using Syleto.Import.CivilHelper;
 using Syleto.Import.GraHelper;
 using Syleto.Import.TraHelper;
+using Tests.AutoCADExtensions;
 using Xunit;
 
 namespace Tests.Syleto
@@ -43,7 +44,7 @@ namespace Tests.Syleto
 
 		private (ObjectId alignment, ObjectId profile) Draw(bool scs = false)
 		{
-			Application.DocumentManager.Open(Path.Combine(dir, "track.dwg"));
+			Drawing.Open(Path.Combine(dir, "track.dwg"));
 			return TransactionHelper.Wrap(ta =>
 			{
 				var id = NewAlignment("Track 1");
@@ -136,16 +137,7 @@ namespace Tests.Syleto
 		{
 			var (alignment, profile) = Draw();
 			HostApplicationServices.WorkingDatabase.SaveAs(Application.DocumentManager.MdiActiveDocument.Name, DwgVersion.Current);
-			var input = Console.In;
-			Console.SetIn(new StringReader($"{alignment.Handle}\n{profile.Handle}\n"));
-			try
-			{
-				SyletoExportCommands.SyletoExport();
-			}
-			finally
-			{
-				Console.SetIn(input);
-			}
+			Drawing.Answer($"{alignment.Handle}\n{profile.Handle}\n", () => { SyletoExportCommands.SyletoExport(); return 0; });
 			Assert.Equal(8, new TraEntities(Path.Combine(dir, "Track 1.TRA")).Collection.Count);
 			Assert.Equal(6, new GraEntities(Path.Combine(dir, "Track 1 FG.GRA")).Collection.Count);
 		}

@@ -15,8 +15,8 @@ using Welmeno.Import;
 using Welmeno.Model.Common;
 using Welmeno.Model.Export;
 using Welmeno.Model.Import;
+using Tests.AutoCADExtensions;
 using Xunit;
-using CoreApplication = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace Tests.Welmeno;
 
@@ -63,12 +63,7 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 
 	static string[] Lines(string text) => text.Replace("\r", "").Split('\n');
 
-	static string NewDrawing()
-	{
-		string path = Path.Combine(Path.GetTempPath(), "welmeno-" + Guid.NewGuid().ToString("N") + ".dwg");
-		CoreApplication.DocumentManager.Open(path);
-		return path;
-	}
+	static string NewDrawing() => Drawing.New().Name;
 
 	// The calls ReadWelmeNo makes per record: N and @KILB open an object, entity lines go to it until a blank line,
 	// A and B lines fill the project list, P lines are grouped by code.
