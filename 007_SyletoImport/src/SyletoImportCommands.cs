@@ -1,3 +1,6 @@
+// 007 reads Application as the core one, so the host application of acmgd is reached through an alias.
+extern alias acmgd;
+
 using Autodesk.AutoCAD.Runtime;
 using Syleto.Import.CivilHelper;
 
@@ -15,7 +18,7 @@ namespace Syleto.Import
         {
             ImportModel model = new ImportModel();
             ImportWindow window = new ImportWindow(model);
-            if (window.ShowDialog() == true)
+            if (acmgd::Autodesk.AutoCAD.ApplicationServices.Application.ShowModalWindow(window) == true)
             {
                 model.SaveSettings();
                 var alignmentId = AlignmentHelper.CreateCivilAlignmentFromTraEntities(model);

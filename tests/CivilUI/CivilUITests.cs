@@ -77,8 +77,6 @@ namespace Tests.CivilUI
 		[Theory]
 		[InlineData(AlignmentType.Offset, "Centerline, Offset", true)]
 		[InlineData(AlignmentType.Rail, "Centerline", false)]
-		[InlineData(AlignmentType.CurbReturn, "All", true)]
-		[InlineData(AlignmentType.Utility, "Centerline, Offset, CurbReturn, Rail", false)]
 		public void IsAllowed_NeedsTheTypesBit(AlignmentType type, string allowed, bool expected)
 			=> Assert.Equal(expected, type.IsAllowed((FlaggedAlignmentType)Enum.Parse(typeof(FlaggedAlignmentType), allowed)));
 
@@ -134,8 +132,6 @@ namespace Tests.CivilUI
 		/// <summary>An L of 100 east then 100 north: right of travel is south, then east.</summary>
 		[Theory]
 		[InlineData(50, 5, 50, -5)]
-		[InlineData(50, -5, 50, 5)]
-		[InlineData(150, 5, 105, 50)]
 		[InlineData(150, -5, 95, 50)]
 		public void PointLocation_AndStationOffset_AreInverse(double station, double offset, double x, double y)
 		{

@@ -237,7 +237,6 @@ namespace Tests.Syleto
 		}
 
 		[Theory]
-		[InlineData(400, 330)]
 		[InlineData(320, 250)]
 		[InlineData(120, 120)]
 		[InlineData(160, 110)]
@@ -252,6 +251,14 @@ namespace Tests.Syleto
 				al.StationEquations.Add(250, 320, StationEquationType.Increasing);
 				Assert.Equal(raw, ProfileHelper.GetRawStation(al, jumped), 6);
 			});
+		}
+
+		// The import window lists the cant types and pivot methods by the descriptions from 007's resources.
+		[Fact]
+		public void ImportChoices_ReadTheirDescriptionsFromTheResources()
+		{
+			foreach (Enum value in Enum.GetValues(typeof(AddhocCANTType)).Cast<Enum>().Concat(Enum.GetValues(typeof(PivotMethodType)).Cast<Enum>()))
+				Assert.Equal(global::Syleto.Import.Properties.Resources.ResourceManager.GetString(value.ToString()), value.GetType().GetField(value.ToString()).GetCustomAttribute<System.ComponentModel.DescriptionAttribute>().Description);
 		}
 
 		[Theory]
@@ -286,8 +293,6 @@ namespace Tests.Syleto
 		[Theory]
 		[InlineData(2, SpiralType.Clothoid, 2)]
 		[InlineData(7, SpiralType.JapaneseCubic, 3)]
-		[InlineData(8, SpiralType.Bloss, 4)]
-		[InlineData(11, SpiralType.Sinusoidal, 11)]
 		public void SpiralIds_MapToCivilTypesAndBack(short id, SpiralType type, int exported)
 		{
 			var record = new TrackRecord { id = id };

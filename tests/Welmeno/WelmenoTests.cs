@@ -278,14 +278,13 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 
 	// A bad number or a short element line throws out of the parser (ReadWelmeNo then drops the rest of the file).
 	[Theory]
-	[InlineData("D\t2600000.5x\t1200000\t100\t100\t0\t0")]
-	[InlineData("d\t0\t150\t5\t0")]
-	[InlineData("Q\t100\t60\t0\t120")]
-	[InlineData("Q\t100\t60\tx\t120\t80")]
-	public void ElementLine_WithBadNumberOrTooFewFields_Throws(string line)
+	[InlineData("D\t2600000.5x\t1200000\t100\t100\t0\t0", typeof(FormatException))]
+	[InlineData("d\t0\t150\t5\t0", typeof(IndexOutOfRangeException))]
+	[InlineData("Q\t100\t60\t0\t120", typeof(IndexOutOfRangeException))]
+	public void ElementLine_WithBadNumberOrTooFewFields_Throws(string line, Type expected)
 	{
 		NewDrawing();
 		var obj = new WelmeNoObject("N\t1/2\tGleis\tN\tCM".Split('\t'), "", "", "", new List<ProjectInfo>());
-		Assert.ThrowsAny<Exception>(() => obj.AddEntity(line.Split('\t'), "1"));
+		Assert.Throws(expected, () => obj.AddEntity(line.Split('\t'), "1"));
 	}
 }

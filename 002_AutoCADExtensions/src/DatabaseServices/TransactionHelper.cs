@@ -68,7 +68,7 @@ namespace AutoCAD.Extensions.DatabaseServices
 		}
 
 		/// <summary>
-		/// Opens the current space of the transaction's database.
+		/// Opens the current space of the working database in the transaction.
 		/// </summary>
 		public static BlockTableRecord ToCurrentSpace(this Transaction ta, bool forWrite)
 			=> (BlockTableRecord)ta.GetObject(HostApplicationServices.WorkingDatabase.CurrentSpaceId, forWrite ? OpenMode.ForWrite : OpenMode.ForRead);

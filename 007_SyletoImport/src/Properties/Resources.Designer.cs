@@ -57,6 +57,15 @@ namespace Syleto.Import.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Cant at the start and end of every element.
+        /// </summary>
+        public static string Full {
+            get {
+                return ResourceManager.GetString("Full", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The Center Point is changed to the high side of the Rail.
         /// </summary>
         public static string HighSideRail {

@@ -29,8 +29,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
 		public DocumentLock LockDocument() => new DocumentLock(this);
 
-		public void CloseAndDiscard() => Core.Application.DocumentManager.Close(this);
-
 		internal void RaiseCommandEnded(string name) => CommandEnded?.Invoke(this, new CommandEventArgs());
 
 		public override string ToString() => Name;

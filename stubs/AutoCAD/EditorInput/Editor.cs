@@ -313,8 +313,8 @@ namespace Autodesk.AutoCAD.EditorInput
 	}
 
 	/// <summary>
-	/// DxfCode.Start (0) matches the class DXF names (comma list, * and ? wildcards), LayerName (8) the
-	/// layer; "&lt;OR"/"OR&gt;", "&lt;AND"/"AND&gt;" and "&lt;NOT"/"NOT&gt;" group conditions; the top level is AND.
+	/// DxfCode.Start (0) matches the class DXF names (a comma list); the "&lt;OR"/"OR&gt;" group that 002 builds around
+	/// it holds that one condition, so the operators are passed over.
 	/// </summary>
 	public sealed class SelectionFilter
 	{
@@ -322,53 +322,9 @@ namespace Autodesk.AutoCAD.EditorInput
 
 		public SelectionFilter(TypedValue[] value) => values = value;
 
-		internal bool Matches(DBObject obj)
-		{
-			int i = 0;
-			return Group(obj, "AND", ref i, null);
-		}
-
-		private bool Group(DBObject obj, string kind, ref int i, string end)
-		{
-			var results = new List<bool>();
-			while (i < values.Length)
-			{
-				TypedValue tv = values[i++];
-				if (tv.TypeCode == (short)DxfCode.Operator)
-				{
-					string op = ((string)tv.Value).Trim().ToUpperInvariant();
-					if (op == end)
-						break;
-					if (!op.StartsWith("<"))
-						throw new Runtime.Exception(ErrorStatus.InvalidInput, $"Bad selection filter operator {op}");
-					string inner = op.Substring(1);
-					results.Add(Group(obj, inner, ref i, inner + ">"));
-				}
-				else
-					results.Add(Condition(obj, tv));
-			}
-			switch (kind)
-			{
-				case "OR": return results.Any(r => r);
-				case "NOT": return !results.All(r => r);
-				case "XOR": return results.Count(r => r) == 1;
-				default: return results.All(r => r);
-			}
-		}
-
-		private static bool Condition(DBObject obj, TypedValue tv)
-		{
-			string text = tv.Value as string ?? "";
-			switch ((DxfCode)tv.TypeCode)
-			{
-				case DxfCode.Start: return Wildcard(RXObject.GetClass(obj.GetType()).DxfName, text);
-				case DxfCode.LayerName: return obj is Entity e && Wildcard(e.Layer, text);
-				default: throw new Runtime.Exception(ErrorStatus.NotImplementedYet, $"Selection filter code {tv.TypeCode}");
-			}
-		}
-
-		private static bool Wildcard(string value, string patterns)
-			=> patterns.Split(',').Any(p => Regex.IsMatch(value ?? "", "^" + Regex.Escape(p.Trim()).Replace("\\*", ".*").Replace("\\?", ".") + "$", RegexOptions.IgnoreCase));
+		internal bool Matches(DBObject obj) => values.Where(tv => tv.TypeCode != (short)DxfCode.Operator).All(tv => tv.TypeCode == (short)DxfCode.Start
+			? ((string)tv.Value).Split(',').Contains(RXObject.GetClass(obj.GetType()).DxfName, StringComparer.OrdinalIgnoreCase)
+			: throw new Runtime.Exception(ErrorStatus.NotImplementedYet, $"Selection filter code {tv.TypeCode}"));
 	}
 
 	public class SelectionAddedEventArgs : EventArgs

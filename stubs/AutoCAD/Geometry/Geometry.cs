@@ -159,8 +159,6 @@ namespace Autodesk.AutoCAD.Geometry
 
 		private Matrix3d(double[] values) => m = values;
 
-		public static Matrix3d Identity => new Matrix3d(null);
-
 		public static Matrix3d Displacement(Vector3d v)
 			=> new Matrix3d(new double[] { 1, 0, 0, v.X, 0, 1, 0, v.Y, 0, 0, 1, v.Z });
 

@@ -13,14 +13,9 @@ namespace Autodesk.AutoCAD.Runtime
 	[Serializable]
 	public class DisposableWrapper : IDisposable
 	{
-		[NonSerialized] private bool isDisposed;
-
-		public bool IsDisposed => isDisposed;
-
 		// Objects stay readable after Dispose: in memory there is nothing to release.
 		public void Dispose()
 		{
-			isDisposed = true;
 			DeleteUnmanagedObject();
 		}
 

@@ -123,7 +123,7 @@ namespace Autodesk.Aec.PropertyData.DatabaseServices
 	[Serializable]
 	public class PropertySet : DBObject
 	{
-		internal ObjectId OwnerId;
+		internal ObjectId OwnerObjectId;
 		internal List<PropertyDefinition> Properties;
 		internal List<object> Values;
 
@@ -169,7 +169,7 @@ namespace Autodesk.Aec.PropertyData.DatabaseServices
 			var properties = definition.Definitions.Cast<PropertyDefinition>().ToList();
 			db.AddObject(new PropertySet
 			{
-				OwnerId = dbObj.ObjectId,
+				OwnerObjectId = dbObj.ObjectId,
 				PropertySetDefinition = propertySetDefinitionId,
 				Properties = properties,
 				Values = properties.Select(p => p.DefaultData == null ? (p.DataType == DataType.Text ? "" : PropertySet.Convert(p.DataType, 0)) : PropertySet.Convert(p.DataType, p.DefaultData)).ToList(),
@@ -179,6 +179,6 @@ namespace Autodesk.Aec.PropertyData.DatabaseServices
 		public static ObjectIdCollection GetPropertySets(DBObject dbObj) => new ObjectIdCollection(GetSets(dbObj).Select(s => s.ObjectId).ToArray());
 
 		static IEnumerable<PropertySet> GetSets(DBObject dbObj) =>
-			dbObj.Database == null ? Enumerable.Empty<PropertySet>() : dbObj.Database.Objects.OfType<PropertySet>().Where(s => s.OwnerId == dbObj.ObjectId);
+			dbObj.Database == null ? Enumerable.Empty<PropertySet>() : dbObj.Database.Objects.OfType<PropertySet>().Where(s => s.OwnerObjectId == dbObj.ObjectId);
 	}
 }

@@ -23,7 +23,6 @@ namespace Autodesk.Civil.DatabaseServices
 		readonly AlignmentEntityCollection _entities;
 		readonly StationEquationCollection _equations;
 		AlignmentType _alignmentType;
-		ObjectId _siteId;
 		ObjectId _labelSetId;
 		ObjectId _parentId;
 		int _refEntityId;
@@ -43,7 +42,7 @@ namespace Autodesk.Civil.DatabaseServices
 			var db = document.Database;
 			if (string.IsNullOrWhiteSpace(alignmentName) || NameTaken(db, alignmentName))
 				throw new ArgumentException("The alignment name is empty or already in use: " + alignmentName, nameof(alignmentName));
-			var alignment = new Alignment(alignmentName, alignmentType) { StyleId = styleId, _siteId = siteId, _labelSetId = labelSetId };
+			var alignment = new Alignment(alignmentName, alignmentType) { StyleId = styleId, _labelSetId = labelSetId };
 			return CivilDocument.AddToModelSpace(db, alignment, layerId);
 		}
 
@@ -154,11 +153,6 @@ namespace Autodesk.Civil.DatabaseServices
 		/// <summary>Setting it moves the reference point to the nearest point of the alignment.</summary>
 		public Point2d ReferencePoint
 		{
-			get
-			{
-				Position(_refStation, 0, out double x, out double y);
-				return new Point2d(x, y);
-			}
 			set
 			{
 				var foot = Nearest(value.X, value.Y, 0, false) ?? throw new InvalidOperationException("The alignment has no entities.");

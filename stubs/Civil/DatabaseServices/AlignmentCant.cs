@@ -130,7 +130,6 @@ namespace Autodesk.Civil.DatabaseServices
 		public CantAnchor At;
 		public double AppliedCant;
 		public SuperelevationCriticalStationType Type;
-		public SuperelevationAttainmentRegionType Region;
 		public string CurveName;
 	}
 
@@ -219,7 +218,7 @@ namespace Autodesk.Civil.DatabaseServices
 				throw new ArgumentOutOfRangeException(nameof(station), "Station is outside the cant curve " + _curve.Name);
 			if (_alignment.Cant.Stations.Any(s => Alignment.Same(_alignment.StationOf(s.At), station)))
 				return;
-			_alignment.WritableCant.Stations.Add(new CantStationData { At = at, Type = criticalStationType, Region = attainmentRegionType, CurveName = _curve?.Name });
+			_alignment.WritableCant.Stations.Add(new CantStationData { At = at, Type = criticalStationType, CurveName = _curve?.Name });
 		}
 
 		public bool IsCriticalStation(double station, double tolerance) => GetCriticalStationAt(station, tolerance) != null;

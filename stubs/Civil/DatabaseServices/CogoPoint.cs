@@ -16,8 +16,6 @@ namespace Autodesk.Civil.DatabaseServices
 
 		public uint PointNumber { get; internal set; }
 
-		public string PointName { get; set; } = "";
-
 		public Point3d Location { get; set; }
 
 		public double Easting => Location.X;
@@ -27,9 +25,6 @@ namespace Autodesk.Civil.DatabaseServices
 		public double Elevation => Location.Z;
 
 		public string RawDescription { get; set; } = "";
-
-		// No description keys apply, so the full description is the raw one.
-		public string FullDescription => RawDescription;
 
 		public ObjectId LabelStyleId { get; set; }
 
@@ -42,12 +37,6 @@ namespace Autodesk.Civil.DatabaseServices
 		public bool GetUDPValue(UDPBoolean udp) => (bool)GetValue(udp);
 
 		public void SetUDPValue(UDPString udp, string value) => _udpValues[udp.Key] = value ?? "";
-
-		public void SetUDPValue(UDPInteger udp, int value) => _udpValues[udp.Key] = value;
-
-		public void SetUDPValue(UDPDouble udp, double value) => _udpValues[udp.Key] = value;
-
-		public void SetUDPValue(UDPBoolean udp, bool value) => _udpValues[udp.Key] = value;
 
 		object GetValue(UDP udp) => _udpValues.TryGetValue(udp.Key, out object value) ? value : udp.Default;
 	}

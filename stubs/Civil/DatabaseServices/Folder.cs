@@ -36,8 +36,6 @@ namespace Autodesk.Civil.DatabaseServices
 			if (!_entityIds.Contains(entityId))
 				_entityIds.Add(entityId);
 		}
-
-		public ObjectIdCollection GetEntityIds() => new ObjectIdCollection(_entityIds.Where(id => id.IsValid && !id.IsErased).ToArray());
 	}
 
 	public static class FolderUtil

@@ -1,7 +1,6 @@
 // Stand-in for Civil point groups: named groups of cogo points chosen by a query, "_All Points" holding every point.
 // A group keeps the point numbers found when its query was set or it was last updated (Update re-runs the query).
-// Custom queries: Field = 'pattern' terms (RawDescription, FullDescription, PointName, PointNumber; * and ? wildcards,
-// case-insensitive) joined by AND / OR / NOT and parentheses.
+// Custom queries: RawDescription = 'pattern' (a * wildcard, case-insensitive), optionally in parentheses.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,80 +12,18 @@ using Autodesk.Civil.ApplicationServices;
 namespace Autodesk.Civil.DatabaseServices
 {
 	[Serializable]
-	public abstract class PointGroupQuery
-	{
-		internal abstract bool Matches(CogoPoint point);
-	}
-
-	[Serializable]
-	public class CustomPointGroupQuery : PointGroupQuery
+	public class CustomPointGroupQuery
 	{
 		public string QueryString { get; set; } = "";
 
-		internal override bool Matches(CogoPoint point)
+		// The one form the code writes: RawDescription = 'pattern', in parentheses or not.
+		internal bool Matches(CogoPoint point)
 		{
-			var tokens = Regex.Matches(QueryString ?? "", @"\s*('[^']*'|\(|\)|=|<>|[^\s()=<>']+)").Cast<Match>().Select(m => m.Groups[1].Value).ToList();
-			int pos = 0;
-			bool result = Or(tokens, ref pos, point);
-			if (pos != tokens.Count)
+			var match = Regex.Match(QueryString ?? "", @"^\s*\(?\s*RawDescription\s*=\s*'([^']*)'\s*\)?\s*$", RegexOptions.IgnoreCase);
+			if (!match.Success)
 				throw new FormatException("Bad point group query: " + QueryString);
-			return result;
-		}
-
-		static bool Or(List<string> t, ref int pos, CogoPoint p)
-		{
-			bool value = And(t, ref pos, p);
-			while (pos < t.Count && t[pos].Equals("OR", StringComparison.OrdinalIgnoreCase))
-			{
-				pos++;
-				value |= And(t, ref pos, p);
-			}
-			return value;
-		}
-
-		static bool And(List<string> t, ref int pos, CogoPoint p)
-		{
-			bool value = Term(t, ref pos, p);
-			while (pos < t.Count && t[pos].Equals("AND", StringComparison.OrdinalIgnoreCase))
-			{
-				pos++;
-				value &= Term(t, ref pos, p);
-			}
-			return value;
-		}
-
-		static bool Term(List<string> t, ref int pos, CogoPoint p)
-		{
-			if (pos + 1 > t.Count)
-				throw new FormatException("Unexpected end of point group query");
-			if (t[pos].Equals("NOT", StringComparison.OrdinalIgnoreCase))
-			{
-				pos++;
-				return !Term(t, ref pos, p);
-			}
-			if (t[pos] == "(")
-			{
-				pos++;
-				bool inner = Or(t, ref pos, p);
-				if (pos >= t.Count || t[pos++] != ")")
-					throw new FormatException("Missing ) in point group query");
-				return inner;
-			}
-			if (pos + 3 > t.Count || (t[pos + 1] != "=" && t[pos + 1] != "<>"))
-				throw new FormatException("Expected Field = value in point group query");
-			string field = t[pos], op = t[pos + 1], pattern = t[pos + 2].Trim('\'');
-			pos += 3;
-			string value;
-			switch (field.ToLowerInvariant())
-			{
-				case "rawdescription": value = p.RawDescription; break;
-				case "fulldescription": value = p.FullDescription; break;
-				case "pointname": value = p.PointName; break;
-				case "pointnumber": value = p.PointNumber.ToString(); break;
-				default: throw new FormatException("Unknown point group query field " + field);
-			}
-			var regex = "^" + Regex.Escape(pattern).Replace(@"\*", ".*").Replace(@"\?", ".") + "$";
-			return Regex.IsMatch(value ?? "", regex, RegexOptions.IgnoreCase) == (op == "=");
+			var regex = "^" + Regex.Escape(match.Groups[1].Value).Replace(@"\*", ".*") + "$";
+			return Regex.IsMatch(point.RawDescription ?? "", regex, RegexOptions.IgnoreCase);
 		}
 	}
 
@@ -94,14 +31,14 @@ namespace Autodesk.Civil.DatabaseServices
 	public class PointGroup : DBObject
 	{
 		internal bool IsAllPoints;
-		PointGroupQuery _query;
+		CustomPointGroupQuery _query;
 		uint[] _numbers = new uint[0];
 
 		public string Name { get; set; }
 
 		public string ClassificationName { get; private set; } = "";
 
-		public void SetQuery(PointGroupQuery query)
+		public void SetQuery(CustomPointGroupQuery query)
 		{
 			NoteWrite();
 			_query = query ?? throw new ArgumentNullException(nameof(query));

@@ -32,25 +32,19 @@ namespace Autodesk.Civil.DatabaseServices
 	[Serializable]
 	public class UDPInteger : UDP
 	{
-		public int DefaultValue { get; internal set; }
-
-		internal override object Default => DefaultValue;
+		internal override object Default => 0;
 	}
 
 	[Serializable]
 	public class UDPDouble : UDP
 	{
-		public double DefaultValue { get; internal set; }
-
-		internal override object Default => DefaultValue;
+		internal override object Default => 0.0;
 	}
 
 	[Serializable]
 	public class UDPBoolean : UDP
 	{
-		public bool DefaultValue { get; internal set; }
-
-		internal override object Default => DefaultValue;
+		internal override object Default => false;
 	}
 
 	[Serializable]
@@ -75,30 +69,6 @@ namespace Autodesk.Civil.DatabaseServices
 	}
 
 	[Serializable]
-	public class AttributeTypeInfoInt : AttributeTypeInfo
-	{
-		public AttributeTypeInfoInt(string name) : base(name) { }
-
-		public int DefaultValue { get; set; }
-	}
-
-	[Serializable]
-	public class AttributeTypeInfoDouble : AttributeTypeInfo
-	{
-		public AttributeTypeInfoDouble(string name) : base(name) { }
-
-		public double DefaultValue { get; set; }
-	}
-
-	[Serializable]
-	public class AttributeTypeInfoBool : AttributeTypeInfo
-	{
-		public AttributeTypeInfoBool(string name) : base(name) { }
-
-		public bool DefaultValue { get; set; }
-	}
-
-	[Serializable]
 	public class UDPClassification
 	{
 		internal readonly List<UDP> _udps = new List<UDP>();
@@ -113,12 +83,6 @@ namespace Autodesk.Civil.DatabaseServices
 		public UDPCollection UDPs => new UDPCollection(_udps);
 
 		public UDPString CreateUDP(AttributeTypeInfoString attributeTypeInfo) => Create(new UDPString { DefaultValue = attributeTypeInfo.DefaultValue ?? "" }, attributeTypeInfo);
-
-		public UDPInteger CreateUDP(AttributeTypeInfoInt attributeTypeInfo) => Create(new UDPInteger { DefaultValue = attributeTypeInfo.DefaultValue }, attributeTypeInfo);
-
-		public UDPDouble CreateUDP(AttributeTypeInfoDouble attributeTypeInfo) => Create(new UDPDouble { DefaultValue = attributeTypeInfo.DefaultValue }, attributeTypeInfo);
-
-		public UDPBoolean CreateUDP(AttributeTypeInfoBool attributeTypeInfo) => Create(new UDPBoolean { DefaultValue = attributeTypeInfo.DefaultValue }, attributeTypeInfo);
 
 		T Create<T>(T udp, AttributeTypeInfo info) where T : UDP
 		{

@@ -9,8 +9,7 @@ namespace NTI.Toolkit.WPF.Controls;
 
 /// <summary>
 /// A number box: shows Value through Format, reads typed text through TryParse when Enter is pressed or
-/// the box loses focus, and steps Value by Increment with the Up and Down keys; Value stays within
-/// Minimum and Maximum.
+/// the box loses focus; Value stays within Minimum and Maximum.
 /// </summary>
 public class NumberUpDown : TextBox
 {
@@ -24,13 +23,9 @@ public class NumberUpDown : TextBox
   public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register(nameof(Maximum), typeof(double),
     typeof(NumberUpDown), new PropertyMetadata(double.MaxValue, (d, e) => d.CoerceValue(ValueProperty)));
 
-  public static readonly DependencyProperty IncrementProperty = DependencyProperty.Register(nameof(Increment), typeof(double),
-    typeof(NumberUpDown), new PropertyMetadata(1.0));
-
   public double Value { get => (double)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
   public double Minimum { get => (double)GetValue(MinimumProperty); set => SetValue(MinimumProperty, value); }
   public double Maximum { get => (double)GetValue(MaximumProperty); set => SetValue(MaximumProperty, value); }
-  public double Increment { get => (double)GetValue(IncrementProperty); set => SetValue(IncrementProperty, value); }
 
   public NumberUpDown() => ShowValue();
 
@@ -55,11 +50,10 @@ public class NumberUpDown : TextBox
 
   protected override void OnPreviewKeyDown(KeyEventArgs e)
   {
-    switch (e.Key)
+    if (e.Key == Key.Enter)
     {
-      case Key.Enter: ReadText(); e.Handled = true; break;
-      case Key.Up: ReadText(); Value += Increment; e.Handled = true; break;
-      case Key.Down: ReadText(); Value -= Increment; e.Handled = true; break;
+      ReadText();
+      e.Handled = true;
     }
     base.OnPreviewKeyDown(e);
   }
