@@ -43,6 +43,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 	}
 
+	/// <summary>Walks a list of ids: the records of a symbol table, or the entities of a block table record.</summary>
 	public class SymbolTableEnumerator : IEnumerator
 	{
 		private readonly List<ObjectId> ids;
@@ -98,8 +99,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 		}
 
 		/// <summary>The ids of the entities that are not erased.</summary>
-		public BlockTableRecordEnumerator GetEnumerator()
-			=> new BlockTableRecordEnumerator(entities.Where(id => Live(id) is DBObject o && !o.IsErased).ToList());
+		public SymbolTableEnumerator GetEnumerator()
+			=> new SymbolTableEnumerator(entities.Where(id => Live(id) is DBObject o && !o.IsErased).ToList());
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
 		internal override void CloneOwnedFrom(DBObject source, Func<DBObject, DBObject> cloneChild)
@@ -113,19 +114,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 				entities.Add(clone.ObjectId);
 			}
 		}
-	}
-
-	public class BlockTableRecordEnumerator : IEnumerator
-	{
-		private readonly List<ObjectId> ids;
-		private int index = -1;
-
-		internal BlockTableRecordEnumerator(List<ObjectId> ids) => this.ids = ids;
-
-		public ObjectId Current => ids[index];
-		object IEnumerator.Current => Current;
-		public bool MoveNext() => ++index < ids.Count;
-		public void Reset() => index = -1;
 	}
 
 	[Serializable]
