@@ -189,8 +189,8 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 	}
 
 	// W1 and W2 as WELMENOEXPORT runs them, with the points of W5, the settings of W7 and the property sets of W8.
-	// Under Mono IsAllowedAlignment (it names WPF's MessageBox) throws into Execute's catch, so no N block is
-	// written here; the test above runs that body.
+	// Under Mono IsAllowedAlignment (it names WPF's MessageBox) can't run, so the rail alignments are unchecked
+	// here; the test above runs that body.
 	[Fact]
 	public void Export_WritesHeaderProjectsPointsAndKilometerLine()
 	{
@@ -224,6 +224,7 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 		Assert.Equal(new[] { "SBB_12", "SBB_34" }, model.PointGroups.Select(g => g.Name).OrderBy(n => n));
 		Assert.Equal(Path.ChangeExtension(dwg, ".xtr"), model.FilePath);
 
+		foreach (var alignment in model.Alignments) alignment.IsChecked = false;
 		WelmenoExport.Execute(model);
 		string[] lines = File.ReadAllLines(model.FilePath, Encoding.Default);
 
@@ -248,6 +249,33 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 		Assert.Equal((100d, 1100d), (jump.Incoming, jump.Outgoing));
 		Assert.Equal("D R C R D", string.Join(" ", km.Entities.Where(e => e.Type != TopoAlignmentEntityType.MilageJump).Select(e => e.Prefix)));
 		Assert.DoesNotContain(km.Entities, e => e.StartRadius < 0 || e.EndRadius < 0 || e.HeightAtBegining != 0);
+	}
+
+	// A failure in the export reaches the caller instead of leaving a partial file that looks complete: the allowed
+	// check of a checked rail alignment (under Mono it names WPF's MessageBox, which can't load), then a kilometre
+	// line whose chosen profile ends before the line does (no height past the profile's end).
+	[Fact]
+	public void Export_FailureReachesTheCaller()
+	{
+		NewDrawing();
+		DrawTrack("Gleis 1", new Point3d(2600000, 1200010, 0), 800, false, false);
+		ObjectId kilometer = DrawTrack("Achse Nord", new Point3d(2600000, 1200000, 0), 500, true, true);
+		KilometerAlignmentExtendedData.AddingKilometerSolidProperties();
+		KilometerAlignmentExtendedData.ADD(kilometer, Read(Lines(Sample)).objects[2].KilometerAlignment);
+		TransactionHelper.Wrap(ta =>
+		{
+			var al = (Alignment)ta.GetObject(kilometer, OpenMode.ForRead);
+			var profile = (Profile)ta.GetObject(Profile.CreateByLayout("Achse Nord FG", CivilApplication.ActiveDocument, al.Name, al.Layer,
+				CivilHelper.GetProfileStyleName(), CivilHelper.GetProfilelabelSetName(ta)), OpenMode.ForWrite);
+			profile.PVIs.AddPVI(0, 450);
+			profile.PVIs.AddPVI(200, 451);
+		});
+		var model = new ExportModel(CivilApplication.ActiveDocument) { FilePath = Drawing.TempPath(".xtr") };
+		Assert.Throws<FileNotFoundException>(() => WelmenoExport.Execute(model));
+
+		model.Alignments.Single().IsChecked = false;
+		model.KilometerAlignments.Single().SelectedProfile = "Achse Nord FG";
+		Assert.Throws<ArgumentOutOfRangeException>(() => WelmenoExport.Execute(model));
 	}
 
 	// W3: the sample read by the import classes, as ReadWelmeNo calls them per line.
