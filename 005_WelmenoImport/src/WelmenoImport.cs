@@ -29,8 +29,8 @@ namespace Welmeno.Import
                 }
 
                 DialogResult result = ofd.ShowDialog();
-                // The lists start empty on every call. A cancelled dialog therefore still reaches
-                // the clearing below and leaves the model with no alignments or points.
+                // The lists start empty on every call. A cancelled dialog returns before the
+                // clearing below, so the model keeps what an earlier browse read.
                 List<WelmeNoObject> trObjects = new List<WelmeNoObject>();
                 List<TopoPointObject> tpObjects = new List<TopoPointObject>();
                 List<ProjectInfo> projectInfoes = new List<ProjectInfo>();
@@ -240,10 +240,14 @@ namespace Welmeno.Import
                     }
                     catch (Exception e)
                     {
-                        // Read errors only reach the console. Blocks finished before the error are
-                        // still published to the model below.
-                        Console.WriteLine("The process failed: {0}", e.ToString());
+                        // A read error is shown; blocks finished before the error are still
+                        // published to the model below.
+                        MessageBox.Show("The process failed: " + e.Message, "ReadWelmeNo", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
+                }
+                else
+                {
+                    return;
                 }
 
                 model.AlignmentCollection.Clear();
@@ -307,32 +311,25 @@ namespace Welmeno.Import
 
         public static void CreateCivilObject(List<TopoPointObject> TopoPointObjects)
         {
-            // All points are created inside one transaction. Any exception inside the loop is
-            // swallowed, so the transaction callback still returns normally.
+            // All points are created inside one transaction. An exception inside the loop aborts
+            // it, so no point of the set is kept, and reaches the caller.
             TransactionHelper.Wrap(ta =>
             {
                 CogoPointCollection cogoPoints = CivilApplication.ActiveDocument.CogoPoints;
-                try
+                foreach (TopoPointObject tpObject in TopoPointObjects)
                 {
-                    foreach (TopoPointObject tpObject in TopoPointObjects)
-                    {
-                        // Styles are looked up by name for every object, whether or not it is
-                        // checked.
-                        ObjectId ptStyle = CivilHelper.GetPointStyle(ta, tpObject.PointStyle);
-                        ObjectId ptLabelStyle = CivilHelper.GetPointLabelStyle(ta, tpObject.LabelStyle);
+                    // Styles are looked up by name for every object, whether or not it is
+                    // checked.
+                    ObjectId ptStyle = CivilHelper.GetPointStyle(ta, tpObject.PointStyle);
+                    ObjectId ptLabelStyle = CivilHelper.GetPointLabelStyle(ta, tpObject.LabelStyle);
 
-                        if (tpObject.IsChecked)
+                    if (tpObject.IsChecked)
+                    {
+                        foreach (TopoPoint tp in tpObject.Points)
                         {
-                            foreach (TopoPoint tp in tpObject.Points)
-                            {
-                                CivilPoint.CreateCogoPoint(tp, cogoPoints, ptStyle, ptLabelStyle);
-                            }
+                            CivilPoint.CreateCogoPoint(tp, cogoPoints, ptStyle, ptLabelStyle);
                         }
                     }
-                }
-                catch
-                {
-
                 }
             });
         }
