@@ -44,60 +44,64 @@ namespace Welmeno.Export
 
                 TransactionHelper.Wrap((ta) =>
                 {
-                    foreach (ExportableAlignment expAx in model.Alignments)
                     {
-                        if (expAx.IsChecked)
+                        foreach (ExportableAlignment expAx in model.Alignments)
                         {
-                            bool isRootAlignment = CivilAlignment.IsAllowedAlignment(expAx.ObjectID, ta);
-                            bool isRootProfile = CivilProfile.IsAllowedProfile(expAx.ProfileID, ta);
-
-                            // An alignment is exported only when both the alignment and its
-                            // profile pass the allowed check; otherwise nothing, not even the
-                            // separator, is written for it.
-                            if (isRootAlignment && isRootProfile)
+                            if (expAx.IsChecked)
                             {
-                                Alignment alignment = ta.GetObject(expAx.ObjectID, OpenMode.ForRead) as Alignment;
+                                bool isRootAlignment = CivilAlignment.IsAllowedAlignment(expAx.ObjectID, ta);
+                                bool isRootProfile = CivilProfile.IsAllowedProfile(expAx.ProfileID, ta);
 
-                                WelmeNoObjectProjectInfo alignmentProjectInfo = WelmenoAlignmentExtendedDataProperties.GetExtentedProperties(alignment.ObjectId, ta);
-                                sw.WriteLine("N\t" + alignmentProjectInfo.PhaseConstructionNumber.ToString() + "/" + alignmentProjectInfo.PhaseDemolitionNumber.ToString() + "\t" + alignmentProjectInfo.ProjectName + "\t" + alignmentProjectInfo.Guage + "\t" + alignmentProjectInfo.Quality);
-
-                                Profile profile = null;
-                                // A missing or unreadable profile is tolerated here; the
-                                // alignment is still written, just without profile
-                                // entities.
-                                try
+                                // An alignment is exported only when both the alignment and its
+                                // profile pass the allowed check; otherwise nothing, not even the
+                                // separator, is written for it.
+                                if (isRootAlignment && isRootProfile)
                                 {
-                                    profile = ta.GetObject(expAx.ProfileID, OpenMode.ForRead) as Profile;
+                                    {
+                                        Alignment alignment = ta.GetObject(expAx.ObjectID, OpenMode.ForRead) as Alignment;
+
+                                        WelmeNoObjectProjectInfo alignmentProjectInfo = WelmenoAlignmentExtendedDataProperties.GetExtentedProperties(alignment.ObjectId, ta);
+                                        sw.WriteLine("N\t" + alignmentProjectInfo.PhaseConstructionNumber.ToString() + "/" + alignmentProjectInfo.PhaseDemolitionNumber.ToString() + "\t" + alignmentProjectInfo.ProjectName + "\t" + alignmentProjectInfo.Guage + "\t" + alignmentProjectInfo.Quality);
+
+                                        Profile profile = null;
+                                        // A missing or unreadable profile is tolerated here; the
+                                        // alignment is still written, just without profile
+                                        // entities.
+                                        try
+                                        {
+                                            profile = ta.GetObject(expAx.ProfileID, OpenMode.ForRead) as Profile;
+                                        }
+                                        catch { }
+
+                                        WelmeNoObject welmeNoObject = new WelmeNoObject(alignment);
+
+                                        welmeNoObject.AddAlignmentEntities(CivilAlignment.SortEntities(alignment.Entities));
+                                        var entities = alignment.GetSubEntities();
+                                        var entitieList = entities.ToList();
+                                        welmeNoObject.AddAlignmentSubEntities(entitieList);
+                                        // Sorting runs after both the main entities and the
+                                        // sub-entities are added, so the two lists are ordered
+                                        // together before writing.
+                                        welmeNoObject.SortAlignmentEntities();
+                                        // Profile entities are added only when the profile opened
+                                        // as a Profile, so a failed open or a wrong object type
+                                        // yields an alignment block with no vertical data.
+                                        if (profile != null)
+                                        {
+                                            welmeNoObject.AddProfileEntities(CivilProfile.SortEntities(profile.Entities));
+                                        }
+                                        welmeNoObject.AddCANTEntities(alignment);
+
+                                        // Write order is alignment, then profile, then cant, and
+                                        // each alignment block in the file follows this sequence.
+                                        welmeNoObject.WriteAlignmentEntities(sw);
+                                        welmeNoObject.WriteProfileEntities(sw);
+                                        welmeNoObject.WriteCANTEntites(sw);
+                                    }
+
+                                    // Every exported alignment block ends with a separator.
+                                    sw.WriteLine("");
                                 }
-                                catch { }
-
-                                WelmeNoObject welmeNoObject = new WelmeNoObject(alignment);
-
-                                welmeNoObject.AddAlignmentEntities(CivilAlignment.SortEntities(alignment.Entities));
-                                var entities = alignment.GetSubEntities();
-                                var entitieList = entities.ToList();
-                                welmeNoObject.AddAlignmentSubEntities(entitieList);
-                                // Sorting runs after both the main entities and the
-                                // sub-entities are added, so the two lists are ordered
-                                // together before writing.
-                                welmeNoObject.SortAlignmentEntities();
-                                // Profile entities are added only when the profile opened
-                                // as a Profile, so a failed open or a wrong object type
-                                // yields an alignment block with no vertical data.
-                                if (profile != null)
-                                {
-                                    welmeNoObject.AddProfileEntities(CivilProfile.SortEntities(profile.Entities));
-                                }
-                                welmeNoObject.AddCANTEntities(alignment);
-
-                                // Write order is alignment, then profile, then cant, and
-                                // each alignment block in the file follows this sequence.
-                                welmeNoObject.WriteAlignmentEntities(sw);
-                                welmeNoObject.WriteProfileEntities(sw);
-                                welmeNoObject.WriteCANTEntites(sw);
-
-                                // Every exported alignment block ends with a separator.
-                                sw.WriteLine("");
                             }
                         }
                     }
@@ -105,18 +109,20 @@ namespace Welmeno.Export
                     // Set only when a point is actually written, so the blank separator after the
                     // point section appears only if at least one checked group produced a point.
                     bool addedPoint = false;
-                    foreach (ExportablePoints expPg in model.PointGroups)
                     {
-                        if (expPg.IsChecked)
+                        foreach (ExportablePoints expPg in model.PointGroups)
                         {
-                            // The group is looked up by name in the active document; an
-                            // unknown name throws out of the export.
-                            foreach (CogoPoint item in CivilPoint.GetCogoPoints(ta.GetObject(CivilApplication.ActiveDocument.PointGroups[expPg.Name],
-                                OpenMode.ForRead) as PointGroup))
+                            if (expPg.IsChecked)
                             {
-                                TopoPoint topoPoint = new TopoPoint(item);
-                                topoPoint.WritePointEntities(sw);
-                                addedPoint = true;
+                                // The group is looked up by name in the active document; an
+                                // unknown name throws out of the export.
+                                foreach (CogoPoint item in CivilPoint.GetCogoPoints(ta.GetObject(CivilApplication.ActiveDocument.PointGroups[expPg.Name],
+                                    OpenMode.ForRead) as PointGroup))
+                                {
+                                    TopoPoint topoPoint = new TopoPoint(item);
+                                    topoPoint.WritePointEntities(sw);
+                                    addedPoint = true;
+                                }
                             }
                         }
                     }
@@ -127,41 +133,43 @@ namespace Welmeno.Export
                     }
 
                     // write the milages 
-                    foreach (ExportableAlignment expAx in model.KilometerAlignments)
                     {
-                        if (expAx.IsChecked)
+                        foreach (ExportableAlignment expAx in model.KilometerAlignments)
                         {
-                            Alignment alignment = ta.GetObject(expAx.ObjectID, OpenMode.ForRead) as Alignment;
-
-                            KilometerValues kilometerValues = KilometerAlignmentExtendedData.IsKilometerAlignment(ta, alignment.ObjectId);
-                            sw.WriteLine("@KILB\t" + kilometerValues.Kline.ToString() + "\t" + kilometerValues.Kaxis);
-
-                            Profile profile = null;
-                            try
+                            if (expAx.IsChecked)
                             {
-                                profile =
-                                    ta.GetObject(expAx.ProfileID, OpenMode.ForRead) as Profile;
-                            }
-                            catch { }
+                                Alignment alignment = ta.GetObject(expAx.ObjectID, OpenMode.ForRead) as Alignment;
 
-                            WelmeNoObject welmeNoObject = new WelmeNoObject(alignment);
-                            welmeNoObject.AddKilometerAlignmentEntities(CivilAlignment.SortEntities(alignment.Entities));
-                            var entities = alignment.GetSubEntities();
-                            var entitieList = entities.ToList();
-                            welmeNoObject.AddKilometerAlignmentSubEntities(entitieList);
-                            // Station equations are added before sorting so that chainage
-                            // jumps fall into order with the geometry.
-                            welmeNoObject.AddMilateJumpsEntities(alignment.StationEquations);
-                            welmeNoObject.SortKilometerAlignmentEntities();
-                            if (profile != null)
-                            {
-                                // Initial heights come only from a profile that opened;
-                                // without one, the kilometer line is written without them.
-                                welmeNoObject.AddInitialHeights(profile);
-                            }
+                                KilometerValues kilometerValues = KilometerAlignmentExtendedData.IsKilometerAlignment(ta, alignment.ObjectId);
+                                sw.WriteLine("@KILB\t" + kilometerValues.Kline.ToString() + "\t" + kilometerValues.Kaxis);
 
-                            welmeNoObject.WriteKilometerAlignmentEntities(sw);
-                            sw.WriteLine("");
+                                Profile profile = null;
+                                try
+                                {
+                                    profile =
+                                        ta.GetObject(expAx.ProfileID, OpenMode.ForRead) as Profile;
+                                }
+                                catch { }
+
+                                WelmeNoObject welmeNoObject = new WelmeNoObject(alignment);
+                                welmeNoObject.AddKilometerAlignmentEntities(CivilAlignment.SortEntities(alignment.Entities));
+                                var entities = alignment.GetSubEntities();
+                                var entitieList = entities.ToList();
+                                welmeNoObject.AddKilometerAlignmentSubEntities(entitieList);
+                                // Station equations are added before sorting so that chainage
+                                // jumps fall into order with the geometry.
+                                welmeNoObject.AddMilateJumpsEntities(alignment.StationEquations);
+                                welmeNoObject.SortKilometerAlignmentEntities();
+                                if (profile != null)
+                                {
+                                    // Initial heights come only from a profile that opened;
+                                    // without one, the kilometer line is written without them.
+                                    welmeNoObject.AddInitialHeights(profile);
+                                }
+
+                                welmeNoObject.WriteKilometerAlignmentEntities(sw);
+                                sw.WriteLine("");
+                            }
                         }
                     }
                 }

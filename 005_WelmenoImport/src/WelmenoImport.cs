@@ -316,18 +316,20 @@ namespace Welmeno.Import
             TransactionHelper.Wrap(ta =>
             {
                 CogoPointCollection cogoPoints = CivilApplication.ActiveDocument.CogoPoints;
-                foreach (TopoPointObject tpObject in TopoPointObjects)
                 {
-                    // Styles are looked up by name for every object, whether or not it is
-                    // checked.
-                    ObjectId ptStyle = CivilHelper.GetPointStyle(ta, tpObject.PointStyle);
-                    ObjectId ptLabelStyle = CivilHelper.GetPointLabelStyle(ta, tpObject.LabelStyle);
-
-                    if (tpObject.IsChecked)
+                    foreach (TopoPointObject tpObject in TopoPointObjects)
                     {
-                        foreach (TopoPoint tp in tpObject.Points)
+                        // Styles are looked up by name for every object, whether or not it is
+                        // checked.
+                        ObjectId ptStyle = CivilHelper.GetPointStyle(ta, tpObject.PointStyle);
+                        ObjectId ptLabelStyle = CivilHelper.GetPointLabelStyle(ta, tpObject.LabelStyle);
+
+                        if (tpObject.IsChecked)
                         {
-                            CivilPoint.CreateCogoPoint(tp, cogoPoints, ptStyle, ptLabelStyle);
+                            foreach (TopoPoint tp in tpObject.Points)
+                            {
+                                CivilPoint.CreateCogoPoint(tp, cogoPoints, ptStyle, ptLabelStyle);
+                            }
                         }
                     }
                 }
