@@ -171,12 +171,16 @@ namespace Tests.Syleto
 		}
 
 		[Theory]
-		[InlineData(AddhocCANTType.Full, false)]
-		[InlineData(AddhocCANTType.Tangent, true)]
-		public void TrackRecords_BuildRailAlignmentWithCantAndEquation(AddhocCANTType cantType, bool scs)
+		[InlineData(AddhocCANTType.Full, false, false)]
+		[InlineData(AddhocCANTType.Tangent, true, false)]
+		[InlineData(AddhocCANTType.Full, false, true)]
+		public void TrackRecords_BuildRailAlignmentWithCantAndEquation(AddhocCANTType cantType, bool scs, bool zeroLengthLead)
 		{
 			var original = Draw(scs).alignment;
 			var records = ExportTra(original).Collection;
+			// a zero-length spiral record ahead of the first line can't be laid; the rest is still built
+			if (zeroLengthLead)
+				records.Insert(1, new TrackRecord(0, 0, records[1].X, records[1].Y, records[1].tangentAngle, 0, 2));
 
 			TransactionHelper.Wrap(ta =>
 			{

@@ -138,7 +138,8 @@ namespace Syleto.Import.CivilHelper
         /// Walks the records backwards and adds every unadded spiral in front of an existing
         /// element. The first one found attaches to entity id 1. Each later one attaches to the
         /// spiral just added, so a run of spirals builds backwards toward the start. The reference
-        /// point ends at the start of the last piece added.
+        /// point ends at the start of the last piece added. A spiral that cannot be added ends the
+        /// loop, and the spirals before it stay unadded.
         /// </summary>
         private static void AddSpiralifFirst(List<TrackRecord> Traentities, Alignment alignment, AddhocCANTType cANTType)
         {
@@ -158,6 +159,8 @@ namespace Syleto.Import.CivilHelper
                     {
                         newCivilLayer = AddSpiralWithNextEntity(alignment, nextentityID, e);
                     }
+                    if (newCivilLayer == null)
+                        break;
                     alignment.ReferencePoint = newCivilLayer.StartPoint;
                     AddCANT(alignment, e.startCant, e.endCant, newCivilLayer, cANTType);
                     nextentityID = newCivilLayer.EntityId;
