@@ -22,7 +22,7 @@ namespace Syleto.Import.CivilHelper
             Vector3d vect2 = vect.MultiplyBy(-ApproximateLength);
             Point3d point1 = StartPoint.Add(vect1);
             Point3d point2 = StartPoint.Add(vect2);
-            Line LineSt = new(point1, point2);
+            using Line LineSt = new(point1, point2);
             vect = Vector3d.XAxis;
             vect = vect.RotateBy(EndAngle, Vector3d.ZAxis);
             Vector3d vect3 = vect.MultiplyBy(ApproximateLength);
@@ -31,7 +31,7 @@ namespace Syleto.Import.CivilHelper
             Vector3d vect4 = vect.MultiplyBy(-ApproximateLength);
             Point3d point3 = EndPoint.Add(vect3);
             Point3d point4 = EndPoint.Add(vect4);
-            Line LineEnd = new(point3, point4);
+            using Line LineEnd = new(point3, point4);
             return GetIntersectionPoint(LineEnd, LineSt, StartPoint);
         }
 
