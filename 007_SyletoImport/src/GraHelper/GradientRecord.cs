@@ -63,8 +63,9 @@ public class GraEntities
                     rec.pointIndex = br.ReadInt32();
                     Collection.Add(rec);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Event.Log(Event.Type.Error, "TRA/GRA Importer", $"{fileName}: {ex.Message}");
                 }
     }
 

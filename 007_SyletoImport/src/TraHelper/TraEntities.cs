@@ -20,7 +20,7 @@ public class TraEntities
         Collection = [];
 
         // Each record is 78 bytes read in this field order; a short trailing record throws at end
-        // of stream, is not added, and the loop ends with the stream consumed.
+        // of stream, is logged and not added, and the loop ends with the stream consumed.
         using (var fs = File.OpenRead(fileName))
         using (var br = new BinaryReader(fs))
             while (fs.Position < fs.Length)
@@ -41,8 +41,9 @@ public class TraEntities
 
                     Collection.Add(rec);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Event.Log(Event.Type.Error, "TRA/GRA Importer", $"{fileName}: {ex.Message}");
                 }
     }
 
