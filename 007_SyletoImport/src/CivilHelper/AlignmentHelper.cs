@@ -14,7 +14,7 @@ namespace Syleto.Import.CivilHelper
         /// <summary>
         /// Builds a rail alignment from the model's records and returns its id. A blank
         /// AlignmentName returns an empty id and draws nothing. Any exception past creation is
-        /// swallowed, so the returned id can point to a partly built alignment.
+        /// logged, and the returned id can point to a partly built alignment.
         /// </summary>
         public static ObjectId CreateCivilAlignmentFromTraEntities(ImportModel Model)
         {
@@ -124,9 +124,9 @@ namespace Syleto.Import.CivilHelper
                         // after all AddCANT calls.
                         AddPivotMethod(civilAlignment, Model.PivotMethod);
                     }
-                    catch
+                    catch (Exception ex)
                     {
-
+                        Event.Log(Event.Type.Error, "TRA/GRA Importer", ex.Message);
                     }
 
                 }

@@ -99,8 +99,9 @@ namespace Syleto.Import.CivilHelper
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Event.Log(Event.Type.Error, "TRA/GRA Importer", ex.Message);
                 }
 
             }, false, false, false);
