@@ -310,4 +310,18 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 		var obj = new WelmeNoObject("N\t1/2\tGleis\tN\tCM".Split('\t'), "", "", "", new List<ProjectInfo>());
 		Assert.Throws(expected, () => obj.AddEntity(line.Split('\t'), "1"));
 	}
+
+	// CalculatePIPoints as CivilProfile.CreateProfile calls it: crest curves (negative radius) first at station 0 and last
+	// fall from +5 to -3 and from -3 to -11 per mille over 80 m, so they end below their incoming grade.
+	[Fact]
+	public void ProfilePIs_OfCrestCurvesFirstAndLast_EndBelowTheirIncomingGrade()
+	{
+		NewDrawing();
+		var profile = Read(new[] { "N\t0/0\tGleis 1\tN\tCM", "c\t0\t80\t5\t-10000\t450", "d\t80\t100\t-3\t0\t450.08",
+			"c\t180\t80\t-3\t-10000\t449.78" }).objects[0].VerticalAlignment;
+		profile.CalculatePIPoints();
+		Assert.Equal((80d, 450.08), (Math.Round(profile.Entities[0].EndPoint.X, 2), Math.Round(profile.Entities[0].EndPoint.Y, 2)));
+		Assert.Equal((260d, 449.22), (Math.Round(profile.Entities[2].EndPoint.X, 2), Math.Round(profile.Entities[2].EndPoint.Y, 2)));
+	}
+
 }

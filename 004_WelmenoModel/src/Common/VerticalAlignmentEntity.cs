@@ -30,8 +30,8 @@ namespace Welmeno.Model.Common
         public double Gradient { get; set; }
 
         /// <summary>
-        /// Signed radius. Entities built from a profile store crest curves as negative, and the
-        /// geometry uses Math.Abs(Radius).
+        /// Signed radius. Entities built from a profile store crest curves as negative; the
+        /// geometry takes the side of the circle centre from the sign and the size from Math.Abs(Radius).
         /// </summary>
         public double Radius { get; set; }
 
@@ -166,7 +166,7 @@ namespace Welmeno.Model.Common
             var p1_End = p1.Add(dir1.MultiplyBy(Length));
 
 
-            var l1 = new Line(StartPoint.To3d(), p1_End.To3d());
+            using var l1 = new Line(StartPoint.To3d(), p1_End.To3d());
 
 
             var p2 = NextEntity.StartPoint;
@@ -179,7 +179,7 @@ namespace Welmeno.Model.Common
 
 
 
-            var l2 = new Line(NextEntity.StartPoint.To3d(), p2_End.To3d());
+            using var l2 = new Line(NextEntity.StartPoint.To3d(), p2_End.To3d());
 
 
             var PIInterSection = CivilAlignment.GetIntersectionPointExtended(l1, l2);
@@ -191,14 +191,14 @@ namespace Welmeno.Model.Common
         }
         public void CalculatePIThroughTheComplexMethod()
         {
-            // The circle centre is placed at |Radius| along the left normal of the incoming grade.
-            // The sign of Radius does not change the side.
+            // The circle centre is placed at Radius along the left normal of the incoming grade:
+            // above it for a sag, below it for a crest (negative radius).
             var dirToCircleCenter = Vector3d.XAxis.RotateBy(Theta + Math.PI / 2, Vector3d.ZAxis);
-            var dispToCircleCenter = dirToCircleCenter.MultiplyBy(Math.Abs(Radius));
+            var dispToCircleCenter = dirToCircleCenter.MultiplyBy(Radius);
             var circleCenter = StartPoint.To3d().Add(dispToCircleCenter);
 
             //jeheti circle
-            var c1 = new Circle();
+            using var c1 = new Circle();
             c1.Radius = Math.Abs(Radius);
             c1.Center = circleCenter;
 
@@ -209,7 +209,7 @@ namespace Welmeno.Model.Common
             // A vertical line at the end station. It is 100 units tall only to give it a direction
             // for the extended intersection.
             var P2 = P1.Add(Vector2d.YAxis.MultiplyBy(100));
-            var taraz_Khat = new Line(P1.To3d(), P2.To3d());
+            using var taraz_Khat = new Line(P1.To3d(), P2.To3d());
 
             //eshtrak taraz khat ba anyeye estegah mozod az taraf
             var intersectionTaraz_khat_befoEmpty_istgah = CivilAlignment.GetIntersectionPointExtended(taraz_Khat, c1, StartPoint.To3d(), true).To2d();
@@ -241,6 +241,7 @@ namespace Welmeno.Model.Common
 
             PIPOINT = offsetPoint;
             ArcLength = cur .Length ;
+            cur.Dispose();
         }
         /// <summary>
         /// Same as the parameterless overload, but first replaces StartPoint, for example to chain
@@ -250,11 +251,11 @@ namespace Welmeno.Model.Common
         {
             StartPoint = startPoint;
             var dirToCircleCenter = Vector3d.XAxis.RotateBy(Theta + Math.PI / 2, Vector3d.ZAxis);
-            var dispToCircleCenter = dirToCircleCenter.MultiplyBy(Math.Abs(Radius));
+            var dispToCircleCenter = dirToCircleCenter.MultiplyBy(Radius);
             var circleCenter = StartPoint.To3d().Add(dispToCircleCenter);
 
             //jeheti circle
-            var c1 = new Circle();
+            using var c1 = new Circle();
             c1.Radius = Math.Abs(Radius);
             c1.Center = circleCenter;
 
@@ -263,7 +264,7 @@ namespace Welmeno.Model.Common
 
             var P1 = StartPoint.Add(Vector2d.XAxis.MultiplyBy(Length));
             var P2 = P1.Add(Vector2d.YAxis.MultiplyBy(100));
-            var taraz_Khat = new Line(P1.To3d(), P2.To3d());
+            using var taraz_Khat = new Line(P1.To3d(), P2.To3d());
 
             //eshtrak taraz khat ba anyeye estegah mozod az taraf
             var intersectionTaraz_khat_befoEmpty_istgah = CivilAlignment.GetIntersectionPointExtended(taraz_Khat, c1, StartPoint.To3d(), true).To2d();
@@ -291,6 +292,7 @@ namespace Welmeno.Model.Common
 
             PIPOINT = offsetPoint;
             ArcLength = cur.Length;
+            cur.Dispose();
         }
         /// <summary>
         /// Same construction, but the arc ends at the given absolute station instead of at
@@ -299,11 +301,11 @@ namespace Welmeno.Model.Common
         public void CalculatePIThroughTheComplexMethod(double EndStation)
         {
             var dirToCircleCenter = Vector3d.XAxis.RotateBy(Theta + Math.PI / 2, Vector3d.ZAxis);
-            var dispToCircleCenter = dirToCircleCenter.MultiplyBy(Math.Abs(Radius));
+            var dispToCircleCenter = dirToCircleCenter.MultiplyBy(Radius);
             var circleCenter = StartPoint.To3d().Add(dispToCircleCenter);
 
             //jeheti circle
-            var c1 = new Circle();
+            using var c1 = new Circle();
             c1.Radius = Math.Abs(Radius);
             c1.Center = circleCenter;
 
@@ -312,7 +314,7 @@ namespace Welmeno.Model.Common
 
             var P1 = StartPoint.Add(Vector2d.XAxis.MultiplyBy(EndStation-StartPoint.X));
             var P2 = P1.Add(Vector2d.YAxis.MultiplyBy(100));
-            var taraz_Khat = new Line(P1.To3d(), P2.To3d());
+            using var taraz_Khat = new Line(P1.To3d(), P2.To3d());
 
             //eshtrak taraz khat ba anyeye estegah mozod az taraf
             var intersectionTaraz_khat_befoEmpty_istgah = CivilAlignment.GetIntersectionPointExtended(taraz_Khat, c1, StartPoint.To3d(), true).To2d();
@@ -340,6 +342,7 @@ namespace Welmeno.Model.Common
 
             PIPOINT = offsetPoint;
             ArcLength = cur.Length;
+            cur.Dispose();
         }
         /// <summary>
         /// Any prefix other than "c" is treated as a straight grade, including unknown or
