@@ -21,7 +21,8 @@ using Autodesk.Civil;
         /// <summary>
         /// Creates "&lt;alignment&gt;-profile" on the alignment's layer and adds PVIs and circular
         /// curves to it. Nothing happens for an empty entity list or a null alignment id. Errors
-        /// end the method silently; a message appears only when the last curve fallback fails.
+        /// end the method silently; a message appears only when the first PVI or the last curve
+        /// fallback fails.
         /// </summary>
         public static void CreateProfile(ObjectId _AlignmentID , WelmeNoObject welmeNoObject)
         {
@@ -55,7 +56,14 @@ using Autodesk.Civil;
 
                     try
                     {
-                        newProfile.PVIs.AddPVI(firstStraightLine.StartPoint.X, firstStraightLine.StartPoint.Y);
+                        try
+                        {
+                            newProfile.PVIs.AddPVI(firstStraightLine.StartPoint.X, firstStraightLine.StartPoint.Y);
+                        }
+                        catch
+                        {
+                            System.Windows.MessageBox.Show($"Unable To add the first PVI of the profile of an alignment: '{alignment.Name}'", "Profile Entity", MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
                         double _endstation = lastStraightLine.EndPoint.X ;
                         // Clamps the end PVI to the alignment's ending station but keeps the
                         // data's end elevation. Data ending at 1250.0 on an alignment ending at
