@@ -311,6 +311,26 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 		Assert.Throws(expected, () => obj.AddEntity(line.Split('\t'), "1"));
 	}
 
+	// After its loop CreateCivilAlignmentNewMethod attaches backwards only the spirals it deferred, those before the first
+	// placed entity; a spiral it failed to place between the line and the arc is left out, not put before the start.
+	[Fact]
+	public void AddSpiralifFirst_AttachesOnlyTheSpiralsBeforeTheFirstPlacedEntity()
+	{
+		NewDrawing();
+		var track = Read(new[] { "N\t0/0\tGleis 1\tN\tCM", "R\t2599940\t1200000\t100\t60\t500\t0", "D\t2600000\t1200000\t100\t100\t0\t0",
+			"R\t2600100\t1200000\t100\t60\t0\t500", "C\t2600159.978\t1199998.8\t103.81972\t100\t500\t500" }).objects[0].Alignment;
+		ObjectId id = DrawTrack("Gleis 1", new Point3d(2600000, 1200000, 0), 500, true, false);
+		TransactionHelper.Wrap(ta =>
+		{
+			var al = (Alignment)ta.GetObject(id, OpenMode.ForWrite);
+			typeof(CivilAlignment).GetMethod("AddSpiralifFirst", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static,
+				null, new[] { typeof(HorizontalAlignment), typeof(Alignment) }, null).Invoke(null, new object[] { track, al });
+			var first = CivilAlignment.SortEntities(al.Entities)[0];
+			Assert.Equal((4, AlignmentEntityType.Spiral), (al.Entities.Count, first.EntityType));
+			Assert.Equal((2600000d, 1200000d), (Math.Round(first.EndPoint.X, 3), Math.Round(first.EndPoint.Y, 3)));
+		});
+	}
+
 	// CalculatePIPoints as CivilProfile.CreateProfile calls it: crest curves (negative radius) first at station 0 and last
 	// fall from +5 to -3 and from -3 to -11 per mille over 80 m, so they end below their incoming grade.
 	[Fact]
@@ -324,4 +344,20 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 		Assert.Equal((260d, 449.22), (Math.Round(profile.Entities[2].EndPoint.X, 2), Math.Round(profile.Entities[2].EndPoint.Y, 2)));
 	}
 
+	// WELMENOEXPORT of a kilometre line whose curve is one spiral-arc-spiral: its parts are written, right-hand so clockwise
+	// (positive) in the spirals as in the arc.
+	[Fact]
+	public void Export_KilometerLineWithSpiralArcSpiral_WritesItsPartsWithClockwiseRadii()
+	{
+		string dwg = NewDrawing();
+		ObjectId kilometer = DrawTrack("Achse Nord", new Point3d(2600000, 1200000, 0), 500, true, true, true);
+		KilometerAlignmentExtendedData.AddingKilometerSolidProperties();
+		KilometerAlignmentExtendedData.ADD(kilometer, Read(Lines(Sample)).objects[2].KilometerAlignment);
+		HostApplicationServices.WorkingDatabase.SaveAs(dwg, DwgVersion.Current);
+		var model = new ExportModel(CivilApplication.ActiveDocument);
+		WelmenoExport.Execute(model);
+		var km = Read(File.ReadAllLines(model.FilePath, Encoding.Default)).objects.Single().KilometerAlignment;
+		Assert.Equal("D R C R D", string.Join(" ", km.Entities.Select(e => e.Prefix)));
+		Assert.DoesNotContain(km.Entities, e => e.StartRadius < 0 || e.EndRadius < 0);
+	}
 }

@@ -337,8 +337,8 @@ public class CivilAlignment
                                   try
                                   {
                                       // A final spiral has no next entity for a PI, so it is only
-                                      // added as a floating spiral; a failure there is skipped
-                                      // silently and not reported.
+                                      // added as a floating spiral; a failure there is reported
+                                      // like any other entity's.
                                       if (i == WelmenoAlignment.Entities.Count - 1)
                                       {
                                           if (Math.Abs(StartRadius) <= 0.01)
@@ -354,13 +354,13 @@ public class CivilAlignment
                                           {
                                               al.Entities.AddFloatSpiral(al.Entities[al.Entities.Count - 1].EntityId, Math.Abs(EndRadius), Entity.Length, IsClockwise, SpiralType.Clothoid);
                                               Entity.IsAlreadyAdded = true;
-                                              // continue skips the rest of this loop pass, after
-                                              // the spiral is added or after it fails.
+                                              // continue skips the rest of this loop pass after
+                                              // the spiral is added.
                                               continue;
                                           }
                                           catch
                                           {
-                                              continue;
+                                              throw;
                                           }
                                       }
                                       double NextAngle = ConvertDirectionAngle(NextEntity.AzimuthAngleRadians);
@@ -404,7 +404,7 @@ public class CivilAlignment
 
                                       Entity.IsAlreadyAdded = true;
                                   }
-                                  catch { }
+                                  catch { throw; }
                               }
                           }
                       }
@@ -420,7 +420,10 @@ public class CivilAlignment
               // backwards from the first placed entity.
               AddSpiralifFirst(WelmenoAlignment, al);
           }
-          catch { }
+          catch
+          {
+              System.Windows.MessageBox.Show($"Unable to build the alignment: '{WelmenoAlignment.Name}'");
+          }
           // The alignment goes into a folder named after the project, or into a default folder
           // when there is no project name. This still runs after a failed build, with whatever
           // AlignmentID was set.
@@ -434,8 +437,9 @@ public class CivilAlignment
           }
       }, false, false, false);
         // The source data is attached after the transaction ends. When the input was empty this is
-        // never reached, because the method returned earlier.
-        WelmenoAlignmentExtendedDataProperties.ADD(AlignmentID, WelmenoAlignment);
+        // never reached, because the method returned earlier; nor when no alignment was created.
+        if (!AlignmentID.IsNull)
+            WelmenoAlignmentExtendedDataProperties.ADD(AlignmentID, WelmenoAlignment);
 
         return AlignmentID;
     }
@@ -451,7 +455,7 @@ public class CivilAlignment
         int PreviousEntityIndex = 0;
         bool IsFistEntity = true;
 
-        foreach (TopoAlignmentEntity item in T.Reverse<TopoAlignmentEntity>())
+        foreach (TopoAlignmentEntity item in T.TakeWhile(e => e.Type == TopoAlignmentEntityType.TransitionCurveR && !e.IsAlreadyAdded).Reverse())
         {
             if (item.Type == TopoAlignmentEntityType.TransitionCurveR && !item.IsAlreadyAdded)
             {
@@ -813,7 +817,7 @@ public class CivilAlignment
                                           }
                                           catch
                                           {
-                                              continue;
+                                              throw;
                                           }
                                       }
                                       double NextAngle = ConvertDirectionAngle(NextEntity.AzimuthAngleRadians);
@@ -855,7 +859,7 @@ public class CivilAlignment
                                       }
                                       Entity.IsAlreadyAdded = true;
                                   }
-                                  catch { }
+                                  catch { throw; }
                               }
                           }
                       }
@@ -872,7 +876,10 @@ public class CivilAlignment
               al.ReferencePointStation = WelmenoAlignment.Entities.FirstOrDefault().StartStation;
               AddChainageEquations(WelmenoAlignment, al);
           }
-          catch { }
+          catch
+          {
+              System.Windows.MessageBox.Show($"Unable to build the kilometer alignment: '{WelmenoAlignment.Name}'");
+          }
           // The folder name is the description with a leading underscore, or a default name with
           // an underscore.
           if (!string.IsNullOrEmpty(WelmenoAlignment.Description))
@@ -884,7 +891,8 @@ public class CivilAlignment
               FolderHelper.AddAlignmentToFolder(AlignmentID, "_" + Welmeno.Model.Properties.Resources.KilometerAlignment, ta);
           }
       }, false, false, false);
-        KilometerAlignmentExtendedData.ADD(AlignmentID, WelmenoAlignment);
+        if (!AlignmentID.IsNull)
+            KilometerAlignmentExtendedData.ADD(AlignmentID, WelmenoAlignment);
 
         return AlignmentID;
     }
@@ -900,7 +908,7 @@ public class CivilAlignment
         int PreviousEntityIndex = 0;
         bool IsFistEntity = true;
 
-        foreach (TopoAlignmentEntity item in K.Reverse<TopoAlignmentEntity>())
+        foreach (TopoAlignmentEntity item in K.TakeWhile(e => e.Type == TopoAlignmentEntityType.TransitionCurveR && !e.IsAlreadyAdded).Reverse())
         {
             if (item.Type == TopoAlignmentEntityType.TransitionCurveR && !item.IsAlreadyAdded)
             {
@@ -1085,9 +1093,10 @@ public class CivilAlignment
     {
         List<AlignmentCurve> Entity = new();
         List<AlignmentCurve> SortedEntity = new();
-        // Every entity is cast to AlignmentCurve. If sorting by start station throws, the unsorted
-        // list is returned.
-        foreach (AlignmentCurve item in collection)
+        // Only lines, arcs and spirals are AlignmentCurves; groups such as spiral-curve-spiral are
+        // read through their sub-entities. If sorting by start station throws, the unsorted list is
+        // returned.
+        foreach (AlignmentCurve item in collection.OfType<AlignmentCurve>())
         {
             Entity.Add(item);
         }
@@ -1131,9 +1140,7 @@ public class CivilAlignment
             {
                 Distance = pts.Select(i => i.DistanceTo(new Point3d(PointToCompare.X, PointToCompare.Y, PointToCompare.Z))).Max();
             }
-            // The match is measured against the compare point with Z set to 0, while Distance used
-            // its real Z, so an exact match is only found when that Z is zero.
-            return pts.Where(i => i.DistanceTo(new Point3d(PointToCompare.X, PointToCompare.Y, 0)) == Distance).FirstOrDefault();
+            return pts.Where(i => i.DistanceTo(new Point3d(PointToCompare.X, PointToCompare.Y, PointToCompare.Z)) == Distance).FirstOrDefault();
         }
         catch
         {
@@ -1162,7 +1169,7 @@ public class CivilAlignment
             {
                 Distance = pts.Select(i => i.DistanceTo(new Point3d(PointToCompare.X, PointToCompare.Y, PointToCompare.Z))).Max();
             }
-            return pts.Where(i => i.DistanceTo(new Point3d(PointToCompare.X, PointToCompare.Y, 0)) == Distance).FirstOrDefault();
+            return pts.Where(i => i.DistanceTo(new Point3d(PointToCompare.X, PointToCompare.Y, PointToCompare.Z)) == Distance).FirstOrDefault();
         }
         catch
         {
@@ -1211,7 +1218,7 @@ public class CivilAlignment
         Point3d Point2 = StartPoint.Add(Vector2);
 
         //create the line
-        Line l1 = new(Point1, Point2);
+        using Line l1 = new(Point1, Point2);
 
         //calculate the northing and easting
         direction = Autodesk.AutoCAD.Geometry.Vector3d.XAxis;
@@ -1226,7 +1233,7 @@ public class CivilAlignment
 
         Point3d Point4 = EndPoint.Add(Vector4);
 
-        Line l2 = new(Point3, Point4);
+        using Line l2 = new(Point3, Point4);
         // The origin comes back when the lines do not cross within their length, for example when
         // the tangents are parallel; callers check for that result.
         return GetIntersectionPoint(l2, l1, StartPoint);

@@ -45,7 +45,7 @@ namespace Autodesk.Civil.DatabaseServices
 		internal double Start => Owner.StartStationOf(this);
 	}
 
-	/// <summary>A line, arc or spiral, or a compound entity (the project's code casts every entity to this); points, stations and length span all its parts.</summary>
+	/// <summary>A line, arc or spiral.</summary>
 	[Serializable]
 	public abstract class AlignmentCurve : AlignmentEntity
 	{
@@ -120,7 +120,7 @@ namespace Autodesk.Civil.DatabaseServices
 	// Compound entities: groups of sub-entities in travel order, read through their sub-entities. AlignmentEntityCollection.AddFreeSCS
 	// lays an AlignmentSCS; the other kinds have no creation call here.
 	[Serializable]
-	public class AlignmentSCS : AlignmentCurve
+	public class AlignmentSCS : AlignmentEntity
 	{
 		internal AlignmentSCS(Alignment owner, int id, params Segment[] parts) : base(owner, id, parts) { }
 		public AlignmentSubEntitySpiral SpiralIn => (AlignmentSubEntitySpiral)this[0];
@@ -129,7 +129,7 @@ namespace Autodesk.Civil.DatabaseServices
 	}
 
 	[Serializable]
-	public class AlignmentSTS : AlignmentCurve
+	public class AlignmentSTS : AlignmentEntity
 	{
 		internal AlignmentSTS(Alignment owner, int id, params Segment[] parts) : base(owner, id, parts) { }
 		public AlignmentSubEntitySpiral SpiralIn => (AlignmentSubEntitySpiral)this[0];
@@ -138,7 +138,7 @@ namespace Autodesk.Civil.DatabaseServices
 	}
 
 	[Serializable]
-	public class AlignmentCRC : AlignmentCurve
+	public class AlignmentCRC : AlignmentEntity
 	{
 		internal AlignmentCRC(Alignment owner, int id, params Segment[] parts) : base(owner, id, parts) { }
 		public AlignmentSubEntityArc Arc1 => (AlignmentSubEntityArc)this[0];
@@ -146,7 +146,7 @@ namespace Autodesk.Civil.DatabaseServices
 	}
 
 	[Serializable]
-	public class AlignmentCCRC : AlignmentCurve
+	public class AlignmentCCRC : AlignmentEntity
 	{
 		internal AlignmentCCRC(Alignment owner, int id, params Segment[] parts) : base(owner, id, parts) { }
 		public AlignmentSubEntityArc Arc1 => (AlignmentSubEntityArc)this[0];
@@ -155,7 +155,7 @@ namespace Autodesk.Civil.DatabaseServices
 	}
 
 	[Serializable]
-	public class AlignmentCTC : AlignmentCurve
+	public class AlignmentCTC : AlignmentEntity
 	{
 		internal AlignmentCTC(Alignment owner, int id, params Segment[] parts) : base(owner, id, parts) { }
 		public AlignmentSubEntityArc Arc1 => (AlignmentSubEntityArc)this[0];
@@ -164,7 +164,7 @@ namespace Autodesk.Civil.DatabaseServices
 	}
 
 	[Serializable]
-	public class AlignmentSCSCS : AlignmentCurve
+	public class AlignmentSCSCS : AlignmentEntity
 	{
 		internal AlignmentSCSCS(Alignment owner, int id, params Segment[] parts) : base(owner, id, parts) { }
 		public AlignmentSubEntitySpiral Spiral1 => (AlignmentSubEntitySpiral)this[0];
@@ -175,7 +175,7 @@ namespace Autodesk.Civil.DatabaseServices
 	}
 
 	[Serializable]
-	public class AlignmentSCSSCS : AlignmentCurve
+	public class AlignmentSCSSCS : AlignmentEntity
 	{
 		internal AlignmentSCSSCS(Alignment owner, int id, params Segment[] parts) : base(owner, id, parts) { }
 		public AlignmentSubEntitySpiral Spiral1 => (AlignmentSubEntitySpiral)this[0];
@@ -187,7 +187,7 @@ namespace Autodesk.Civil.DatabaseServices
 	}
 
 	[Serializable]
-	public class AlignmentSSCSS : AlignmentCurve
+	public class AlignmentSSCSS : AlignmentEntity
 	{
 		internal AlignmentSSCSS(Alignment owner, int id, params Segment[] parts) : base(owner, id, parts) { }
 		public AlignmentSubEntitySpiral Spiral1 => (AlignmentSubEntitySpiral)this[0];
