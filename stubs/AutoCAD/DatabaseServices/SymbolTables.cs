@@ -134,6 +134,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
 			get => colorIndex;
 			set { NoteWrite(); colorIndex = value; }
 		}
+
+		/// <summary>Entities on a locked layer don't open for write (eOnLockedLayer) unless forced.</summary>
+		public bool IsLocked { get; set; }
 	}
 
 	[Serializable]

@@ -43,6 +43,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 			DBObject obj = id.Database.GetLive(id) ?? throw new Runtime.Exception(ErrorStatus.WasErased);
 			if (obj.IsErased && !openErased)
 				throw new Runtime.Exception(ErrorStatus.WasErased);
+			if (mode == OpenMode.ForWrite && !forceOpenOnLockedLayer && obj is Entity entity && !entity.LayerId.IsNull && ((LayerTableRecord)obj.Database.GetLive(entity.LayerId)).IsLocked)
+				throw new Runtime.Exception(ErrorStatus.OnLockedLayer);
 			obj.OpenedIn = this;
 			if (mode == OpenMode.ForWrite)
 				NoteWrite(obj);

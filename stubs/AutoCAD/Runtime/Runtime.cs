@@ -102,6 +102,7 @@ namespace Autodesk.AutoCAD.Runtime
 		NotApplicable,
 		InvalidIndex,
 		WrongObjectType,
+		OnLockedLayer,
 		UndefinedLineType = 162,
 	}
 
