@@ -360,4 +360,61 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 		Assert.Equal("D R C R D", string.Join(" ", km.Entities.Select(e => e.Prefix)));
 		Assert.DoesNotContain(km.Entities, e => e.StartRadius < 0 || e.EndRadius < 0);
 	}
+
+	// Q lines whose speed changes, the last ending on the alignment's end (drawn 0.3 mm longer than the file's 3
+	// decimals): each run keeps its own speed and the end cant is applied, as the export reads them back.
+	[Fact]
+	public void Cant_SpeedChangesAndTheEndCantAtTheAlignmentEnd_ReadBackAsImported()
+	{
+		NewDrawing();
+		var obj = Read(Lines("N\t0/0\tGleis\tN\tCM\nQ\t100\t60\t0\t120\t80\nQ\t160\t100\t120\t120\t100")).objects.Single();
+		ObjectId id = ObjectId.Null;
+		TransactionHelper.Wrap(ta =>
+		{
+			id = Alignment.Create(CivilApplication.ActiveDocument, "Gleis", ObjectId.Null, HostApplicationServices.WorkingDatabase.LayerZero,
+				CivilHelper.GetAlignmentStyleId(ta, CivilHelper.GetAlignmentStyleName()),
+				CivilHelper.GetAlignmentlabelSetId(ta, CivilHelper.GetAlignmentLabelSetName()), AlignmentType.Rail);
+			var al = (Alignment)ta.GetObject(id, OpenMode.ForWrite);
+			AlignmentEntity e = al.Entities.AddFixedLine(new Point3d(0, 0, 0), new Point3d(100, 0, 0));
+			e = al.Entities.AddFloatSpiral(e.EntityId, 500, 60.0, true, SpiralType.Clothoid);
+			al.Entities.AddFloatingCurve(e.EntityId, 500, 100.0003, CurveParamType.Radius, true);
+		});
+		CivilCANT.ADDCANT(id, obj, PivotMethodType.HighSideRail, AddhocCANTType.None);
+		var back = new CantAlignment("Gleis");
+		TransactionHelper.Wrap(ta => back.AddEntity((Alignment)ta.GetObject(id, OpenMode.ForRead)));
+		Assert.Equal(new[] { (0d, 120d, 80d), (120, 120, 100) }, back.Entities.Select(q => (q.StartCant, q.EndCant, q.Speed)));
+	}
+
+	// Points of codes 12 and 1 (one a prefix of the other): each group holds its own code, handlers made one after the
+	// other read their own property; without the "Welmeno" classification (ImportModel makes it) a point fails aloud.
+	[Fact]
+	public void Points_OfPrefixCodes_GroupApart_AndAFailedPointReachesTheCaller()
+	{
+		NewDrawing();
+		var civ = CivilApplication.ActiveDocument;
+		var points = Read(Lines("P\t12\t1001\t10\t20\t1\nP\t1\t2001\t30\t40\t2")).points;
+		Assert.ThrowsAny<Exception>(() => TransactionHelper.Wrap(ta => CivilPoint.CreateCogoPoint(points[0].Points[0], civ.CogoPoints, ObjectId.Null, ObjectId.Null)));
+		PointUDPHandling.CreateWelmeNoClassification(civ);
+		WelmenoImport.CreateCivilObject(points);
+		TransactionHelper.Wrap(ta =>
+		{
+			var point = CivilPoint.GetCogoPoints((PointGroup)ta.GetObject(civ.PointGroups["SBB_1"], OpenMode.ForRead)).Single();
+			var udps = civ.PointUDPClassifications["Welmeno"].UDPs;
+			var code = PointUDPHandling.GetProperty(udps.Single(u => u.Name == "Welmeno_SBB_Code"));
+			var number = PointUDPHandling.GetProperty(udps.Single(u => u.Name == "Welmeno_Number"));
+			Assert.Equal(("1", "2001"), (code.GetCpiProperty(point), number.GetCpiProperty(point)));
+		});
+	}
+
+	// Headers whose phase field is empty or has no "/" while their project has phases: built without phases. A
+	// kilometre number with a character alignment names can't hold: the kilometre alignment is named as the object.
+	[Fact]
+	public void ImportClasses_ReadEmptyPhaseFields_AndCleanTheKilometerAlignmentName()
+	{
+		NewDrawing();
+		var objects = Read(Lines("A\tProjekt Nord\tAusbau Nord\tMeier\nB\t1\tBauphase 1\tNeubau\n\nN\t\tProjekt Nord\tN\tCM\n\nN\t1\tProjekt Nord\tN\tCM\n\n" +
+			"@KILB\t12,1\tAchse Nord\nD\t0\t450\t0\t0\t2600000.000\t1200000.000\t100.00000\t100.000\t0")).objects;
+		Assert.Equal(new[] { ("0", "0"), ("0", "0") }, objects.Take(2).Select(o => (o.PhaseConstruction, o.PhaseDemolition)));
+		Assert.Equal(("12_1", "12_1"), (objects[2].Name, objects[2].KilometerAlignment.Name));
+	}
 }

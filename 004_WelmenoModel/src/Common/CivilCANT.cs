@@ -121,6 +121,12 @@ namespace Welmeno.Model.Common
                     if (i == welmeNoObject.CantAlignment.Entities.Count - 1)
                     {
                         double endStation = entity.Metraege + entity.Length;
+                        // The closing station was snapped to EndingStation when it fell within 3
+                        // decimal places of it, so it is looked up there.
+                        if (DoubleExtensions.Equals3DigitPrecision(endStation, align.EndingStation))
+                        {
+                            endStation = align.EndingStation;
+                        }
                         try
                         {
                             var cs = align.CANTCriticalStaitons.FirstOrDefault(s => s.StationType == SuperelevationCriticalStationType.ElevationRail && s.Station.Equals4DigitPrecision(endStation));
@@ -147,8 +153,8 @@ namespace Welmeno.Model.Common
 
                     try
                     {
-                        // Adjacent entities share a boundary station, so a speed may already exist
-                        // there. Skipping it avoids adding a duplicate within 3 decimal places.
+                        // A speed that already exists at this station, to 3 decimal places, is kept
+                        // rather than duplicated.
                         if (!IsAlreadAdded(align, entity.Metraege))
                         {
                             // A start of exactly 0 is mapped to the alignment's StartingStation,
@@ -162,12 +168,12 @@ namespace Welmeno.Model.Common
                                 align.DesignSpeeds.Add(entity.Metraege, entity.Speed);
                             }
                         }
-                        // The end station has its own try block, so a failure there does not undo
-                        // the start speed added above. Each entity's end speed is also skipped
-                        // when the next start is added, because both share a station.
+                        // Only the last entity sets a speed at its end station; the other ends take
+                        // the next entity's start speed. The end station has its own try block, so
+                        // a failure there does not undo the start speed added above.
                         try
                         {
-                            if (!IsAlreadAdded(align, entity.Metraege + entity.Length))
+                            if (i == welmeNoObject.CantAlignment.Entities.Count - 1 && !IsAlreadAdded(align, entity.Metraege + entity.Length))
                             {
                                 if (DoubleExtensions.Equals3DigitPrecision(entity.Metraege + entity.Length, align.EndingStation))
                                 {

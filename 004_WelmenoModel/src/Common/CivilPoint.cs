@@ -18,12 +18,11 @@ namespace Welmeno.Model.Common
     {
         /// <summary>
         /// Adds one point, puts it in a point group named after its code, then fills the "Welmeno"
-        /// user-defined attributes. Every exception is caught here, so the caller gets no signal
-        /// when a point fails.
+        /// user-defined attributes. A failure reaches the caller, except a rejected attribute value,
+        /// which skips only that attribute.
         /// </summary>
         public static void CreateCogoPoint(TopoPoint point, CogoPointCollection cogoPoints, ObjectId styleID, ObjectId labelStyleID)
         {
-            try
             {
                 CivilDocument civDoc = CivilApplication.ActiveDocument;
                 Point3d pointLocation = new Point3d(point.X, point.Y, point.Z);
@@ -31,7 +30,7 @@ namespace Welmeno.Model.Common
                 CogoPoint cogoPt = cogoPointID.GetObject(OpenMode.ForWrite) as CogoPoint;
 
                 // The raw description doubles as the grouping key. Code "12" gives "SBB_12", which
-                // the group query below matches by prefix.
+                // the group query below matches exactly.
                 string pointGroupName = "SBB_" + point.PointCode;
                 cogoPt.RawDescription = pointGroupName;
                 if (styleID != ObjectId.Null) cogoPt.StyleId = styleID;
@@ -45,9 +44,8 @@ namespace Welmeno.Model.Common
                     pointGroupId = CivilApplication.ActiveDocument.PointGroups.Add(pointGroupName);
                     PointGroup newPntGrp = pointGroupId.GetObject(OpenMode.ForWrite) as PointGroup;
                     CustomPointGroupQuery customPntGrpQuery = new CustomPointGroupQuery();
-                    // The trailing * also matches longer codes. Group "SBB_1" therefore picks up
-                    // "SBB_12" points as well.
-                    string queryString = string.Format("(RawDescription = 'SBB_{0}*')", point.PointCode);
+                    // No wildcard, so group "SBB_1" does not pick up "SBB_12" points.
+                    string queryString = string.Format("(RawDescription = 'SBB_{0}')", point.PointCode);
                     customPntGrpQuery.QueryString = queryString;
                     newPntGrp.SetQuery(customPntGrpQuery);
                     // Ties the new group to the "Welmeno" classification, the same one whose
@@ -67,8 +65,8 @@ namespace Welmeno.Model.Common
 
                    
                 }
-                // An exception from here on leaves the point and its group in place, with none of
-                // the remaining attributes set.
+                // An exception from here on reaches the caller before the remaining attributes
+                // are set.
                 foreach (UDPString udp in civDoc.PointUDPClassifications["Welmeno"].UDPs)
                 {
                     // Each attribute is written in its own try, so a value the attribute rejects
@@ -147,7 +145,6 @@ namespace Welmeno.Model.Common
 
                 }
             }
-            catch { }
         }
         /// <summary>
         /// Looks each point number up in the active document's point collection, in the order the

@@ -11,14 +11,13 @@ public class KilometerAlignment : HorizontalAlignment
 {
     public new List<TopoKilometerAlignmentEntity> Entities { get; set; }
     /// <summary>
-    /// Never assigned, so the first string-array entity is numbered 0, unlike the base class, which
-    /// starts at 1.
+    /// Starts at 1, as in the base class, so the first string-array entity is numbered 1.
     /// </summary>
     private int EntityCount { get; set; }
 
     public KilometerAlignment(string name, string description) : base(name, description)
     {
-        Name = name;
+        EntityCount = 1;
         IsKilometerAlignment = true;
         Entities = new List<TopoKilometerAlignmentEntity>();
     }

@@ -15,10 +15,9 @@ public abstract class PointUDPHandling
     public abstract void SetCpiProperty(CogoPoint PointToExport);
 
     /// <summary>
-    /// This field is static and shared, so every new handler or GetProperty call replaces the
-    /// property that all existing handlers read.
+    /// Each handler keeps the property it was made for.
     /// </summary>
-    protected static UDP UserDefinedProperty { get; set; }
+    protected UDP UserDefinedProperty { get; set; }
 
     public PointUDPHandling(UDP userDefinedProperty)
     {
@@ -27,7 +26,6 @@ public abstract class PointUDPHandling
 
     public static PointUDPHandling GetProperty(UDP userDefinedProperty)
     {
-        UserDefinedProperty = userDefinedProperty;
         // Matches on the type name as a string, so a type named anything else falls to the default
         // handler, which always returns "".
         switch (userDefinedProperty.GetType().Name)

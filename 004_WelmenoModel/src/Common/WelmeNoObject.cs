@@ -303,8 +303,8 @@ namespace Welmeno.Model.Common
             if (ObjectProjectInfo.ProjectInfo != null)
             {
                 // Get Construction and Demolition Phase and project
-                ObjectProjectInfo.PhaseConstruction = ObjectProjectInfo.ProjectInfo.Phases.Where(p => p.Number == Convert.ToInt32(ObjectProjectInfo.PhaseConstructionNumber)).FirstOrDefault();
-                ObjectProjectInfo.PhaseDemolition = ObjectProjectInfo.ProjectInfo.Phases.Where(p => p.Number == Convert.ToInt32(ObjectProjectInfo.PhaseDemolitionNumber)).FirstOrDefault();
+                ObjectProjectInfo.PhaseConstruction = ObjectProjectInfo.ProjectInfo.Phases.Where(p => int.TryParse(ObjectProjectInfo.PhaseConstructionNumber, out int number) && p.Number == number).FirstOrDefault();
+                ObjectProjectInfo.PhaseDemolition = ObjectProjectInfo.ProjectInfo.Phases.Where(p => int.TryParse(ObjectProjectInfo.PhaseDemolitionNumber, out int number) && p.Number == number).FirstOrDefault();
 
                 // Check Phases and write them
                 if (ObjectProjectInfo.PhaseConstruction != null)
@@ -315,7 +315,8 @@ namespace Welmeno.Model.Common
                 }
                 else
                 {
-                    // "0" means the project is known but has no phase with this number.
+                    // "0" means the project is known but has no phase with this number, or the
+                    // field gives no number.
                     PhaseConstruction = "0";
                 }
 
@@ -446,21 +447,16 @@ namespace Welmeno.Model.Common
         {
             foreach (TopoAlignmentEntity entity in Alignment.Entities)
             {
-                try
                 {
                     sw.WriteLine(entity.Prefix + "\t" + entity.Easting.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t" + entity.Northing.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t" +
                         entity.Azimuth.ToString(System.Globalization.CultureInfo.InvariantCulture)  + "\t" + entity.Length.ToString(System.Globalization.CultureInfo.InvariantCulture)  +
                         "\t" +entity.StartRadius.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t" + entity.EndRadius.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
-                catch
-                {
-
-                }
                 }
         }
 
         /// <summary>
-        /// Fields: prefix, station, length, gradient, radius, altitude. Unlike the horizontal
+        /// Fields: prefix, station, length, gradient, radius, altitude. As in the horizontal
         /// writer, an exception here stops the loop.
         /// </summary>
         public void WriteProfileEntities(StreamWriter sw)
