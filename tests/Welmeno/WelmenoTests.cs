@@ -417,4 +417,24 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 		Assert.Equal(new[] { ("0", "0"), ("0", "0") }, objects.Take(2).Select(o => (o.PhaseConstruction, o.PhaseDemolition)));
 		Assert.Equal(("12_1", "12_1"), (objects[2].Name, objects[2].KilometerAlignment.Name));
 	}
+
+	// Alignments of two projects sharing a name, on a locked layer: the export reads them (a locked layer refuses only
+	// writing), and a phase goes to the project whose description and creator match.
+	[Fact]
+	public void Export_ReadsAlignmentsOnALockedLayer_AndGivesPhasesToTheMatchingProject()
+	{
+		NewDrawing();
+		var north = new ProjectInfo("Nord", "Ausbau Nord", "Meier");
+		var south = new ProjectInfo("Nord", "Ausbau Sued", "Huber");
+		WelmenoAlignmentExtendedDataProperties.AddProperties();
+		int i = 0;
+		foreach (var (project, phase) in new[] { (north, 1), (south, 0), (south, 2) })
+		{
+			ObjectId id = DrawTrack("Gleis " + ++i, new Point3d(0, 20 * i, 0), 500, true, false);
+			WelmenoAlignmentExtendedDataProperties.ADD(id, new HorizontalAlignment("Gleis", "", project, new Phase(phase, "Phase", ""), new Phase(), "N", "CM"));
+		}
+		TransactionHelper.Wrap(ta => ((LayerTableRecord)ta.GetObject(HostApplicationServices.WorkingDatabase.LayerZero, OpenMode.ForWrite)).IsLocked = true);
+		Assert.Equal(3, new ExportModel(CivilApplication.ActiveDocument).Alignments.Count());
+		Assert.Equal(new[] { "Ausbau Nord 1", "Ausbau Sued 2" }, ProjectInfo.GetAllProjectInforFromDrawing().Select(p => p.Description + " " + string.Join(" ", p.Phases.Select(f => f.Number))));
+	}
 }

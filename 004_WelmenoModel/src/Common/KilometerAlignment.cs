@@ -280,14 +280,14 @@ public class KilometerAlignmentExtendedData
     {
         KilometerValues KilometerValues = new KilometerValues(0, "", false);
 
-        // Opens the alignment and its sets for write even though it only reads, so the caller's
-        // transaction must allow write access.
-        ObjectIdCollection propSetIds = Autodesk.Aec.PropertyData.DatabaseServices.PropertyDataServices.GetPropertySets(ta.GetObject(AlignmentID, OpenMode.ForWrite));
+        // Opens the alignment and its sets for read only, so an alignment on a locked layer is read
+        // too.
+        ObjectIdCollection propSetIds = Autodesk.Aec.PropertyData.DatabaseServices.PropertyDataServices.GetPropertySets(ta.GetObject(AlignmentID, OpenMode.ForRead));
 
         foreach (ObjectId id in propSetIds)
         {
-            var ps = (ta.GetObject(id, OpenMode.ForWrite, false, false)) as Autodesk.Aec.PropertyData.DatabaseServices.PropertySet;
-            Autodesk.Aec.PropertyData.DatabaseServices.PropertySetDefinition psd = (ta.GetObject(ps.PropertySetDefinition, OpenMode.ForWrite) as Autodesk.Aec.PropertyData.DatabaseServices.PropertySetDefinition);
+            var ps = (ta.GetObject(id, OpenMode.ForRead, false, false)) as Autodesk.Aec.PropertyData.DatabaseServices.PropertySet;
+            Autodesk.Aec.PropertyData.DatabaseServices.PropertySetDefinition psd = (ta.GetObject(ps.PropertySetDefinition, OpenMode.ForRead) as Autodesk.Aec.PropertyData.DatabaseServices.PropertySetDefinition);
 
             if (psd.Name == propSetDefName)
             {

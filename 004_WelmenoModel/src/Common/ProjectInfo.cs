@@ -51,10 +51,9 @@ public class ProjectInfo
                     {
                         if (Infos.Any(p => (p.Name == Info.ProjectName) && (p.Description == Info.ProjectDescription) && (p.Creator == Info.Projectcreator)))
                         {
-                            // Found by name alone, while the match above also checks description
-                            // and creator, so two projects sharing a name but differing otherwise
-                            // both land here on the first one found.
-                            ProjectInfo AlreadyExistingProject = Infos.Where(p => p.Name == Info.ProjectName).FirstOrDefault();
+                            // Found by the same name, description and creator as the match above,
+                            // so two projects sharing only a name keep their own phases.
+                            ProjectInfo AlreadyExistingProject = Infos.Where(p => (p.Name == Info.ProjectName) && (p.Description == Info.ProjectDescription) && (p.Creator == Info.Projectcreator)).FirstOrDefault();
                             // Phase number 0 marks "no phase" and is never added; a phase number
                             // is added only once per project.
                             if (!AlreadyExistingProject.Phases.Any(phase => phase.Number == Info.PhaseConstruction.Number) && Info.PhaseConstruction.Number != 0)

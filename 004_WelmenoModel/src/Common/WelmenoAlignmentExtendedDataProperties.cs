@@ -316,17 +316,18 @@ namespace Welmeno.Model.Common
         public static Model.Common.WelmeNoObjectProjectInfo GetExtentedProperties(ObjectId AlignmentID, Transaction ta)
         {
 
-            // Uses the caller's transaction. An alignment without this set yields a fresh object
-            // with no values read.
+            // Uses the caller's transaction and opens for read only, so an alignment on a locked
+            // layer is read too. An alignment without this set yields a fresh object with no values
+            // read.
             Model.Common.WelmeNoObjectProjectInfo WelmeNoObject = new WelmeNoObjectProjectInfo();
             // Itérer sur les entités existantes
-            foreach (ObjectId objId in PropertyDataServices.GetPropertySets((Alignment)ta.GetObject(AlignmentID, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite)))
+            foreach (ObjectId objId in PropertyDataServices.GetPropertySets((Alignment)ta.GetObject(AlignmentID, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead)))
             {
                 // Lire l'élément UserProperty Object
-                PropertySet pSetLoop = ta.GetObject(objId, OpenMode.ForWrite, false, false) as PropertySet;
+                PropertySet pSetLoop = ta.GetObject(objId, OpenMode.ForRead, false, false) as PropertySet;
 
                 // Récupérer les définitions
-                PropertySetDefinition pSetDef = ta.GetObject(pSetLoop.PropertySetDefinition, OpenMode.ForWrite) as PropertySetDefinition;
+                PropertySetDefinition pSetDef = ta.GetObject(pSetLoop.PropertySetDefinition, OpenMode.ForRead) as PropertySetDefinition;
                 // Vérifier que c'est la bonne propriété par rapport a Welmeno
                 if (pSetDef.Name == propSetDefName)
                 {
