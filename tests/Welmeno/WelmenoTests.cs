@@ -393,7 +393,7 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 		NewDrawing();
 		var civ = CivilApplication.ActiveDocument;
 		var points = Read(Lines("P\t12\t1001\t10\t20\t1\nP\t1\t2001\t30\t40\t2")).points;
-		Assert.ThrowsAny<Exception>(() => TransactionHelper.Wrap(ta => CivilPoint.CreateCogoPoint(points[0].Points[0], civ.CogoPoints, ObjectId.Null, ObjectId.Null)));
+		Assert.ThrowsAny<Exception>(() => WelmenoImport.CreateCivilObject(points));
 		PointUDPHandling.CreateWelmeNoClassification(civ);
 		WelmenoImport.CreateCivilObject(points);
 		TransactionHelper.Wrap(ta =>
