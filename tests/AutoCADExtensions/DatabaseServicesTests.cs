@@ -156,6 +156,7 @@ namespace Tests.AutoCADExtensions
 			var a = Drawing.Line(0, 0, 1, 0, "A");
 			var b = Drawing.Circle(0, 0, 1, "B");
 			var c = db.Create<Line>(l => l.Layer = "B");
+			// read after the queries' own transactions have ended
 			Assert.Equal(new ObjectId[] { b, c }, db.FilterByLayers(new[] { "B" }).ToArray());
 			Assert.Equal(new[] { b }, db.GetAllObjectIdsOfType<Circle>().ToArray());
 			Assert.Equal(new[] { a, c }, db.GetAllObjectIdsOfType<Line>().ToArray());

@@ -122,7 +122,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
 			return (T)value;
 		}
 
-		internal DBObject GetLive(ObjectId id) => id.Database == this && byHandle.TryGetValue(id.HandleValue, out DBObject obj) ? obj : null;
+		/// <summary>The stand-in's own read: an object whose transaction has ended is usable again, as if opened anew.</summary>
+		internal DBObject GetLive(ObjectId id)
+		{
+			DBObject obj = id.Database == this && byHandle.TryGetValue(id.HandleValue, out DBObject o) ? o : null;
+			if (obj?.OpenedIn?.IsEnded == true)
+				obj.OpenedIn = null;
+			return obj;
+		}
 
 		internal bool Contains(long handle) => byHandle.ContainsKey(handle);
 

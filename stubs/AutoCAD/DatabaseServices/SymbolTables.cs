@@ -101,7 +101,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 		/// <summary>The ids of the entities that are not erased.</summary>
 		public SymbolTableEnumerator GetEnumerator()
 			=> new SymbolTableEnumerator(entities.Where(id => Live(id) is DBObject o && !o.IsErased).ToList());
-		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+		/// <summary>Through IEnumerable (as LINQ enumerates) it fails, as in the host, once the transaction that opened the record has ended.</summary>
+		IEnumerator IEnumerable.GetEnumerator() => OpenedIn?.IsEnded == true ? throw new Runtime.Exception(ErrorStatus.NotOpenForRead) : GetEnumerator();
 
 		internal override void CloneOwnedFrom(DBObject source, Func<DBObject, DBObject> cloneChild)
 		{

@@ -103,6 +103,7 @@ namespace Autodesk.AutoCAD.Runtime
 		InvalidIndex,
 		WrongObjectType,
 		OnLockedLayer,
+		NotOpenForRead,
 		UndefinedLineType = 162,
 	}
 
