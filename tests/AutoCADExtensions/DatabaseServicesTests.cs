@@ -51,6 +51,7 @@ namespace Tests.AutoCADExtensions
 			Drawing.New();
 			var line = Drawing.Line(0, 0, 3, 4);
 			Assert.Equal(5, line.Object.Length, 9);
+			Assert.Equal(5, TransactionHelper.Wrap(_ => line.Object.Length), 9);
 			Assert.Throws<InvalidOperationException>(() => line.GetObject(OpenMode.ForRead));
 			Assert.Null(ObjectId<Line>.Null.GetObject(null, OpenMode.ForRead));
 			ObjectId plain = line;

@@ -18,19 +18,16 @@ namespace AutoCAD.Extensions.DatabaseServices
 		public static ObjectId<T> Null => new ObjectId<T>(ObjectId.Null);
 
 		/// <summary>
-		/// Opens the object in its own open-close transaction, so it works without a surrounding
-		/// transaction.
+		/// Opens the object for read in the top transaction, where it stays open until that
+		/// transaction ends. Without a transaction it is opened on its own and stays open until it is
+		/// disposed, so it works without a surrounding transaction.
 		/// </summary>
 		public T Object
 		{
 			get
 			{
-				using (OpenCloseTransaction ta = TheId.Database.TransactionManager.StartOpenCloseTransaction())
-				{
-					T ret = (T)ta.GetObject(TheId, OpenMode.ForRead);
-					ta.Commit();
-					return ret;
-				}
+				Transaction ta = TheId.Database.TransactionManager.TopTransaction;
+				return (T)(ta != null ? ta.GetObject(TheId, OpenMode.ForRead) : TheId.Open(OpenMode.ForRead));
 			}
 		}
 

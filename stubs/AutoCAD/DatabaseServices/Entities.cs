@@ -141,7 +141,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 		}
 
 		internal Vector3d Delta => end - start;
-		public double Length => Delta.Length;
+		/// <summary>Read after the transaction that opened the line has ended, it fails as in the host.</summary>
+		public double Length => OpenedIn?.IsEnded == true ? throw new Runtime.Exception(ErrorStatus.NotOpenForRead) : Delta.Length;
 
 		public override Point3d GetClosestPointTo(Point3d givenPoint, bool extend)
 		{

@@ -44,6 +44,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
 		public bool IsErased => IsValid && database.GetLive(this).IsErased;
 		public RXClass ObjectClass => IsValid ? RXClass.Of(database.GetLive(this).GetType()) : null;
 
+		/// <summary>Opens without a transaction; the object stays open until it is disposed.</summary>
+		public DBObject Open(OpenMode mode) => IsNull ? throw new Runtime.Exception(ErrorStatus.NullObjectId)
+			: database.GetLive(this) is DBObject obj && !obj.IsErased ? obj : throw new Runtime.Exception(ErrorStatus.WasErased);
+
 		public DBObject GetObject(OpenMode mode) => GetObject(mode, false, false);
 
 		public DBObject GetObject(OpenMode mode, bool openErased) => GetObject(mode, openErased, false);
