@@ -142,12 +142,18 @@ namespace Tests.AutoCADExtensions
 			TransactionHelper.Wrap(ta => ((Line)ta.GetObject(to, OpenMode.ForWrite)).EndPoint = new Point3d(2, 1, 0));
 			TransactionHelper.Wrap(ta => ((Line)ta.GetObject(from, OpenMode.ForWrite)).EndPoint = new Point3d(2, 0, 0));
 			new ObjectId<Circle>(gone).DeleteObject();
+			Assert.Equal(new[] { to }, links.GetLinkedObjects(from));
+			// undoing the erase brings its links back
+			TransactionHelper.Wrap(ta => ta.GetObject(gone, OpenMode.ForWrite, true).Erase(false));
+			Assert.Equal((true, true), (links.GetLinkedObjects(from).Contains(gone), links.GetLinkedObjects(to).Contains(gone)));
+			new ObjectId<Circle>(gone).DeleteObject();
+			string file = Drawing.TempPath();
+			doc.Database.SaveAs(file, DwgVersion.Current);
 			links.Unlink(to);
 			doc.RaiseCommandEnded("MOVE");
 			Assert.Equal(new[] { to }, links.Updated);
 			Assert.Equal(new[] { to }, links.GetLinkedObjects(from));
 
-			string file = Drawing.TempPath();
 			doc.Database.SaveAs(file, DwgVersion.Current);
 			Application.DocumentManager.Close(doc);
 			Assert.Throws<KeyNotFoundException>(() => DocumentEventHandlers.Get<Links>(doc));

@@ -23,6 +23,10 @@ namespace AutoCAD.Extensions.Runtime
         /// Backing field to store the links between entities.
         /// </summary>
         private readonly Dictionary<ObjectId, HashSet<ObjectId>> _links;
+        /// <summary>
+        /// The links that erased objects had, kept until their erase is undone.
+        /// </summary>
+        private readonly Dictionary<ObjectId, List<(ObjectId from, ObjectId to)>> _erasedLinks = [];
 
         /// <summary>
         /// Keeps track of all notified entities that have been modified since the last command.
@@ -169,8 +173,9 @@ namespace AutoCAD.Extensions.Runtime
             // even when there are no links.
             using var dict = GetLinkDictionary(ta, OpenMode.ForWrite);
             // Entries whose source is no longer in _links are erased together with their Xrecord.
-            // This keeps unlinked or erased sources from returning on the next load.
-            foreach (var entry in dict)
+            // This keeps unlinked or erased sources from returning on the next load. The entries
+            // are listed first, since removing one breaks an enumeration of the dictionary.
+            foreach (var entry in dict.Cast<DBDictionaryEntry>().ToList())
             {
                 if (!_links.ContainsKey(GetObjectId(Document.Database, entry.Key)))
                 {
@@ -186,7 +191,7 @@ namespace AutoCAD.Extensions.Runtime
                 string handle = link.Key.Handle.ToString();
                 // Soft pointers reference the targets without owning them, and they are resolved
                 // to ObjectIds again when the drawing is loaded.
-                ResultBuffer rb = new(link.Value.Select(id => new TypedValue((int)DxfCode.SoftPointerId, id)).ToArray());
+                using ResultBuffer rb = new(link.Value.Select(id => new TypedValue((int)DxfCode.SoftPointerId, id)).ToArray());
                 if (dict.Contains(handle))
                 {
                     // Open our custom dictionary entry for write
@@ -248,13 +253,28 @@ namespace AutoCAD.Extensions.Runtime
             }
         }
         /// <summary>
-        /// Removes all links to and from an object when it is erased from the drawing.
+        /// Removes all links to and from an object when it is erased from the drawing, and puts them
+        /// back when the erase is undone.
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
         protected override void OnObjectErased(object sender, ObjectErasedEventArgs e)
         {
-            // An erased object is dropped both as a source and as a target of every link.
+            if (!e.Erased)
+            {
+                // The object is back: its links return, except those whose other end has been
+                // erased meanwhile.
+                if (_erasedLinks.TryGetValue(e.DBObject.Id, out var erasedLinks))
+                    foreach (var (from, to) in erasedLinks.Where(link => !link.from.IsErased && !link.to.IsErased))
+                        Link(from, to);
+                _erasedLinks.Remove(e.DBObject.Id);
+                return;
+            }
+            // An erased object is dropped both as a source and as a target of every link; these
+            // links are kept aside in case the erase is undone.
+            var links = _links.SelectMany(link => link.Value.Select(to => (link.Key, to))).Where(link => link.Key == e.DBObject.Id || link.to == e.DBObject.Id).ToList();
+            if (links.Count > 0)
+                _erasedLinks[e.DBObject.Id] = links;
             EntitiesToUpdate.Remove(e.DBObject.Id);
             _links.Remove(e.DBObject.Id);
             foreach (var toIds in _links.Values)

@@ -308,7 +308,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
 	public class ObjectErasedEventArgs : EventArgs
 	{
 		public DBObject DBObject { get; }
-		internal ObjectErasedEventArgs(DBObject obj) => DBObject = obj;
+		/// <summary>False when the object comes back, as when its erase is undone.</summary>
+		public bool Erased { get; }
+		internal ObjectErasedEventArgs(DBObject obj) => (DBObject, Erased) = (obj, obj.IsErased);
 	}
 
 	public delegate void ObjectErasedEventHandler(object sender, ObjectErasedEventArgs e);

@@ -80,7 +80,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 		}
 	}
 
-	/// <summary>Entries by key (case-insensitive); enumerating gives a snapshot, so entries may be removed meanwhile.</summary>
+	/// <summary>Entries by key (case-insensitive); as in the host, an entry removed while the dictionary is enumerated breaks the enumeration.</summary>
 	[Serializable]
 	public class DBDictionary : DBObject, IEnumerable<DBDictionaryEntry>
 	{
@@ -130,7 +130,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 			return id;
 		}
 
-		public IEnumerator<DBDictionaryEntry> GetEnumerator() => entries.ToList().GetEnumerator();
+		public IEnumerator<DBDictionaryEntry> GetEnumerator() => entries.GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
 		internal override void CloneOwnedFrom(DBObject source, Func<DBObject, DBObject> cloneChild)
