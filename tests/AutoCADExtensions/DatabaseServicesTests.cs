@@ -180,7 +180,7 @@ namespace Tests.AutoCADExtensions
 				using var dict = ExtensionDictionary.Get(line, "App", OpenMode.ForWrite);
 				dict.Set("n", 1);
 				dict.Set("n", 42);
-				dict.Set("b", true);
+				dict.Set("b", true, false);
 				dict.Set("d", 1.5, 2.5);
 				dict.Set("s", "x");
 				dict.Set("l", 7L);
@@ -191,6 +191,7 @@ namespace Tests.AutoCADExtensions
 				using var dict = ExtensionDictionary.Get(line, "App", OpenMode.ForRead);
 				Assert.Equal((42, true, "x", 7L), (dict.Get<int>("n"), dict.Get<bool>("b"), dict.Get<string>("s"), dict.Get<long>("l")));
 				Assert.Equal(new[] { 1.5, 2.5 }, dict.GetMany<double>("d"));
+				Assert.Equal(new[] { true, false }, dict.GetMany<bool>("b"));
 				Assert.Equal(circle, dict.Get<ObjectId>("ref"));
 				Assert.Null(dict.Get<string>("missing"));
 				using var other = ExtensionDictionary.Get(line, "Other", OpenMode.ForRead);
@@ -214,6 +215,11 @@ namespace Tests.AutoCADExtensions
 			Assert.Equal(new[] { "APP", "OTHER" }, line.GetXData().Keys.OrderBy(k => k));
 			Assert.Equal(4, line.GetXData("APP").Count);
 			TransactionHelper.Wrap(ta => Assert.True(((RegAppTable)ta.GetObject(db.RegAppTableId, OpenMode.ForRead)).Has("OTHER")));
+			// another application's records without braces stay out of the lists read and written back
+			db.EnsureXDataApplicationName("RAW");
+			TransactionHelper.Wrap(ta => ta.GetObject(line, OpenMode.ForWrite).XData = new ResultBuffer(new TypedValue((int)DxfCode.ExtendedDataRegAppName, "RAW"), new TypedValue((int)DxfCode.ExtendedDataInteger32, 9)));
+			line.AddOrUpdateXData("APP", "n", new TypedValue((int)DxfCode.ExtendedDataInteger32, 7));
+			Assert.Equal(new object[] { 1.5 }, line.GetXData("OTHER").Select(tv => tv.Value));
 		}
 
 		[Fact]
@@ -230,6 +236,11 @@ namespace Tests.AutoCADExtensions
 			Assert.Equal(new[] { "AcDbCircle", "AcDbLine" }, tree.Root.Children.Select(i => i.ToString()));
 			tree.Remove(c);
 			Assert.Equal("AcDbLine", tree.Root.ToString());
+			tree.Remove(l1);
+			tree.Remove(l2);
+			Assert.Equal("AcDbObject", tree.Root.ToString());
+			tree.Add(c);
+			Assert.Equal("AcDbCircle", tree.Root.ToString());
 			Assert.Equal(3, new RXTree(typeof(Curve), db).Root.Children.Cast<RXTreeItem>().Sum(i => i.ObjectIds.Count));
 			Assert.Throws<ArgumentOutOfRangeException>(() => new RXTree(typeof(string), db));
 		}

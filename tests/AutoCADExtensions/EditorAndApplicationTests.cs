@@ -53,6 +53,7 @@ namespace Tests.AutoCADExtensions
 		[InlineData("7\n", PromptStatus.OK, 7u)]
 		[InlineData("x\n99\n0\n5\n", PromptStatus.OK, 5u)]
 		[InlineData("fast\n", PromptStatus.Keyword, 3u)]
+		[InlineData("a\n5\n", PromptStatus.OK, 5u)]
 		[InlineData("\n", PromptStatus.None, 3u)]
 		[InlineData("50\n", PromptStatus.Cancel, 3u)]
 		public void GetUInt_ReadsNumbersWithinLimitsOrKeywords(string script, PromptStatus status, uint value)

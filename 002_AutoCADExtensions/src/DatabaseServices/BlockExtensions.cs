@@ -54,7 +54,7 @@ namespace AutoCAD.Extensions.DatabaseServices
                     {
                         // A side database without a document; the block is cloned from it into the
                         // current block table.
-                        var importFromDb = new Database(false, true);
+                        using var importFromDb = new Database(false, true);
                         importFromDb.ReadDwgFile(dwg.FullName, FileOpenMode.OpenForReadAndReadShare, true, string.Empty);
                         return TransactionHelper.Wrap(importFromDb, (Transaction __) =>
                         {

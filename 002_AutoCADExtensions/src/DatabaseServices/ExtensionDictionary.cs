@@ -116,6 +116,7 @@ namespace AutoCAD.Extensions.DatabaseServices
 
         /// <summary>
         /// Returns every value in the record, in stored order; an absent key gives an empty array.
+        /// Booleans are converted as in Get.
         /// </summary>
         public T[] GetMany<T>(string key)
         {
@@ -124,7 +125,7 @@ namespace AutoCAD.Extensions.DatabaseServices
                 ObjectId value = _dbDictionary.GetAt(key);
                 using (Xrecord r = (Xrecord)value.GetObject(OpenMode.ForRead))
                 {
-                    return r.Select(typedValue => (T)typedValue.Value).ToArray();
+                    return r.Select(typedValue => typeof(T) == typeof(bool) ? (T)(object)Convert.ToBoolean(typedValue.Value) : (T)typedValue.Value).ToArray();
                 }
             }
             else

@@ -114,7 +114,7 @@ namespace AutoCAD.Extensions.DatabaseServices
 			{
 				newParent.ObjectIds.Remove(id);
 				// An item is dropped once it has neither sub-items nor ids. Parents that become
-				// empty are dropped in turn.
+				// empty are dropped in turn, up to the root item, which stays.
 				if (!newParent.Children.Any())
 					Remove(newParent);
 			}
@@ -122,6 +122,8 @@ namespace AutoCAD.Extensions.DatabaseServices
 
 		private void Remove(RXTreeItem item)
 		{
+			if (item.RXClass == RootClass)
+				return;
 			RegisteredClasses.Remove(item.RXClass);
 
 			if (RegisteredClasses.TryGetValue(item.RXClass.MyParent, out RXTreeItem newParent))

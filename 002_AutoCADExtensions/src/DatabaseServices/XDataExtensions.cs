@@ -145,8 +145,9 @@ namespace AutoCAD.Extensions.DatabaseServices
 	{
 		/// <summary>
 		/// A null buffer gives an empty dictionary. Each app name record sets the current
-		/// application, "{" starts a fresh list, and "}" stores it under that name. A repeated
-		/// application name throws ArgumentException.
+		/// application and a fresh list, "{" starts a fresh list, and "}" stores it under that name,
+		/// so records of an application without braces are not read. A repeated application name
+		/// throws ArgumentException.
 		/// </summary>
 		public XDataDictionary(ResultBuffer rb)
 		{
@@ -162,6 +163,7 @@ namespace AutoCAD.Extensions.DatabaseServices
 				{
 					case (int)DxfCode.ExtendedDataRegAppName:
 						lastRegApp = (string)item.Value;
+						xdea = new ApplicationXData();
 						break;
 
 					case (int)DxfCode.ExtendedDataControlString:
@@ -226,7 +228,7 @@ namespace AutoCAD.Extensions.DatabaseServices
 			{
 				if (tryGetKeyRecord(key, out TypedValue kvP))
 				{
-					int index = IndexOf(kvP);
+					int index = IndexOfKey(kvP);
 					return Count <= index + 1 ? null : this[index + 1].Value;
 				}
 				return null;
@@ -237,21 +239,25 @@ namespace AutoCAD.Extensions.DatabaseServices
 		{
 			if (HasKey(key))
 			{
-				// SingleOrDefault throws InvalidOperationException when more than one record holds
-				// the key text. IndexOf then finds the first equal record.
-				value = this.SingleOrDefault(tv => (tv.Value as string) == key);
+				// Only key records are searched, so a value with the key's text is not taken for it.
+				value = this.Where((tv, i) => i % 2 == 0).SingleOrDefault(tv => (tv.Value as string) == key);
 				return true;
 			}
 			value = default;
 			return false;
 		}
 
+		/// <summary>
+		/// Keys stand at the even positions, each followed by its value.
+		/// </summary>
+		private int IndexOfKey(TypedValue key) => Enumerable.Range(0, Count).First(i => i % 2 == 0 && this[i].Equals(key));
+
 		public void AddOrUpdate(string key, TypedValue value)
 		{
 			// An existing key keeps its position and only the following record is replaced. A new
 			// key is appended as an ASCII string followed by the value.
 			if (tryGetKeyRecord(key, out TypedValue kvP))
-				this[IndexOf(kvP) + 1] = value;
+				this[IndexOfKey(kvP) + 1] = value;
 			else
 			{
 				Add(new TypedValue((int)DxfCode.ExtendedDataAsciiString, key));
@@ -261,8 +267,8 @@ namespace AutoCAD.Extensions.DatabaseServices
 
 		public bool HasKey(string key)
 		{
-			// Matches any record whose value is this string, whether it is a key or a value.
-			return this.Any(tv => (tv.Value as string) == key);
+			// Matches only key records, not a value that holds the same string.
+			return this.Where((tv, i) => i % 2 == 0).Any(tv => (tv.Value as string) == key);
 		}
 	}
 }

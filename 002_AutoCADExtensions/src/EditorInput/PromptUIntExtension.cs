@@ -37,8 +37,8 @@ namespace AutoCAD.Extensions.EditorInput
                         return new PromptUIntResult(options.DefaultValue, promptResult.Status, promptResult.StringResult);
                 }
 
-                // Any keyword whose global name contains the input text counts as a keyword reply.
-                if (((IEnumerable)promptOptions.Keywords).Cast<Keyword>().Any(kw => kw.GlobalName.Contains(promptResult.StringResult)))
+                // A typed keyword comes back as its global name, which counts as a keyword reply.
+                if (((IEnumerable)promptOptions.Keywords).Cast<Keyword>().Any(kw => kw.GlobalName == promptResult.StringResult))
                     return new PromptUIntResult(options.DefaultValue, PromptStatus.Keyword, promptResult.StringResult);
 
                 try

@@ -156,7 +156,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 		public ResultBuffer Data
 		{
 			get => new ResultBuffer(data.ToArray());
-			set { NoteWrite(); data = value == null ? new List<TypedValue>() : value.AsList().ToList(); }
+			// As in the host, a boolean comes back as an integer value.
+			set { NoteWrite(); data = value == null ? new List<TypedValue>() : value.AsList().Select(tv => tv.Value is bool b ? new TypedValue(tv.TypeCode, (short)(b ? 1 : 0)) : tv).ToList(); }
 		}
 
 		public IEnumerator<TypedValue> GetEnumerator() => data.ToList().GetEnumerator();
