@@ -185,9 +185,8 @@ public static class AlignmentExtensions
                 catch (InvalidOperationException) { }
                 try { subEntities.Add(aSSCSS.Spiral2); }
                 catch (InvalidOperationException) { }
-                // The arc is read without a guard, so an exception from it propagates to the
-                // caller, unlike the spirals around it.
-                subEntities.Add(aSSCSS.Arc);
+                try { subEntities.Add(aSSCSS.Arc); }
+                catch (InvalidOperationException) { }
                 try { subEntities.Add(aSSCSS.Spiral3); }
                 catch (InvalidOperationException) { }
                 try { subEntities.Add(aSSCSS.Spiral4); }
