@@ -334,7 +334,6 @@ public class CivilAlignment
                               }
                               else
                               {
-                                  try
                                   {
                                       // A final spiral has no next entity for a PI, so it is only
                                       // added as a floating spiral; a failure there is reported
@@ -350,17 +349,12 @@ public class CivilAlignment
                                               EndRadius = double.PositiveInfinity;
                                           }
                                           //Transition curve
-                                          try
                                           {
                                               al.Entities.AddFloatSpiral(al.Entities[al.Entities.Count - 1].EntityId, Math.Abs(EndRadius), Entity.Length, IsClockwise, SpiralType.Clothoid);
                                               Entity.IsAlreadyAdded = true;
                                               // continue skips the rest of this loop pass after
                                               // the spiral is added.
                                               continue;
-                                          }
-                                          catch
-                                          {
-                                              throw;
                                           }
                                       }
                                       double NextAngle = ConvertDirectionAngle(NextEntity.AzimuthAngleRadians);
@@ -404,7 +398,6 @@ public class CivilAlignment
 
                                       Entity.IsAlreadyAdded = true;
                                   }
-                                  catch { throw; }
                               }
                           }
                       }
@@ -796,7 +789,6 @@ public class CivilAlignment
                               }
                               else
                               {
-                                  try
                                   {
                                       if (i == WelmenoAlignment.Entities.Count - 1)
                                       {
@@ -809,15 +801,10 @@ public class CivilAlignment
                                               EndRadius = double.PositiveInfinity;
                                           }
                                           //Transition curve
-                                          try
                                           {
                                               al.Entities.AddFloatSpiral(al.Entities[al.Entities.Count - 1].EntityId, Math.Abs(EndRadius), Entity.Length, IsClockwise, SpiralType.Clothoid);
                                               Entity.IsAlreadyAdded = true;
                                               continue;
-                                          }
-                                          catch
-                                          {
-                                              throw;
                                           }
                                       }
                                       double NextAngle = ConvertDirectionAngle(NextEntity.AzimuthAngleRadians);
@@ -859,7 +846,6 @@ public class CivilAlignment
                                       }
                                       Entity.IsAlreadyAdded = true;
                                   }
-                                  catch { throw; }
                               }
                           }
                       }
