@@ -240,7 +240,7 @@ namespace AutoCAD.Extensions.DatabaseServices
 			if (HasKey(key))
 			{
 				// Only key records are searched, so a value with the key's text is not taken for it.
-				value = this.Where((tv, i) => i % 2 == 0).SingleOrDefault(tv => (tv.Value as string) == key);
+				value = KeyRecords.SingleOrDefault(tv => (tv.Value as string) == key);
 				return true;
 			}
 			value = default;
@@ -250,6 +250,8 @@ namespace AutoCAD.Extensions.DatabaseServices
 		/// <summary>
 		/// Keys stand at the even positions, each followed by its value.
 		/// </summary>
+		private IEnumerable<TypedValue> KeyRecords => this.Where((tv, i) => i % 2 == 0);
+
 		private int IndexOfKey(TypedValue key) => Enumerable.Range(0, Count).First(i => i % 2 == 0 && this[i].Equals(key));
 
 		public void AddOrUpdate(string key, TypedValue value)
@@ -268,7 +270,7 @@ namespace AutoCAD.Extensions.DatabaseServices
 		public bool HasKey(string key)
 		{
 			// Matches only key records, not a value that holds the same string.
-			return this.Where((tv, i) => i % 2 == 0).Any(tv => (tv.Value as string) == key);
+			return KeyRecords.Any(tv => (tv.Value as string) == key);
 		}
 	}
 }
