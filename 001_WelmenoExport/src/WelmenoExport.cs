@@ -49,13 +49,13 @@ namespace Welmeno.Export
                         {
                             if (expAx.IsChecked)
                             {
-                                bool isRootAlignment = CivilAlignment.IsAllowedAlignment(expAx.ObjectID, ta);
-                                bool isRootProfile = CivilProfile.IsAllowedProfile(expAx.ProfileID, ta);
+                                bool isAllowedAlignment = CivilAlignment.IsAllowedAlignment(expAx.ObjectID, ta);
+                                bool isAllowedProfile = CivilProfile.IsAllowedProfile(expAx.ProfileID, ta);
 
                                 // An alignment is exported only when both the alignment and its
                                 // profile pass the allowed check; otherwise nothing, not even the
                                 // separator, is written for it.
-                                if (isRootAlignment && isRootProfile)
+                                if (isAllowedAlignment && isAllowedProfile)
                                 {
                                     {
                                         Alignment alignment = ta.GetObject(expAx.ObjectID, OpenMode.ForRead) as Alignment;
