@@ -76,9 +76,7 @@ namespace Welmeno.Export
                                         WelmeNoObject welmeNoObject = new WelmeNoObject(alignment);
 
                                         welmeNoObject.AddAlignmentEntities(CivilAlignment.SortEntities(alignment.Entities));
-                                        var entities = alignment.GetSubEntities();
-                                        var entitieList = entities.ToList();
-                                        welmeNoObject.AddAlignmentSubEntities(entitieList);
+                                        welmeNoObject.AddAlignmentSubEntities(alignment.GetSubEntities().ToList());
                                         // Sorting runs after both the main entities and the
                                         // sub-entities are added, so the two lists are ordered
                                         // together before writing.
@@ -153,9 +151,7 @@ namespace Welmeno.Export
 
                                 WelmeNoObject welmeNoObject = new WelmeNoObject(alignment);
                                 welmeNoObject.AddKilometerAlignmentEntities(CivilAlignment.SortEntities(alignment.Entities));
-                                var entities = alignment.GetSubEntities();
-                                var entitieList = entities.ToList();
-                                welmeNoObject.AddKilometerAlignmentSubEntities(entitieList);
+                                welmeNoObject.AddKilometerAlignmentSubEntities(alignment.GetSubEntities().ToList());
                                 // Station equations are added before sorting so that chainage
                                 // jumps fall into order with the geometry.
                                 welmeNoObject.AddMilateJumpsEntities(alignment.StationEquations);
