@@ -141,7 +141,7 @@ namespace Welmeno.Import
                                 {
                                     string pName = "";
                                     string pStartDate = "";
-                                    string pEndData = "";
+                                    string pEndDate = "";
                                     if (elements.Length >= 2)
                                     {
                                         pName = elements[1];
@@ -152,13 +152,13 @@ namespace Welmeno.Import
                                     }
                                     if (elements.Length >= 4)
                                     {
-                                        pEndData = elements[3];
+                                        pEndDate = elements[3];
                                     }
                                     // A repeated project name keeps its first entry. Phase lines
                                     // after the repeat are attached to that first entry by name.
                                     if (!projectInfoes.Any(p => p.Name == pName))
                                     {
-                                        projectInfoes.Add(new ProjectInfo(pName, pStartDate, pEndData));
+                                        projectInfoes.Add(new ProjectInfo(pName, pStartDate, pEndDate));
                                     }
                                     ProjectName = pName;
                                     ProjectFlag = true;
