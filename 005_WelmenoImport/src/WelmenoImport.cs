@@ -108,7 +108,6 @@ namespace Welmeno.Import
                                 }
                                 else if (elements.Length >= 3 && !NFlag && elements[0] == "N")
                                 {
-                                    _ = elements[2];
                                     StationName = elements[2];
                                     NFlag = true;
 
@@ -268,9 +267,8 @@ namespace Welmeno.Import
 
                 // This query is deferred, so it runs each time the model enumerates it. Point
                 // groups with no points are dropped, and the rest are sorted by code.
-                var tpObjectsTemp = tpObjects.Where(t => t.Points.Count > 0)
+                model.PointObjects = tpObjects.Where(t => t.Points.Count > 0)
                     .OrderBy(t => t.PointCode);
-                model.PointObjects = tpObjectsTemp;
 
 
             }
