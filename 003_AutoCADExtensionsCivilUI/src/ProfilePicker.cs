@@ -40,7 +40,7 @@ namespace AutoCAD.Extensions.Civil.UI
 					// leaves the selection unchanged.
 					var res = AlignmentId.PickProfile(PickMessage);
 					if (res.Status == Extensions.EditorInput.Enums.PromptStatus.OK)
-						SelectedItem = (ObjectId<Profile>)res.PickedEntity;
+						SelectedItem = res.PickedEntity;
 
 				};
 			}

@@ -24,7 +24,7 @@ namespace AutoCAD.Extensions.Civil.UI
 				{
 					TransactionHelper.Wrap((ta) =>
 					{
-						using var alignment = (Alignment)alignmentId.GetObject(ta);
+						using var alignment = alignmentId.GetObject(ta);
 						// For example, an alignment running from 0 to 1250 limits the spinner to
 						// that span.
 						updown.Minimum = alignment.StartingStation;

@@ -42,7 +42,7 @@ namespace AutoCAD.Extensions.Civil.UI
 					// the list allows.
 					var res = SurfaceExtensions.PickSurface(PickMessage, AllowedTypes);
 					if (res.Status == PromptStatus.OK)
-						SelectedItem = (ObjectId<Surface>)res.PickedEntity;
+						SelectedItem = res.PickedEntity;
 				};
 			}
 		}
