@@ -155,10 +155,10 @@ public static class AlignmentExtensions
     /// Splits a compound entity into its arcs, spirals and tangents in travel order. Entity kinds
     /// not listed here yield an empty list.
     /// </summary>
-    public static IEnumerable<AlignmentSubEntity> GetSubEntities(this AlignmentEntity alignment)
+    public static IEnumerable<AlignmentSubEntity> GetSubEntities(this AlignmentEntity entity)
     {
         List<AlignmentSubEntity> subEntities = [];
-        switch (alignment)
+        switch (entity)
         {
             case AlignmentCCRC aCCRC:
                 return [aCCRC.Arc1, aCCRC.Arc2, aCCRC.Arc3];
