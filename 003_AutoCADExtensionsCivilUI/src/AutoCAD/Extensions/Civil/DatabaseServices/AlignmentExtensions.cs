@@ -139,8 +139,7 @@ public static class AlignmentExtensions
         return TransactionHelper.Wrap(ta =>
         {
             using Alignment alignment = alignmentId.GetObject(ta, OpenMode.ForRead);
-            IEnumerable<ObjectId<Profile>> profileIds = alignment.GetProfileIds().Cast<ObjectId>().Select(id => new ObjectId<Profile>(id));
-            return profileIds;
+            return alignment.GetProfileIds().Cast<ObjectId>().Select(id => new ObjectId<Profile>(id));
         });
     }
     /// <summary>
