@@ -16,8 +16,8 @@ public class SelectedLabelStyle : ISelectedDbObject<LabelStyle>
     {
       TransactionHelper.Wrap(ta =>
       {
-        using var pt = labelStyleId.GetObject(ta);
-        LabelStyleName = pt.Name;
+        using var labelStyle = labelStyleId.GetObject(ta);
+        LabelStyleName = labelStyle.Name;
       });
     }
   }

@@ -16,9 +16,9 @@ public class SelectedPointDescriptionKey : ISelectedDbObject<PointDescriptionKey
     {
       TransactionHelper.Wrap(ta =>
       {
-        using var pt = pointDescriptionKeyId.GetObject(ta);
+        using var pointDescriptionKey = pointDescriptionKeyId.GetObject(ta);
         // DisplayName is used for this type, where the other selectors use Name.
-        PointDescriptionKeyName = pt.DisplayName;
+        PointDescriptionKeyName = pointDescriptionKey.DisplayName;
       });
     }
   }

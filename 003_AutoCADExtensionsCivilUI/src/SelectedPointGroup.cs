@@ -16,8 +16,8 @@ public class SelectedPointGroup : ISelectedDbObject<PointGroup>
     {
       TransactionHelper.Wrap(ta =>
       {
-        using var pt = pointGroupId.GetObject(ta);
-        PointGroupName = pt.Name;
+        using var pointGroup = pointGroupId.GetObject(ta);
+        PointGroupName = pointGroup.Name;
       });
     }
   }
