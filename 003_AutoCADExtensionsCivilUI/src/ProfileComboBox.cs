@@ -22,11 +22,11 @@ namespace AutoCAD.Extensions.Civil.UI
 		/// </summary>
 		private static void alignmentIdChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			if (d is ProfileComboBox PPb && e.NewValue is ObjectId<Alignment> id)
+			if (d is ProfileComboBox comboBox && e.NewValue is ObjectId<Alignment> id)
 			{
-				PPb.SelectProfile.AlignmentId = id;
-				if (PPb.IsInitialized)
-					PPb.updateItemsSource();
+				comboBox.SelectProfile.AlignmentId = id;
+				if (comboBox.IsInitialized)
+					comboBox.updateItemsSource();
 			}
 		}
 

@@ -20,11 +20,11 @@ namespace AutoCAD.Extensions.Civil.UI
 		/// </summary>
 		private static void alignmentIdChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			if (d is ProfileListBox PPb && e.NewValue is ObjectId<Alignment> id)
+			if (d is ProfileListBox listBox && e.NewValue is ObjectId<Alignment> id)
 			{
-				PPb.SelectProfile.AlignmentId = id;
-				if (PPb.IsInitialized)
-					PPb.updateItemsSource();
+				listBox.SelectProfile.AlignmentId = id;
+				if (listBox.IsInitialized)
+					listBox.updateItemsSource();
 			}
 		}
 
