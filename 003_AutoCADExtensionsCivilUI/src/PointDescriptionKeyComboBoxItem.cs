@@ -8,8 +8,8 @@ namespace AutoCAD.Extensions.Civil.UI;
 /// </summary>
 public class PointDescriptionKeyComboBoxItem : ComboBoxItem<PointDescriptionKey>
 {
-  public PointDescriptionKeyComboBoxItem(ObjectId<PointDescriptionKey> pPointDescriptionKeyId)
-    : base(pPointDescriptionKeyId, new SelectedPointDescriptionKey()) {}
+  public PointDescriptionKeyComboBoxItem(ObjectId<PointDescriptionKey> pointDescriptionKeyId)
+    : base(pointDescriptionKeyId, new SelectedPointDescriptionKey()) {}
 
   /// <summary>
   /// The cast relies on the constructor supplying a SelectedPointDescriptionKey.

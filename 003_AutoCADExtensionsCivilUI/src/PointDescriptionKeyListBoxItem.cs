@@ -9,8 +9,8 @@ namespace AutoCAD.Extensions.Civil.UI;
 /// </summary>
 public class PointDescriptionKeyListBoxItem : ListBoxItem<PointDescriptionKey>
 {
-  public PointDescriptionKeyListBoxItem(ObjectId<PointDescriptionKey> pPointDescriptionKeyId) : base(
-    pPointDescriptionKeyId, new SelectedPointDescriptionKey()) {}
+  public PointDescriptionKeyListBoxItem(ObjectId<PointDescriptionKey> pointDescriptionKeyId) : base(
+    pointDescriptionKeyId, new SelectedPointDescriptionKey()) {}
 
   /// <summary>
   /// The cast relies on the constructor supplying a SelectedPointDescriptionKey.
