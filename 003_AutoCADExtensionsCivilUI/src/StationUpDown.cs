@@ -75,10 +75,10 @@ namespace AutoCAD.Extensions.Civil.UI
 		protected override string Format(double value) => new Station(value).ToString();
 		protected override bool TryParse(string text, out double value)
 		{
-			var result = Station.TryParse(text, out var s);
-			// The value is read from s even when parsing fails; callers should rely only on the
+			var result = Station.TryParse(text, out var station);
+			// The value is read from station even when parsing fails; callers should rely only on the
 			// returned flag.
-			value = s.Value;
+			value = station.Value;
 			return result;
 		}
 	}
