@@ -12,7 +12,7 @@ namespace Welmeno.Model.Common {
     /// alignment appears in at most one of them.
     /// </summary>
     public class AlignmentHandling {
-        public static List<ExportableAlignment> GetAlignmetIds(CivilDocument civilDoc) {
+        public static List<ExportableAlignment> GetAlignments(CivilDocument civilDoc) {
             List<ExportableAlignment> ListOfAlignments = new List<ExportableAlignment>();
             TransactionHelper.Wrap(ta => {
                 Database db = HostApplicationServices.WorkingDatabase;
@@ -41,7 +41,7 @@ namespace Welmeno.Model.Common {
             return ListOfAlignments;
         }
 
-        public static List<ExportableAlignment> GetKilometerAlignmetIds(CivilDocument civilDoc) {
+        public static List<ExportableAlignment> GetKilometerAlignments(CivilDocument civilDoc) {
             List<ExportableAlignment> ListOfAlignments = new List<ExportableAlignment>();
 
             TransactionHelper.Wrap(ta => {
@@ -52,7 +52,7 @@ namespace Welmeno.Model.Common {
                     ExportableAlignment exportableAlignment = new ExportableAlignment(id);
                     Alignment alignment = ta.GetObject(id, OpenMode.ForRead) as Alignment;
 
-                    // This is the complement of the kilometer test in GetAlignmetIds. The entity
+                    // This is the complement of the kilometer test in GetAlignments. The entity
                     // count and rail type rules are the same.
                     if(KilometerAlignmentExtendedData.IsKilometerAlignment(ta, id).IskAlignment)
                     {

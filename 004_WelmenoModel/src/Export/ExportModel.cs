@@ -46,8 +46,8 @@ namespace Welmeno.Model.Export {
         /// Initializes a new instance of this <see cref="ExportModel"/> class.
         /// </summary>
         public ExportModel(Autodesk.Civil.ApplicationServices.CivilDocument doc) {
-            this.Alignments = AlignmentHandling.GetAlignmetIds(doc);
-            this.KilometerAlignments = AlignmentHandling.GetKilometerAlignmetIds(doc);
+            this.Alignments = AlignmentHandling.GetAlignments(doc);
+            this.KilometerAlignments = AlignmentHandling.GetKilometerAlignments(doc);
             // The drawing's own extension is replaced. For example, "track.dwg" in a folder
             // becomes "track.xtr" in the same folder.
             this.FilePath = System.IO.Path.ChangeExtension(this.GetFilePath(), ".xtr");
