@@ -37,12 +37,12 @@ public class CivilAlignment
               var doc = CivilDocument.GetCivilDocument(Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase);
               ObjectId id_sitelayer = LayerID;
               ObjectId id_alignmentStyle = CivilHelper.GetAlignmentStyleId(ta, AlignmentStyle);
-              ObjectId id_alignmetnLabelStyle = CivilHelper.GetAlignmentlabelSetId(ta, AlignmentLabelSetStyle);
-              string AlignmetName = GetNewName(WelmenoAlignment.Name);
+              ObjectId id_alignmentLabelStyle = CivilHelper.GetAlignmentlabelSetId(ta, AlignmentLabelSetStyle);
+              string AlignmentName = GetNewName(WelmenoAlignment.Name);
 
               // The name passed here is made unique first, because Alignment.Create needs a name
               // that does not yet exist in the drawing.
-              AlignmentID = Alignment.Create(doc, AlignmetName, ObjectId.Null, id_sitelayer, id_alignmentStyle, id_alignmetnLabelStyle, AlignmentType.Rail);
+              AlignmentID = Alignment.Create(doc, AlignmentName, ObjectId.Null, id_sitelayer, id_alignmentStyle, id_alignmentLabelStyle, AlignmentType.Rail);
               Alignment al = (Alignment)ta.GetObject(AlignmentID, OpenMode.ForWrite);
               al.Description = WelmenoAlignment.Description;
               al.ImportLabelSet(AlignmentLabelSetStyle);
@@ -446,7 +446,7 @@ public class CivilAlignment
     {
         var T = WelmenoAlignment.Entities;
         int PreviousEntityIndex = 0;
-        bool IsFistEntity = true;
+        bool IsFirstEntity = true;
 
         foreach (TopoAlignmentEntity item in T.TakeWhile(e => e.Type == TopoAlignmentEntityType.TransitionCurveR && !e.IsAlreadyAdded).Reverse())
         {
@@ -474,7 +474,7 @@ public class CivilAlignment
                 // spiral start gives the fixed spiral something to attach to; the line is removed
                 // right after, and the reference point and station are reset to the spiral start
                 // at station zero.
-                if ((alignment.Entities.Count == 0) && IsFistEntity)
+                if ((alignment.Entities.Count == 0) && IsFirstEntity)
                 {
                     AlignmentLine Line = alignment.Entities.AddFixedLine(new Point3d(0, 0, 0), item.StartPoint);
                     spiral = alignment.Entities.AddFixedSpiral(alignment.Entities[alignment.Entities.Count - 1].EntityId, Math.Abs(StartRadius), Math.Abs(EndRadius), item.Length, SpiralType.Clothoid);
@@ -482,7 +482,7 @@ public class CivilAlignment
                     alignment.ReferencePoint = new Point2d(spiral.StartPoint.X, spiral.StartPoint.Y);
                     alignment.ReferencePointStation = 0;
                 }
-                else if (IsFistEntity)
+                else if (IsFirstEntity)
                 {
                     // The first backward spiral is attached by entity id 1, which assumes the
                     // first entity the main loop created carries that id.
@@ -498,7 +498,7 @@ public class CivilAlignment
                 // The reference point follows each new leading spiral, so after the loop it sits
                 // at the start of the earliest spiral.
                 alignment.ReferencePoint = new(spiral.StartPoint.X, spiral.StartPoint.Y);
-                IsFistEntity = false;
+                IsFirstEntity = false;
             }
         }
     }
@@ -521,10 +521,10 @@ public class CivilAlignment
               var doc = CivilDocument.GetCivilDocument(Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase);
               ObjectId id_sitelayer = LayerID;
               ObjectId id_alignmentStyle = CivilHelper.GetAlignmentStyleId(ta, AlignmentStyle);
-              ObjectId id_alignmetnLabelStyle = CivilHelper.GetAlignmentlabelSetId(ta, AlignmentLabelSetStyle);
+              ObjectId id_alignmentLabelStyle = CivilHelper.GetAlignmentlabelSetId(ta, AlignmentLabelSetStyle);
 
-              string AlignmetName = GetNewName(WelmenoAlignment.Name);
-              AlignmentID = Alignment.Create(doc, AlignmetName, ObjectId.Null, id_sitelayer, id_alignmentStyle, id_alignmetnLabelStyle, AlignmentType.Rail);
+              string AlignmentName = GetNewName(WelmenoAlignment.Name);
+              AlignmentID = Alignment.Create(doc, AlignmentName, ObjectId.Null, id_sitelayer, id_alignmentStyle, id_alignmentLabelStyle, AlignmentType.Rail);
               Alignment al = (Alignment)ta.GetObject(AlignmentID, OpenMode.ForWrite);
               al.Description = WelmenoAlignment.Description;
               al.ImportLabelSet(AlignmentLabelSetStyle);
@@ -892,7 +892,7 @@ public class CivilAlignment
     {
         var K = WelmenoAlignment.Entities;
         int PreviousEntityIndex = 0;
-        bool IsFistEntity = true;
+        bool IsFirstEntity = true;
 
         foreach (TopoAlignmentEntity item in K.TakeWhile(e => e.Type == TopoAlignmentEntityType.TransitionCurveR && !e.IsAlreadyAdded).Reverse())
         {
@@ -916,7 +916,7 @@ public class CivilAlignment
 
                 //Adding first transition entity
                 AlignmentSpiral spiral;
-                if (IsFistEntity)
+                if (IsFirstEntity)
                 {
                     spiral = alignment.Entities.AddFloatSpiral(Math.Abs(StartRadius), item.Length, 1, IsClockwise, SpiralType.Clothoid);
                 }
@@ -926,7 +926,7 @@ public class CivilAlignment
                 }
                 PreviousEntityIndex = spiral.EntityId;
                 alignment.ReferencePoint = new(spiral.StartPoint.X, spiral.StartPoint.Y);
-                IsFistEntity = false;
+                IsFirstEntity = false;
             }
         }
     }
