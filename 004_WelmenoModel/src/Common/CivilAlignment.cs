@@ -191,30 +191,30 @@ public class CivilAlignment
                               }
                               else
                               {
-                                  AlignmentCurve Entity1 = (AlignmentCurve)al.Entities[al.Entities.Count - 1];
-                                  Point3d PreviousPoint = new Point3d(Entity1.EndPoint.X, Entity1.EndPoint.Y, 0);
+                                  AlignmentCurve PreviousEntity = (AlignmentCurve)al.Entities[al.Entities.Count - 1];
+                                  Point3d PreviousPoint = new Point3d(PreviousEntity.EndPoint.X, PreviousEntity.EndPoint.Y, 0);
                                   double PreviousAngle = AzimuthAngle;
                                   double NextAngle = ConvertDirectionAngle(NextEntity.AzimuthAngleRadians);
                                   // The PI is found by crossing this spiral's tangent with the
                                   // next entity's tangent, each drawn 4 x the spiral length to
                                   // both sides. Example: a 60 m spiral uses 240 m lines each way.
                                   Point3d PIPoint = GetPIPoint(PreviousPoint, PreviousAngle, NextEntity.StartPoint, NextAngle, Entity.Length * 4);
-                                  AlignmentCurve crv1 = null;
+                                  AlignmentCurve spiral = null;
                                   // An origin PI is the failure result of the intersection helper,
                                   // so the fixed spiral is then built from radii and length only.
                                   if (!PIPoint.Equals(Point3d.Origin))
                                   {
-                                      crv1 = al.Entities.AddFixedSpiral(al.Entities[al.Entities.Count - 1].EntityId, PreviousPoint, PIPoint, Math.Abs(StartRadius), Math.Abs(EndRadius), Entity.Length, IsClockwise, SpiralType.Clothoid);
+                                      spiral = al.Entities.AddFixedSpiral(al.Entities[al.Entities.Count - 1].EntityId, PreviousPoint, PIPoint, Math.Abs(StartRadius), Math.Abs(EndRadius), Entity.Length, IsClockwise, SpiralType.Clothoid);
                                   }
                                   else
                                   {
-                                      crv1 = al.Entities.AddFixedSpiral(al.Entities[al.Entities.Count - 1].EntityId, Math.Abs(StartRadius), Math.Abs(EndRadius), Entity.Length, SpiralType.Clothoid);
+                                      spiral = al.Entities.AddFixedSpiral(al.Entities[al.Entities.Count - 1].EntityId, Math.Abs(StartRadius), Math.Abs(EndRadius), Entity.Length, SpiralType.Clothoid);
                                   }
                                   // An entity type that prints as "-1" is treated as a failed
                                   // spiral, and a floating spiral is added in its place.
-                                  if (crv1.EntityType.ToString() == "-1")
+                                  if (spiral.EntityType.ToString() == "-1")
                                   {
-                                      crv1 = al.Entities.AddFloatSpiral(al.Entities[al.Entities.Count - 1].EntityId, Math.Abs(EndRadius), Entity.Length, IsClockwise, SpiralType.Clothoid);
+                                      spiral = al.Entities.AddFloatSpiral(al.Entities[al.Entities.Count - 1].EntityId, Math.Abs(EndRadius), Entity.Length, IsClockwise, SpiralType.Clothoid);
                                   }
                                   Entity.IsAlreadyAdded = true;
                               }
@@ -665,24 +665,24 @@ public class CivilAlignment
                               }
                               else
                               {
-                                  AlignmentCurve Entity1 = (AlignmentCurve)al.Entities[al.Entities.Count - 1];
-                                  Point3d PreviousPoint = new Point3d(Entity1.EndPoint.X, Entity1.EndPoint.Y, 0);
+                                  AlignmentCurve PreviousEntity = (AlignmentCurve)al.Entities[al.Entities.Count - 1];
+                                  Point3d PreviousPoint = new Point3d(PreviousEntity.EndPoint.X, PreviousEntity.EndPoint.Y, 0);
                                   double PreviousAngle = AzimuthAngle;
                                   double NextAngle = ConvertDirectionAngle(NextEntity.AzimuthAngleRadians);
                                   Point3d PIPoint = GetPIPoint(PreviousPoint, PreviousAngle, NextEntity.StartPoint, NextAngle, Entity.Length * 4);
-                                  AlignmentCurve crv1 = null;
+                                  AlignmentCurve spiral = null;
 
                                   if (!PIPoint.Equals(Point3d.Origin))
                                   {
-                                      crv1 = al.Entities.AddFixedSpiral(al.Entities[al.Entities.Count - 1].EntityId, PreviousPoint, PIPoint, Math.Abs(StartRadius), Math.Abs(EndRadius), Entity.Length, IsClockwise, SpiralType.Clothoid);
+                                      spiral = al.Entities.AddFixedSpiral(al.Entities[al.Entities.Count - 1].EntityId, PreviousPoint, PIPoint, Math.Abs(StartRadius), Math.Abs(EndRadius), Entity.Length, IsClockwise, SpiralType.Clothoid);
                                   }
                                   else
                                   {
-                                      crv1 = al.Entities.AddFixedSpiral(al.Entities[al.Entities.Count - 1].EntityId, Math.Abs(StartRadius), Math.Abs(EndRadius), Entity.Length, SpiralType.Clothoid);
+                                      spiral = al.Entities.AddFixedSpiral(al.Entities[al.Entities.Count - 1].EntityId, Math.Abs(StartRadius), Math.Abs(EndRadius), Entity.Length, SpiralType.Clothoid);
                                   }
-                                  if (crv1.EntityType.ToString() == "-1")
+                                  if (spiral.EntityType.ToString() == "-1")
                                   {
-                                      crv1 = al.Entities.AddFloatSpiral(al.Entities[al.Entities.Count - 1].EntityId, Math.Abs(EndRadius), Entity.Length, IsClockwise, SpiralType.Clothoid);
+                                      spiral = al.Entities.AddFloatSpiral(al.Entities[al.Entities.Count - 1].EntityId, Math.Abs(EndRadius), Entity.Length, IsClockwise, SpiralType.Clothoid);
                                   }
                                   Entity.IsAlreadyAdded = true;
                               }
