@@ -35,14 +35,13 @@ public class CivilAlignment
           try
           {
               var doc = CivilDocument.GetCivilDocument(Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase);
-              ObjectId id_sitelayer = LayerID;
               ObjectId id_alignmentStyle = CivilHelper.GetAlignmentStyleId(ta, AlignmentStyle);
               ObjectId id_alignmentLabelStyle = CivilHelper.GetAlignmentlabelSetId(ta, AlignmentLabelSetStyle);
               string AlignmentName = GetNewName(WelmenoAlignment.Name);
 
               // The name passed here is made unique first, because Alignment.Create needs a name
               // that does not yet exist in the drawing.
-              AlignmentID = Alignment.Create(doc, AlignmentName, ObjectId.Null, id_sitelayer, id_alignmentStyle, id_alignmentLabelStyle, AlignmentType.Rail);
+              AlignmentID = Alignment.Create(doc, AlignmentName, ObjectId.Null, LayerID, id_alignmentStyle, id_alignmentLabelStyle, AlignmentType.Rail);
               Alignment al = (Alignment)ta.GetObject(AlignmentID, OpenMode.ForWrite);
               al.Description = WelmenoAlignment.Description;
               al.ImportLabelSet(AlignmentLabelSetStyle);
@@ -193,12 +192,11 @@ public class CivilAlignment
                               {
                                   AlignmentCurve PreviousEntity = (AlignmentCurve)al.Entities[al.Entities.Count - 1];
                                   Point3d PreviousPoint = new Point3d(PreviousEntity.EndPoint.X, PreviousEntity.EndPoint.Y, 0);
-                                  double PreviousAngle = AzimuthAngle;
                                   double NextAngle = ConvertDirectionAngle(NextEntity.AzimuthAngleRadians);
                                   // The PI is found by crossing this spiral's tangent with the
                                   // next entity's tangent, each drawn 4 x the spiral length to
                                   // both sides. Example: a 60 m spiral uses 240 m lines each way.
-                                  Point3d PIPoint = GetPIPoint(PreviousPoint, PreviousAngle, NextEntity.StartPoint, NextAngle, Entity.Length * 4);
+                                  Point3d PIPoint = GetPIPoint(PreviousPoint, AzimuthAngle, NextEntity.StartPoint, NextAngle, Entity.Length * 4);
                                   AlignmentCurve spiral = null;
                                   // An origin PI is the failure result of the intersection helper,
                                   // so the fixed spiral is then built from radii and length only.
@@ -444,11 +442,10 @@ public class CivilAlignment
     /// </summary>
     private static void AddSpiralifFirst(HorizontalAlignment WelmenoAlignment, Alignment alignment)
     {
-        var T = WelmenoAlignment.Entities;
         int PreviousEntityIndex = 0;
         bool IsFirstEntity = true;
 
-        foreach (TopoAlignmentEntity item in T.TakeWhile(e => e.Type == TopoAlignmentEntityType.TransitionCurveR && !e.IsAlreadyAdded).Reverse())
+        foreach (TopoAlignmentEntity item in WelmenoAlignment.Entities.TakeWhile(e => e.Type == TopoAlignmentEntityType.TransitionCurveR && !e.IsAlreadyAdded).Reverse())
         {
             if (item.Type == TopoAlignmentEntityType.TransitionCurveR && !item.IsAlreadyAdded)
             {
@@ -519,12 +516,11 @@ public class CivilAlignment
           try
           {
               var doc = CivilDocument.GetCivilDocument(Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase);
-              ObjectId id_sitelayer = LayerID;
               ObjectId id_alignmentStyle = CivilHelper.GetAlignmentStyleId(ta, AlignmentStyle);
               ObjectId id_alignmentLabelStyle = CivilHelper.GetAlignmentlabelSetId(ta, AlignmentLabelSetStyle);
 
               string AlignmentName = GetNewName(WelmenoAlignment.Name);
-              AlignmentID = Alignment.Create(doc, AlignmentName, ObjectId.Null, id_sitelayer, id_alignmentStyle, id_alignmentLabelStyle, AlignmentType.Rail);
+              AlignmentID = Alignment.Create(doc, AlignmentName, ObjectId.Null, LayerID, id_alignmentStyle, id_alignmentLabelStyle, AlignmentType.Rail);
               Alignment al = (Alignment)ta.GetObject(AlignmentID, OpenMode.ForWrite);
               al.Description = WelmenoAlignment.Description;
               al.ImportLabelSet(AlignmentLabelSetStyle);
@@ -667,9 +663,8 @@ public class CivilAlignment
                               {
                                   AlignmentCurve PreviousEntity = (AlignmentCurve)al.Entities[al.Entities.Count - 1];
                                   Point3d PreviousPoint = new Point3d(PreviousEntity.EndPoint.X, PreviousEntity.EndPoint.Y, 0);
-                                  double PreviousAngle = AzimuthAngle;
                                   double NextAngle = ConvertDirectionAngle(NextEntity.AzimuthAngleRadians);
-                                  Point3d PIPoint = GetPIPoint(PreviousPoint, PreviousAngle, NextEntity.StartPoint, NextAngle, Entity.Length * 4);
+                                  Point3d PIPoint = GetPIPoint(PreviousPoint, AzimuthAngle, NextEntity.StartPoint, NextAngle, Entity.Length * 4);
                                   AlignmentCurve spiral = null;
 
                                   if (!PIPoint.Equals(Point3d.Origin))
@@ -890,11 +885,10 @@ public class CivilAlignment
     /// </summary>
     private static void AddSpiralifFirst(KilometerAlignment WelmenoAlignment, Alignment alignment)
     {
-        var K = WelmenoAlignment.Entities;
         int PreviousEntityIndex = 0;
         bool IsFirstEntity = true;
 
-        foreach (TopoAlignmentEntity item in K.TakeWhile(e => e.Type == TopoAlignmentEntityType.TransitionCurveR && !e.IsAlreadyAdded).Reverse())
+        foreach (TopoAlignmentEntity item in WelmenoAlignment.Entities.TakeWhile(e => e.Type == TopoAlignmentEntityType.TransitionCurveR && !e.IsAlreadyAdded).Reverse())
         {
             if (item.Type == TopoAlignmentEntityType.TransitionCurveR && !item.IsAlreadyAdded)
             {
@@ -1024,8 +1018,7 @@ public class CivilAlignment
         }
         double x = CentrePoint.X + (radius * Math.Cos(startAngle));//finding the end point of the slice
         double y = CentrePoint.Y + (radius * Math.Sin(startAngle));
-        Point3d endpoint = new(x, y, 0);
-        return endpoint;
+        return new(x, y, 0);
     }
 
     /// <summary>
