@@ -155,7 +155,7 @@ namespace Welmeno.Model.Common
                     {
                         // A speed that already exists at this station, to 3 decimal places, is kept
                         // rather than duplicated.
-                        if (!IsAlreadAdded(align, entity.Metraege))
+                        if (!IsAlreadyAdded(align, entity.Metraege))
                         {
                             // A start of exactly 0 is mapped to the alignment's StartingStation,
                             // since the alignment may not begin at station 0.
@@ -173,7 +173,7 @@ namespace Welmeno.Model.Common
                         // a failure there does not undo the start speed added above.
                         try
                         {
-                            if (i == welmeNoObject.CantAlignment.Entities.Count - 1 && !IsAlreadAdded(align, entity.Metraege + entity.Length))
+                            if (i == welmeNoObject.CantAlignment.Entities.Count - 1 && !IsAlreadyAdded(align, entity.Metraege + entity.Length))
                             {
                                 if (DoubleExtensions.Equals3DigitPrecision(entity.Metraege + entity.Length, align.EndingStation))
                                 {
@@ -220,7 +220,7 @@ namespace Welmeno.Model.Common
             });
         }
 
-        private static bool IsAlreadAdded(Autodesk.Civil.DatabaseServices.Alignment alignment, double station)
+        private static bool IsAlreadyAdded(Autodesk.Civil.DatabaseServices.Alignment alignment, double station)
         {
             // Compares stations to 3 decimal places, matching the rounding used when the speeds
             // were added.
