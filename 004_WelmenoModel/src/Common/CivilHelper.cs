@@ -136,7 +136,7 @@ namespace Welmeno.Model.Common
             return Names;
         }
 
-        public static List<string> GetPointLaybelStyleNames(CivilDocument doc)
+        public static List<string> GetPointLabelStyleNames(CivilDocument doc)
         {
             List<string> Names = new List<string>();
 
@@ -180,11 +180,11 @@ namespace Welmeno.Model.Common
             return StyleName;
         }
 
-        public static string GetPointLabeStyleName(string PointCode)
+        public static string GetPointLabelStyleName(string PointCode)
         {
             string StyleName = "";
 
-            List<string> PointLabelStyleNames = GetPointLaybelStyleNames(Autodesk.Civil.ApplicationServices.CivilApplication.ActiveDocument);
+            List<string> PointLabelStyleNames = GetPointLabelStyleNames(Autodesk.Civil.ApplicationServices.CivilApplication.ActiveDocument);
 
             // Same prefix rule as for point styles. Matching is case-sensitive and
             // culture-sensitive because StartsWith is called without a comparison argument.

@@ -81,7 +81,7 @@ namespace Welmeno.Model.Common
             // Style and label style are looked up from the point code, so they run after PointCode
             // is assigned.
             PointStyle = CivilHelper.GetPointStyleName(PointCode);
-            LabelStyle = CivilHelper.GetPointLabeStyleName(PointCode);
+            LabelStyle = CivilHelper.GetPointLabelStyleName(PointCode);
 
         }
         /// <summary>

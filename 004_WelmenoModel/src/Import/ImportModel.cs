@@ -151,7 +151,7 @@ namespace Welmeno.Model.Import {
             this.ProfileStyles = CivilHelper.GetProfileStyleNames(currentDocument);
             this.ProfileLabelSets = CivilHelper.GetProfilelabelSetNames(currentDocument);
             this.PointStyles = CivilHelper.GetPointStyleNames(currentDocument);
-            this.PointLayelStyles = CivilHelper.GetPointLaybelStyleNames(currentDocument);
+            this.PointLayelStyles = CivilHelper.GetPointLabelStyleNames(currentDocument);
 
             PointUDPHandling.CreateWelmeNoClassification(currentDocument);
 
