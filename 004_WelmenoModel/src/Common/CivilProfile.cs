@@ -47,8 +47,8 @@ using Autodesk.Civil;
                     // PI points must exist before any PIPOINT below is read.
                     welmeNoObject.VerticalAlignment.CalculatePIPoints();
                     // Get first and last entities
-                    var firstStraightLine = welmeNoObject.VerticalAlignment.Entities.FirstOrDefault();
-                    var lastStraightLine = welmeNoObject.VerticalAlignment.Entities.LastOrDefault();
+                    var firstEntity = welmeNoObject.VerticalAlignment.Entities.FirstOrDefault();
+                    var lastEntity = welmeNoObject.VerticalAlignment.Entities.LastOrDefault();
                     var straightLinesList = welmeNoObject.VerticalAlignment.Entities.Where(e => e.Type == VerticalAlignmentEntityType.StraightLined);
                     
                     
@@ -58,31 +58,31 @@ using Autodesk.Civil;
                     {
                         try
                         {
-                            newProfile.PVIs.AddPVI(firstStraightLine.StartPoint.X, firstStraightLine.StartPoint.Y);
+                            newProfile.PVIs.AddPVI(firstEntity.StartPoint.X, firstEntity.StartPoint.Y);
                         }
                         catch
                         {
                             System.Windows.MessageBox.Show($"Unable To add the first PVI of the profile of an alignment: '{alignment.Name}'", "Profile Entity", MessageBoxButton.OK, MessageBoxImage.Error);
                         }
-                        double _endstation = lastStraightLine.EndPoint.X ;
+                        double _endstation = lastEntity.EndPoint.X ;
                         // Clamps the end PVI to the alignment's ending station but keeps the
                         // data's end elevation. Data ending at 1250.0 on an alignment ending at
                         // 1200.0 puts the last PVI at 1200.0.
-                        if (lastStraightLine.EndPoint.X > alignment.EndingStation)
+                        if (lastEntity.EndPoint.X > alignment.EndingStation)
                         {
                            
-                            if (lastStraightLine.Type == VerticalAlignmentEntityType.Arcc)
+                            if (lastEntity.Type == VerticalAlignmentEntityType.Arcc)
                             {
                                   // A closing arc that runs past the alignment end gets its PI
                                   // recomputed at the ending station.
-                                  lastStraightLine.CalculatePIThroughTheComplexMethod(alignment.EndingStation);
+                                  lastEntity.CalculatePIThroughTheComplexMethod(alignment.EndingStation);
 
                             }
                             _endstation = alignment.EndingStation;
                                
                             
                         }
-                        newProfile.PVIs.AddPVI(_endstation, lastStraightLine.EndPoint.Y);
+                        newProfile.PVIs.AddPVI(_endstation, lastEntity.EndPoint.Y);
                     }
                     catch { }
                     // Add Circular Curves PIs
@@ -116,11 +116,11 @@ using Autodesk.Civil;
                     }
                     // When the data ends on an arc, that arc's own end point is also added as a
                     // PVI.
-                    if (lastStraightLine.Type == VerticalAlignmentEntityType.Arcc)
+                    if (lastEntity.Type == VerticalAlignmentEntityType.Arcc)
                     {
                         try
                         {
-                            newProfile.PVIs.AddPVI(lastStraightLine.EndPoint.X, lastStraightLine.EndPoint.Y);
+                            newProfile.PVIs.AddPVI(lastEntity.EndPoint.X, lastEntity.EndPoint.Y);
                         }
                         catch { }
                     }
