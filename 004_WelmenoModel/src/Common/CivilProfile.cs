@@ -364,8 +364,7 @@ using Autodesk.Civil;
             List<ProfileEntity> profileEntities = new List<ProfileEntity>();
             foreach (ProfileEntity profileEntity in collection)
             {
-                ProfileEntity aprofileEntity = (ProfileEntity)profileEntity;
-                entities.Add(aprofileEntity);
+                entities.Add(profileEntity);
             }
             try
             {
