@@ -70,11 +70,11 @@ namespace Welmeno.Model.Common
         /// </summary>
         public static Dictionary<string, string> GetCustomProperties()
         {
-            Database databaseFromCommandLine;
-            databaseFromCommandLine = Application.DocumentManager.MdiActiveDocument.Database;
+            Database db;
+            db = Application.DocumentManager.MdiActiveDocument.Database;
 
             var dictionary = new Dictionary<string, string>();
-            IDictionaryEnumerator dictionaryEnumerator = databaseFromCommandLine.SummaryInfo.CustomProperties;
+            IDictionaryEnumerator dictionaryEnumerator = db.SummaryInfo.CustomProperties;
             
             while (dictionaryEnumerator.MoveNext())
             {
@@ -124,8 +124,7 @@ namespace Welmeno.Model.Common
             }
 
 
-            WelmenoDrawingProperties result = new WelmenoDrawingProperties(Language, Grid, Creator);
-            return result;
+            return new WelmenoDrawingProperties(Language, Grid, Creator);
 
         }
     }
