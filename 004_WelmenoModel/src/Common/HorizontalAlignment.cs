@@ -22,7 +22,7 @@ public class HorizontalAlignment
     public Phase PhaseDemolition { get; set; }
     public ProjectInfo ProjectInfo { get; set; }
 
-    public string Guage { get; set; }
+    public string Gauge { get; set; }
     public string Quality { get; set; }   
 
 
@@ -47,7 +47,7 @@ public class HorizontalAlignment
         EntityCount = 1;
     }
 
-    public HorizontalAlignment(string name, string description, ProjectInfo project, Phase phaseConstruction, Phase phaseDemolition, string guage, string quality)
+    public HorizontalAlignment(string name, string description, ProjectInfo project, Phase phaseConstruction, Phase phaseDemolition, string gauge, string quality)
     {
         if (name.Contains("^")) { name = name.Replace("^", "_"); }
         if (name.Contains(";")) { name = name.Replace(";", "_"); }
@@ -65,7 +65,7 @@ public class HorizontalAlignment
         ProjectInfo = project;
         PhaseConstruction = phaseConstruction;
         PhaseDemolition = phaseDemolition;
-        Guage = guage;
+        Gauge = gauge;
         Quality = quality;
     }
 

@@ -235,9 +235,7 @@ namespace Welmeno.Model.Common
                                 try
                                 {
 
-                                    // The source member is spelled Guage but is stored under the
-                                    // property name Gauge.
-                                    pSetLoop.SetAt(propId, WelmeNoObject.Guage);
+                                    pSetLoop.SetAt(propId, WelmeNoObject.Gauge);
                                 }
                                 catch { }
                             if (propDef.Name == "Quality")
