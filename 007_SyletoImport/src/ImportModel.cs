@@ -33,7 +33,7 @@ namespace Syleto.Import
         private ObjectId _selectedAlignmentStyle;
         private ObjectId _selectedlabelStyle;
         private ObjectId _selectedProfileStyle;
-        private PivotMethodType _PivodMethod;
+        private PivotMethodType _pivotMethod;
         private AddhocCANTType _addhocCANTType;
         private TraHelper.TraEntities _traEntities;
         private GraHelper.GraEntities _graData;
@@ -158,11 +158,11 @@ namespace Syleto.Import
         {
             get
             {
-                return _PivodMethod;
+                return _pivotMethod;
             }
             set
             {
-                _PivodMethod = value;
+                _pivotMethod = value;
                 NotifyPropertyChanged();
             }
         }
@@ -241,23 +241,23 @@ namespace Syleto.Import
                 // Hidden rather than Collapsed, so bound controls keep their layout space when the
                 // import is not track based.
                 if (!_isTrackBased)
-                    this.IsVisibleAlignmnent = Visibility.Hidden;
+                    this.IsVisibleAlignment = Visibility.Hidden;
                 else
-                    this.IsVisibleAlignmnent = Visibility.Visible;
-                NotifyPropertyChanged("IsVisibleAlignmnent");
+                    this.IsVisibleAlignment = Visibility.Visible;
+                NotifyPropertyChanged("IsVisibleAlignment");
             }
         }
 
-        private Visibility _isVisibleAlignmnent { get; set; }
-        public Visibility IsVisibleAlignmnent
+        private Visibility _isVisibleAlignment { get; set; }
+        public Visibility IsVisibleAlignment
         {
             get
             {
-                return _isVisibleAlignmnent;
+                return _isVisibleAlignment;
             }
             set
             {
-                _isVisibleAlignmnent = value;
+                _isVisibleAlignment = value;
                 NotifyPropertyChanged();
             }
         }
@@ -271,10 +271,10 @@ namespace Syleto.Import
         /// </summary>
         public ImportModel()
         {
-            // Set first so IsVisibleAlignmnent starts in step with the stored flag.
+            // Set first so IsVisibleAlignment starts in step with the stored flag.
             this.IsTrackBased = Properties.Settings.Default.IsTrackBased;
             var doc = CivilApplication.ActiveDocument;
-            var dbTrans = HostApplicationServices.WorkingDatabase;
+            var db = HostApplicationServices.WorkingDatabase;
             this.AlignmentStyles = DrawingHelper.GetAlignmentStyles(doc);
             this.AlignmentLabelStyles = DrawingHelper.GetAlignmentlabelStyles(doc);
             this.ProfileStyles = DrawingHelper.GetProfileStyles(doc);
@@ -286,9 +286,9 @@ namespace Syleto.Import
 
             // Layers are stored by name. A blank or unknown name falls back to layer 0. If several
             // layers share the name, the first one enumerated wins.
-            this.AlignmentLayer = (ObjectId<LayerTableRecord>)(!this.AllLayers.ContainsValue(Properties.Settings.Default.AlignmentLayer) || string.IsNullOrWhiteSpace(Properties.Settings.Default.AlignmentLayer) ? dbTrans.LayerZero : this.AllLayers.FirstOrDefault(l => l.Value == Properties.Settings.Default.AlignmentLayer).Key);
+            this.AlignmentLayer = (ObjectId<LayerTableRecord>)(!this.AllLayers.ContainsValue(Properties.Settings.Default.AlignmentLayer) || string.IsNullOrWhiteSpace(Properties.Settings.Default.AlignmentLayer) ? db.LayerZero : this.AllLayers.FirstOrDefault(l => l.Value == Properties.Settings.Default.AlignmentLayer).Key);
 
-            this.ProfileLayer = (ObjectId<LayerTableRecord>)(!this.AllLayers.ContainsValue(Properties.Settings.Default.ProfileLayer) || string.IsNullOrWhiteSpace(Properties.Settings.Default.ProfileLayer) ? dbTrans.LayerZero : this.AllLayers.FirstOrDefault(l => l.Value == Properties.Settings.Default.ProfileLayer).Key);
+            this.ProfileLayer = (ObjectId<LayerTableRecord>)(!this.AllLayers.ContainsValue(Properties.Settings.Default.ProfileLayer) || string.IsNullOrWhiteSpace(Properties.Settings.Default.ProfileLayer) ? db.LayerZero : this.AllLayers.FirstOrDefault(l => l.Value == Properties.Settings.Default.ProfileLayer).Key);
 
             // A blank or unknown stored style name falls back to the first style in the
             // dictionary.
