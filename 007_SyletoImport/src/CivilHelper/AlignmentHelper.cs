@@ -76,8 +76,6 @@ namespace Syleto.Import.CivilHelper
                                     continue;
                                 }
                                 Point3d pi =  GeometryHelper.GetPIPoint(p1, etra.GetAngle(), p2, etraNext.GetAngle(), etra.length * 3);
-                                var radiusIn = etra.GetRadiusIn();
-                                var radiusOut = etra.GetRadiusOut();
                                 AlignmentCurve? newCivilLayer = null;
                                 // Records typed as spirals with both radii zero become lines, and
                                 // with equal radii become arcs.
@@ -143,10 +141,9 @@ namespace Syleto.Import.CivilHelper
         /// </summary>
         private static void AddSpiralifFirst(List<TrackRecord> Traentities, Alignment alignment, AddhocCANTType cANTType)
         {
-            var Traentitiesset = Traentities;
             int nextentityID = 0;
             var First = true;
-            foreach (var e in Traentitiesset.Reverse<TrackRecord>())
+            foreach (var e in Traentities.Reverse<TrackRecord>())
             {
                 if (e.GetEntityType() == TraEntityType.Spiral && !e.IsAdded)
                 {
