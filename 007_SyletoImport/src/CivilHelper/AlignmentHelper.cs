@@ -19,7 +19,7 @@ namespace Syleto.Import.CivilHelper
         public static ObjectId CreateCivilAlignmentFromTraEntities(ImportModel Model)
         {
             TraEntities entities = Model.TraEntities;
-            ObjectId CivilAlignment = new ObjectId();
+            ObjectId alignmentId = new ObjectId();
             TransactionHelper.Wrap(ta =>
             {
                 var civilDoc = Autodesk.Civil.ApplicationServices.CivilDocument.GetCivilDocument(HostApplicationServices.WorkingDatabase);
@@ -33,16 +33,16 @@ namespace Syleto.Import.CivilHelper
                         string alnName = Autodesk.Civil.DatabaseServices.Alignment.GetNextUniqueName(Model.AlignmentName);
                         ObjectId civilAlignmentid = Alignment.Create(civilDoc, alnName, ObjectId.Null, Model.AlignmentLayer, Model.SelectedAlignmentStyle, Model.SelectedlabelStyle, AlignmentType.Rail);
                         Alignment civilAlignment = ta.GetObject(civilAlignmentid, OpenMode.ForWrite) as Alignment;
-                        CivilAlignment = civilAlignmentid;
+                        alignmentId = civilAlignmentid;
                         // Removes the first record from the model's own collection, not a copy, so
                         // a second call on the same model drops one more record.
                         entities.Collection.RemoveAt(0);
                         // Only invalid records are left out here; station jumps stay, because
                         // AddStationEquationsTra needs them.
-                        var NoStationJumps = entities.Collection.Where(e => e.GetEntityType() != TraEntityType.NotValid).ToList();
+                        var validRecords = entities.Collection.Where(e => e.GetEntityType() != TraEntityType.NotValid).ToList();
                         // Station jumps carry no geometry, so the elements are built from this
                         // list only.
-                        var listTra = NoStationJumps.Where(e => e.GetEntityType() != TraEntityType.StationJump).ToList();
+                        var listTra = validRecords.Where(e => e.GetEntityType() != TraEntityType.StationJump).ToList();
                         for (int i = 0; i <= listTra.Count() - 1; i++)
                         {
                             var etra = listTra[i];
@@ -56,15 +56,15 @@ namespace Syleto.Import.CivilHelper
                             // Zero-length lines are skipped and are never marked as added.
                             if (etra.GetEntityType() == TraEntityType.Line && etra.length > 0)
                             {
-                                var newCivilLayer = civilAlignment.Entities.AddFixedLine(p1, p2);
+                                var newCurve = civilAlignment.Entities.AddFixedLine(p1, p2);
                                 etra.IsAdded = true;
-                                AddCANT(civilAlignment, etra.startCant, etra.endCant, newCivilLayer, Model.CANTType );
+                                AddCANT(civilAlignment, etra.startCant, etra.endCant, newCurve, Model.CANTType );
                             }
                             else if (etra.GetEntityType() == TraEntityType.Arc)
                             {
-                                var newCivilLayer = civilAlignment.Entities.AddFixedCurve(p1, p2, Math.Abs(etra.startRadius), etra.IsClockwise());
+                                var newCurve = civilAlignment.Entities.AddFixedCurve(p1, p2, Math.Abs(etra.startRadius), etra.IsClockwise());
                                 etra.IsAdded = true;
-                                AddCANT(civilAlignment, etra.startCant, etra.endCant, newCivilLayer, Model.CANTType);
+                                AddCANT(civilAlignment, etra.startCant, etra.endCant, newCurve, Model.CANTType);
                             }
                             else if (etra.GetEntityType() == TraEntityType.Spiral )
                             {
@@ -76,29 +76,29 @@ namespace Syleto.Import.CivilHelper
                                     continue;
                                 }
                                 Point3d pi =  GeometryHelper.GetPIPoint(p1, etra.GetAngle(), p2, etraNext.GetAngle(), etra.length * 3);
-                                AlignmentCurve? newCivilLayer = null;
+                                AlignmentCurve? newCurve = null;
                                 // Records typed as spirals with both radii zero become lines, and
                                 // with equal radii become arcs.
                                 if (etra.startRadius == 0 && etra.endRadius == 0)
                                 {
-                                    newCivilLayer = civilAlignment.Entities.AddFixedLine(p1, p2);
+                                    newCurve = civilAlignment.Entities.AddFixedLine(p1, p2);
                                 }
                                 else if (etra.startRadius == etra.endRadius)
                                 {
-                                    newCivilLayer = civilAlignment.Entities.AddFixedCurve(p1, p2, Math.Abs(etra.startRadius), etra.IsClockwise());
+                                    newCurve = civilAlignment.Entities.AddFixedCurve(p1, p2, Math.Abs(etra.startRadius), etra.IsClockwise());
                                 }
                                 else
                                 {
                                     // The spiral attaches after the last element added, so records
                                     // must be processed in track order.
-                                    newCivilLayer = civilAlignment.Entities.AddFixedSpiral(civilAlignment.Entities[civilAlignment.Entities.Count - 1].EntityId, p1, pi, etra.GetRadiusIn(), etra.GetRadiusOut(), etra.length, etra.IsClockwise(), etra.GetCivilSpiralType());
+                                    newCurve = civilAlignment.Entities.AddFixedSpiral(civilAlignment.Entities[civilAlignment.Entities.Count - 1].EntityId, p1, pi, etra.GetRadiusIn(), etra.GetRadiusOut(), etra.length, etra.IsClockwise(), etra.GetCivilSpiralType());
                                 }
                                 // A missing element ends the loop, and all later records stay
                                 // unadded.
-                                if (newCivilLayer == null)
+                                if (newCurve == null)
                                     break;
                                 etra.IsAdded = true;
-                                AddCANT(civilAlignment, etra.startCant, etra.endCant, newCivilLayer, Model.CANTType);
+                                AddCANT(civilAlignment, etra.startCant, etra.endCant, newCurve, Model.CANTType);
                             }
                         }
 
@@ -117,7 +117,7 @@ namespace Syleto.Import.CivilHelper
                         }
                         // Jump points are measured on the finished geometry, so this must run
                         // after every element is added.
-                        AddStationEquationsTra(NoStationJumps, civilAlignment);
+                        AddStationEquationsTra(validRecords, civilAlignment);
                         // Only cant curves that already exist get the pivot method, so this comes
                         // after all AddCANT calls.
                         AddPivotMethod(civilAlignment, Model.PivotMethod);
@@ -129,7 +129,7 @@ namespace Syleto.Import.CivilHelper
 
                 }
             }, false);
-            return CivilAlignment;
+            return alignmentId;
 
         }
         /// <summary>
@@ -147,20 +147,20 @@ namespace Syleto.Import.CivilHelper
             {
                 if (e.GetEntityType() == TraEntityType.Spiral && !e.IsAdded)
                 {
-                    AlignmentCurve? newCivilLayer;
+                    AlignmentCurve? newCurve;
                     if (First)
                     {
-                        newCivilLayer = AddSpiralWithNextEntity(alignment, 1, e);
+                        newCurve = AddSpiralWithNextEntity(alignment, 1, e);
                     }
                     else
                     {
-                        newCivilLayer = AddSpiralWithNextEntity(alignment, nextentityID, e);
+                        newCurve = AddSpiralWithNextEntity(alignment, nextentityID, e);
                     }
-                    if (newCivilLayer == null)
+                    if (newCurve == null)
                         break;
-                    alignment.ReferencePoint = newCivilLayer.StartPoint;
-                    AddCANT(alignment, e.startCant, e.endCant, newCivilLayer, cANTType);
-                    nextentityID = newCivilLayer.EntityId;
+                    alignment.ReferencePoint = newCurve.StartPoint;
+                    AddCANT(alignment, e.startCant, e.endCant, newCurve, cANTType);
+                    nextentityID = newCurve.EntityId;
                     First = false;
                 }
             }
@@ -172,31 +172,31 @@ namespace Syleto.Import.CivilHelper
         private static AlignmentCurve? AddSpiralWithNextEntity(Alignment alignment, int nextentityID, TrackRecord e)
         {
             var alignmentCurve = (AlignmentCurve)alignment.Entities.EntityAtId(nextentityID);
-            AlignmentCurve? civelSpiral = null;
+            AlignmentCurve? civilSpiral = null;
             Point3d p1 = new Point3d(e.X, e.Y, 0);
             Point3d p2 = new Point3d(alignmentCurve.StartPoint.X, alignmentCurve.StartPoint.Y, 0);
             try
             {
                 if (e.startRadius == 0 && e.endRadius == 0)
                 {
-                    civelSpiral = alignment.Entities.AddFixedLine(p1, p2);
+                    civilSpiral = alignment.Entities.AddFixedLine(p1, p2);
                 }
                 else if (e.startRadius == e.endRadius)
                 {
-                    civelSpiral = alignment.Entities.AddFixedCurve(p1, p2, Math.Abs(e.startRadius), e.IsClockwise());
+                    civilSpiral = alignment.Entities.AddFixedCurve(p1, p2, Math.Abs(e.startRadius), e.IsClockwise());
                 }
                 else
                 {
                     // A floating spiral gets only its incoming radius and length. Its end position
                     // and direction come from the next entity.
-                    civelSpiral = alignment.Entities.AddFloatSpiral(e.GetRadiusIn(), e.length, nextentityID, e.IsClockwise(), e.GetCivilSpiralType());
+                    civilSpiral = alignment.Entities.AddFloatSpiral(e.GetRadiusIn(), e.length, nextentityID, e.IsClockwise(), e.GetCivilSpiralType());
                 }
             }
             catch
             {
-                civelSpiral = null;
+                civilSpiral = null;
             }
-            return civelSpiral;
+            return civilSpiral;
 
         }
         /// <summary>
@@ -207,18 +207,18 @@ namespace Syleto.Import.CivilHelper
         {
             try
             {
-                foreach (var C in alignment.CANTCurves)
+                foreach (var cantCurve in alignment.CANTCurves)
                 {
                     switch (pivotMethod)
                     {
                         case PivotMethodType.LowSideRail:
-                            C.CantPivotMethod = Autodesk.Civil.CantPivotMethodType.LowSideRail;
+                            cantCurve.CantPivotMethod = Autodesk.Civil.CantPivotMethodType.LowSideRail;
                             break;
                         case PivotMethodType.HighSideRail:
-                            C.CantPivotMethod = Autodesk.Civil.CantPivotMethodType.HighSideRail;
+                            cantCurve.CantPivotMethod = Autodesk.Civil.CantPivotMethodType.HighSideRail;
                             break;
                         case PivotMethodType.CenterBaseline:
-                            C.CantPivotMethod = Autodesk.Civil.CantPivotMethodType.CenterBaseline;
+                            cantCurve.CantPivotMethod = Autodesk.Civil.CantPivotMethodType.CenterBaseline;
                             break;
                     }
                 }
@@ -240,9 +240,9 @@ namespace Syleto.Import.CivilHelper
             {
                 foreach (var e in TraEntities.Where(e => e.GetEntityType() == TraEntityType.StationJump))
                 {
-                    var rawAhead = GetRawStationFromPoint(alignment, e.X, e.Y);
-                    var rawBack = e.chainage + e.length;
-                    alignment.StationEquations.Add(rawAhead, rawBack, StationEquationType.Increasing);
+                    var rawStationBack = GetRawStationFromPoint(alignment, e.X, e.Y);
+                    var stationAhead = e.chainage + e.length;
+                    alignment.StationEquations.Add(rawStationBack, stationAhead, StationEquationType.Increasing);
                 }
             }
             catch
