@@ -34,10 +34,10 @@ namespace Syleto.Import.CivilHelper
                 try
                 {
                     // Uses the first profile label set style in the drawing.
-                    ObjectId ProfileLayerSetID = civDoc.Styles.LabelSetStyles.ProfileLabelSetStyles[0];
+                    ObjectId ProfileLabelSetID = civDoc.Styles.LabelSetStyles.ProfileLabelSetStyles[0];
 
                     Alignment Alignment = (Alignment)ta.GetObject(AlignmentID, OpenMode.ForWrite);
-                    ObjectId profileId = Profile.CreateByLayout(Model.ProfileName, AlignmentID, (ObjectId)Model.ProfileLayer, Model.SelectedProfileStyle, ProfileLayerSetID);
+                    ObjectId profileId = Profile.CreateByLayout(Model.ProfileName, AlignmentID, (ObjectId)Model.ProfileLayer, Model.SelectedProfileStyle, ProfileLabelSetID);
                     Profile profile = (Profile)ta.GetObject(profileId, OpenMode.ForWrite);
                     // Starts at index 1, so the first record never becomes a PVI. It is still
                     // visited by the curve pass below.
@@ -45,8 +45,8 @@ namespace Syleto.Import.CivilHelper
                     {
                         try
                         {
-                            GraHelper.GradientRecord ident = graEntities.Collection[i];
-                            double station = GetStation(ta, (ObjectId)Model.ReferenceAlignment, AlignmentID, graEntities.Collection, ident.chainage, Model.IsTrackBased);
+                            GraHelper.GradientRecord gradient = graEntities.Collection[i];
+                            double station = GetStation(ta, (ObjectId)Model.ReferenceAlignment, AlignmentID, graEntities.Collection, gradient.chainage, Model.IsTrackBased);
                             // Snaps stations within 0.0001 of either alignment end onto the end
                             // exactly, so rounding in the chainage conversion cannot put a PVI
                             // just outside the alignment range.
@@ -60,7 +60,7 @@ namespace Syleto.Import.CivilHelper
                                 station = Alignment.StartingStation;
                             }
 
-                            profile.PVIs.AddPVI(station, ident.height);
+                            profile.PVIs.AddPVI(station, gradient.height);
                         }
                         catch
                         {
@@ -70,13 +70,13 @@ namespace Syleto.Import.CivilHelper
                         }
                     }
 
-                    foreach (GraHelper.GradientRecord ident in graEntities.Collection)
+                    foreach (GraHelper.GradientRecord gradient in graEntities.Collection)
                     {
                         try
                         {
-                            if (ident.radius != 0)
+                            if (gradient.radius != 0)
                             {
-                                double station = GetStation(ta, (ObjectId)Model.ReferenceAlignment, AlignmentID, graEntities.Collection, ident.chainage, Model.IsTrackBased);
+                                double station = GetStation(ta, (ObjectId)Model.ReferenceAlignment, AlignmentID, graEntities.Collection, gradient.chainage, Model.IsTrackBased);
                                 if (Math.Abs(station - Alignment.EndingStation) < 0.0001)
                                 {
                                     station = Alignment.EndingStation;
@@ -87,10 +87,10 @@ namespace Syleto.Import.CivilHelper
                                     station = Alignment.StartingStation;
                                 }
 
-                                ProfilePVI pvi = profile.PVIs.GetPVIAt(station, ident.height);
+                                ProfilePVI pvi = profile.PVIs.GetPVIAt(station, gradient.height);
                                 // Only the magnitude of the radius is used. Crest or sag follows
                                 // from the grades on either side of the PVI.
-                                _ = profile.Entities.AddFreeCircularCurveByPVIAndRadius(pvi, Math.Abs(ident.radius));
+                                _ = profile.Entities.AddFreeCircularCurveByPVIAndRadius(pvi, Math.Abs(gradient.radius));
                             }
                         }
                         catch
