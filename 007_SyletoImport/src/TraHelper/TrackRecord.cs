@@ -42,11 +42,11 @@ namespace Syleto.Import.TraHelper
             this.X = 0.0;
             this.tangentAngle = 0.0;
             this.chainage = 0.0;
-            this.id = (short)0;
+            this.id = 0;
             this.length = 0.0;
             this.startCant = 0.0;
             this.endCant = 0.0;
-            this.c = (float)0;
+            this.c = 0f;
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace Syleto.Import.TraHelper
             this.length = Length;
             this.startCant = StartCANT;
             this.endCant = EndCANT;
-            this.c = (float)0;
+            this.c = 0f;
             this.RawStation = rawStation;
             this.EndPoint = endPoint;
             this.EndDirection = endAngle;
@@ -86,7 +86,7 @@ namespace Syleto.Import.TraHelper
             this.length = 0.0;
             this.startCant = 0.0;
             this.endCant = 0.0;
-            this.c = (float)0;
+            this.c = 0f;
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace Syleto.Import.TraHelper
             this.length = Length;
             this.startCant = 0.0;
             this.endCant = 0.0;
-            this.c = (float)0;
+            this.c = 0f;
             this.RawStation = rawStation;
         }
         #endregion
