@@ -181,8 +181,7 @@ public class TraEntities
                     // before it; a jump at index 0 keeps the angle its constructor gave.
                     if (Collection[j].id == 6 && j != 0)
                     {
-                        var pvii = Collection[j - 1];
-                        Collection[j].tangentAngle = pvii.EndDirection;
+                        Collection[j].tangentAngle = Collection[j - 1].EndDirection;
                     }
                 }
 
@@ -193,10 +192,10 @@ public class TraEntities
                 // added.
                 Collection.Add(new TrackRecord(last.startRadius, last.endRadius, last.EndPoint.X, last.EndPoint.Y, last.EndDirection, last.EndJumpedStation, last.id));
 
-                var lastEntites = Collection.Count() - 1;
+                var lastIndex = Collection.Count() - 1;
                 // Header id is the count before prepending minus one: six records, closing one
                 // included, give 5. The cast to short wraps above 32767.
-                Collection = Collection.Prepend(new TrackRecord { id = (short)lastEntites }).ToList();
+                Collection = Collection.Prepend(new TrackRecord { id = (short)lastIndex }).ToList();
             }
             catch (Exception ex)
             {
