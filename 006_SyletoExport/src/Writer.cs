@@ -56,7 +56,7 @@ public class Writer
 					writer.Write(track.chainage);
 					writer.Write(track.height);
 					writer.Write(track.radius);
-					writer.Write(track.tangentAngle);
+					writer.Write(track.tangentLength);
 					writer.Write(track.pointIndex);
 				}
 			}

@@ -125,11 +125,11 @@ namespace Tests.Syleto
 			Assert.Equal(36 * gra.Collection.Count, new FileInfo(Path.Combine(dir, "Track 1 FG.GRA")).Length);
 			// header (count, 999), PVI 0, the equation's back and ahead records at raw 150, PVI 200 (crest), PVI 420
 			Assert.Equal(new[] { 5.0, 0, 150, 1200, 1250, 1470 }, gra.Collection.Select(r => Math.Round(r.chainage, 6)));
-			Assert.Equal((999.0, 1000, 0), (gra.Collection[0].tangentAngle, gra.Collection[2].pointIndex, gra.Collection[3].pointIndex));
+			Assert.Equal((999.0, 1000, 0), (gra.Collection[0].tangentLength, gra.Collection[2].pointIndex, gra.Collection[3].pointIndex));
 			Assert.Equal(gra.Collection[2].height, gra.Collection[3].height);
 			var crest = gra.Collection[4];
 			Assert.Equal((404.0, 2000.0), (crest.height, crest.radius));
-			Assert.True(crest.tangentAngle > 30 && crest.tangentAngle < 40);
+			Assert.True(crest.tangentLength > 30 && crest.tangentLength < 40);
 		}
 
 		[Fact]

@@ -213,7 +213,7 @@ namespace Syleto.Import.CivilHelper
 
         /// <summary>
         /// Accumulates jumps taken from consecutive records with equal height, zero radius and a
-        /// positive tangent angle. It returns NaN when the station falls on such a record. The last
+        /// positive tangent length. It returns NaN when the station falls on such a record. The last
         /// record is never examined.
         /// </summary>
         private static double GetRawStation(List<GraHelper.GradientRecord> Entities, double CurrentStation)
@@ -230,12 +230,12 @@ namespace Syleto.Import.CivilHelper
                 GraHelper.GradientRecord Ent = Entities[i];
                 GraHelper.GradientRecord NextEnt = Entities[i + 1];
                 GraHelper.GradientRecord PrevEnt = Entities[i - 1];
-                if (i != 1 && (Ent.height == PrevEnt.height && Ent.radius == 0 && Ent.tangentAngle == 0 && Ent.chainage == CurrentStation))
+                if (i != 1 && (Ent.height == PrevEnt.height && Ent.radius == 0 && Ent.tangentLength == 0 && Ent.chainage == CurrentStation))
                 {
                     return double.NaN;
                 }
 
-                if (Ent.height == NextEnt.height && Ent.radius == 0 && Ent.tangentAngle > 0)
+                if (Ent.height == NextEnt.height && Ent.radius == 0 && Ent.tangentLength > 0)
                 {
                     StationJumpValue += Ent.chainage - NextEnt.chainage;
                     if (Ent.chainage == CurrentStation)

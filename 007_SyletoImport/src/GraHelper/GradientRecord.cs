@@ -10,7 +10,7 @@ public class GradientRecord
     public double chainage; // Station
     public double height; // Elevation
     public double radius;
-    public double tangentAngle; // Length of tangent
+    public double tangentLength; // Length of tangent
     public int pointIndex;
     public double RawStation { get; set; }
 
@@ -23,14 +23,14 @@ public class GradientRecord
         chainage = jumpedStation;
         height = elevation;
         radius = Radius;
-        tangentAngle = tangentlength;
+        tangentLength = tangentlength;
         pointIndex = pointindex;
         RawStation = rawstation;
     }
 
     public override string ToString()
     {
-        return $"{chainage.ToString(CultureInfo.InvariantCulture)}  {height.ToString(CultureInfo.InvariantCulture)}  {radius.ToString(CultureInfo.InvariantCulture)}  {tangentAngle.ToString(CultureInfo.InvariantCulture)}  {pointIndex.ToString(CultureInfo.InvariantCulture)}  ";
+        return $"{chainage.ToString(CultureInfo.InvariantCulture)}  {height.ToString(CultureInfo.InvariantCulture)}  {radius.ToString(CultureInfo.InvariantCulture)}  {tangentLength.ToString(CultureInfo.InvariantCulture)}  {pointIndex.ToString(CultureInfo.InvariantCulture)}  ";
     }
 }
 
@@ -59,7 +59,7 @@ public class GraEntities
                     rec.chainage = br.ReadDouble();
                     rec.height = br.ReadDouble();
                     rec.radius = br.ReadDouble();
-                    rec.tangentAngle = br.ReadDouble();
+                    rec.tangentLength = br.ReadDouble();
                     rec.pointIndex = br.ReadInt32();
                     Collection.Add(rec);
                 }
@@ -120,7 +120,7 @@ public class GraEntities
 
                 Collection = Collection.OrderBy(e => e.RawStation).ToList();
                 // Header chainage holds the point count before it is added, e.g. 12 points give
-                // 12.0, with 999 in tangentAngle.
+                // 12.0, with 999 in tangentLength.
                 Collection = Collection.Prepend(new GradientRecord(Convert.ToDouble(Collection.Count()), 0, 0, 999, 0, 0)).ToList();
             }
             catch (Exception ex)
