@@ -84,37 +84,37 @@ public class GraEntities
                 // keeps that order.
                 foreach (var SE in align.StationEquations)
                 {
-                    var stationback = SE.StationAhead;
-                    var ch = prof.ElevationAt(SE.RawStationBack);
+                    var stationAhead = SE.StationAhead;
+                    var elevation = prof.ElevationAt(SE.RawStationBack);
                     // Ahead past back flags 1000, otherwise 10000: back 1200 with ahead 1250 gives
                     // 1000, with ahead 1180 gives 10000.
-                    var pointindex = stationback - SE.StationBack > 0 ? 1000 : 10000;
-                    Collection.Add(new GradientRecord(SE.StationBack, ch, 0, 0, pointindex, SE.RawStationBack));
-                    Collection.Add(new GradientRecord(stationback, ch, 0, 0, 0, SE.RawStationBack));
+                    var pointindex = stationAhead - SE.StationBack > 0 ? 1000 : 10000;
+                    Collection.Add(new GradientRecord(SE.StationBack, elevation, 0, 0, pointindex, SE.RawStationBack));
+                    Collection.Add(new GradientRecord(stationAhead, elevation, 0, 0, 0, SE.RawStationBack));
                 }
 
-                foreach (var vip in prof.PVIs)
+                foreach (var pvi in prof.PVIs)
                 {
-                    var newradiu = 0.0;
+                    var newRadius = 0.0;
                     var pvilength = 0.0;
-                    var chainAge = AutoCAD.Extensions.Civil.DatabaseServices.Station.Parse(align.GetStationStringWithEquations(vip.Station), CultureInfo.InvariantCulture);
+                    var chainage = AutoCAD.Extensions.Civil.DatabaseServices.Station.Parse(align.GetStationStringWithEquations(pvi.Station), CultureInfo.InvariantCulture);
                     // Only tangent-type and circular PVIs add points; other curve types add none.
-                    if (vip.PVIType == ProfileEntityType.None || vip.PVIType == ProfileEntityType.Tangent)
+                    if (pvi.PVIType == ProfileEntityType.None || pvi.PVIType == ProfileEntityType.Tangent)
                     {
-                        Collection.Add(new GradientRecord(chainAge.Value, vip.Elevation, 0, 0, 0, vip.Station));
+                        Collection.Add(new GradientRecord(chainage.Value, pvi.Elevation, 0, 0, 0, pvi.Station));
                     }
-                    else if (vip.PVIType == ProfileEntityType.Circular)
+                    else if (pvi.PVIType == ProfileEntityType.Circular)
                     {
-                        var vc = (ProfileCircular)vip.VerticalCurve;
+                        var vc = (ProfileCircular)pvi.VerticalCurve;
                         // Sag curves get a negative radius, others positive.
-                        newradiu = vc.CurveType == VerticalCurveType.Sag ? -vc.Radius : vc.Radius;
-                        var pp1 = new Point2d(vc.StartStation, vc.StartElevation);
-                        var calculatedpoint = new Point2d(vip.Station, vip.Elevation);
+                        newRadius = vc.CurveType == VerticalCurveType.Sag ? -vc.Radius : vc.Radius;
+                        var curveStart = new Point2d(vc.StartStation, vc.StartElevation);
+                        var pviPoint = new Point2d(pvi.Station, pvi.Elevation);
 
                         // Straight distance from curve start to PVI in the station-elevation
                         // plane: start (100, 10) and PVI (150, 10.5) give about 50.0025.
-                        pvilength = pp1.GetDistanceTo(calculatedpoint);
-                        Collection.Add(new GradientRecord(chainAge.Value, vip.Elevation, newradiu, pvilength, 0, vip.Station));
+                        pvilength = curveStart.GetDistanceTo(pviPoint);
+                        Collection.Add(new GradientRecord(chainage.Value, pvi.Elevation, newRadius, pvilength, 0, pvi.Station));
                     }
                 }
 
