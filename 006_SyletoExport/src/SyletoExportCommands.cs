@@ -31,7 +31,7 @@ public class SyletoExportCommands
 		var traFile = new FileInfo(Path.Combine(folder, tra.Name + ".TRA"));
 		new Writer(traFile).WriteBinaryTraFile(tra);
 		var graFile = new FileInfo(Path.Combine(folder, profile.PickedEntity.Object.Name + ".GRA"));
-		new Writer(graFile).WriteBinaryTraFile(new GraEntities(profile.PickedEntity));
+		new Writer(graFile).WriteBinaryGraFile(new GraEntities(profile.PickedEntity));
 
 		var editor = Application.DocumentManager.MdiActiveDocument.Editor;
 		editor.WriteMessage($"\n{traFile.FullName}\n{graFile.FullName}\n");

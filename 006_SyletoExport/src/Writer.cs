@@ -43,21 +43,21 @@ public class Writer
 		}
 	}
 
-	public void WriteBinaryTraFile(Syleto.Import.GraHelper.GraEntities data)
+	public void WriteBinaryGraFile(Syleto.Import.GraHelper.GraEntities data)
 	{
 	    
 		using (FileStream fs = new FileStream(File.FullName, FileMode.Create))
 		{
 			using (BinaryWriter writer = new BinaryWriter(fs))
 			{
-				foreach (GradientRecord track in data.Collection)
+				foreach (GradientRecord gradient in data.Collection)
 				{
 					// Headerless like the track file: five fields per record in this order.
-					writer.Write(track.chainage);
-					writer.Write(track.height);
-					writer.Write(track.radius);
-					writer.Write(track.tangentLength);
-					writer.Write(track.pointIndex);
+					writer.Write(gradient.chainage);
+					writer.Write(gradient.height);
+					writer.Write(gradient.radius);
+					writer.Write(gradient.tangentLength);
+					writer.Write(gradient.pointIndex);
 				}
 			}
 		}

@@ -87,7 +87,7 @@ namespace Tests.Syleto
 		private GraEntities ExportGra(ObjectId profile)
 		{
 			var path = Path.Combine(dir, "Track 1 FG.GRA");
-			new Writer(new FileInfo(path)).WriteBinaryTraFile(new GraEntities(profile));
+			new Writer(new FileInfo(path)).WriteBinaryGraFile(new GraEntities(profile));
 			return new GraEntities(path);
 		}
 
