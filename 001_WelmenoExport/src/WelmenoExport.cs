@@ -29,7 +29,7 @@ namespace Welmeno.Export
                 CustomDrawingProperties.GetAllWelmenoProperties();
 
             List<ProjectInfo> projectInformations =
-                ProjectInfo.GetAllProjectInforFromDrawing();
+                ProjectInfo.GetAllProjectInfoFromDrawing();
 
             // The file is overwritten, not appended, and is written with the system's default
             // encoding.
@@ -40,7 +40,7 @@ namespace Welmeno.Export
                 sw.WriteLine("@XTRA\t" + drawingProperties.Language + "\t" + drawingProperties.Grid +
                     "\t" + now.ToString("MM.dd.yyyy") + "\t" + drawingProperties.Creator + " " + DateTime.Now.ToString());
 
-                ProjectInfo.AddProjectInforToFile(projectInformations, sw);
+                ProjectInfo.AddProjectInfoToFile(projectInformations, sw);
 
                 TransactionHelper.Wrap((ta) =>
                 {
@@ -60,7 +60,7 @@ namespace Welmeno.Export
                                     {
                                         Alignment alignment = ta.GetObject(expAx.ObjectID, OpenMode.ForRead) as Alignment;
 
-                                        WelmeNoObjectProjectInfo alignmentProjectInfo = WelmenoAlignmentExtendedDataProperties.GetExtentedProperties(alignment.ObjectId, ta);
+                                        WelmeNoObjectProjectInfo alignmentProjectInfo = WelmenoAlignmentExtendedDataProperties.GetExtendedProperties(alignment.ObjectId, ta);
                                         sw.WriteLine("N\t" + alignmentProjectInfo.PhaseConstructionNumber.ToString() + "/" + alignmentProjectInfo.PhaseDemolitionNumber.ToString() + "\t" + alignmentProjectInfo.ProjectName + "\t" + alignmentProjectInfo.Guage + "\t" + alignmentProjectInfo.Quality);
 
                                         Profile profile = null;

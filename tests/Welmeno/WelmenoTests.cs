@@ -209,7 +209,7 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 		KilometerAlignmentExtendedData.ADD(kilometer, read.objects[2].KilometerAlignment);
 		TransactionHelper.Wrap(ta =>
 		{
-			var info = WelmenoAlignmentExtendedDataProperties.GetExtentedProperties(track, ta);
+			var info = WelmenoAlignmentExtendedDataProperties.GetExtendedProperties(track, ta);
 			Assert.Equal(("Projekt Nord", "1", "2", "N", "CM"), (info.ProjectName, info.PhaseConstructionNumber, info.PhaseDemolitionNumber, info.Guage, info.Quality));
 		});
 
@@ -435,6 +435,6 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 		}
 		TransactionHelper.Wrap(ta => ((LayerTableRecord)ta.GetObject(HostApplicationServices.WorkingDatabase.LayerZero, OpenMode.ForWrite)).IsLocked = true);
 		Assert.Equal(3, new ExportModel(CivilApplication.ActiveDocument).Alignments.Count());
-		Assert.Equal(new[] { "Ausbau Nord 1", "Ausbau Sued 2" }, ProjectInfo.GetAllProjectInforFromDrawing().Select(p => p.Description + " " + string.Join(" ", p.Phases.Select(f => f.Number))));
+		Assert.Equal(new[] { "Ausbau Nord 1", "Ausbau Sued 2" }, ProjectInfo.GetAllProjectInfoFromDrawing().Select(p => p.Description + " " + string.Join(" ", p.Phases.Select(f => f.Number))));
 	}
 }

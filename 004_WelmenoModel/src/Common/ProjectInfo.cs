@@ -35,7 +35,7 @@ public class ProjectInfo
     /// Only rail alignments with a non-empty project name count. Projects with the same name,
     /// description and creator are merged, and their phases are joined.
     /// </summary>
-    public static List<ProjectInfo> GetAllProjectInforFromDrawing()
+    public static List<ProjectInfo> GetAllProjectInfoFromDrawing()
     {
         List<ProjectInfo> Infos = new List<ProjectInfo>();
 
@@ -46,7 +46,7 @@ public class ProjectInfo
                 Alignment Alignment = (Alignment)ta.GetObject(AlignmentId, OpenMode.ForRead);
                 if (Alignment.AlignmentType == AlignmentType.Rail)
                 {
-                    WelmeNoObjectProjectInfo Info = WelmenoAlignmentExtendedDataProperties.GetExtentedProperties(Alignment.ObjectId, ta);
+                    WelmeNoObjectProjectInfo Info = WelmenoAlignmentExtendedDataProperties.GetExtendedProperties(Alignment.ObjectId, ta);
                     if (!String.IsNullOrEmpty(Info.ProjectName))
                     {
                         if (Infos.Any(p => (p.Name == Info.ProjectName) && (p.Description == Info.ProjectDescription) && (p.Creator == Info.Projectcreator)))
@@ -89,7 +89,7 @@ public class ProjectInfo
     /// Writes a blank line, then for each project one tab-separated "A" line, its "B" phase lines,
     /// and a blank line after it.
     /// </summary>
-    public static void AddProjectInforToFile(List<ProjectInfo> Infos, StreamWriter sw)
+    public static void AddProjectInfoToFile(List<ProjectInfo> Infos, StreamWriter sw)
     {
         sw.WriteLine("");
         foreach (var info in Infos)

@@ -311,7 +311,7 @@ namespace Welmeno.Model.Common
         /// <param name="AlignmentID"></param>
         /// <param name="ta"></param>
         /// <returns></returns>
-        public static Model.Common.WelmeNoObjectProjectInfo GetExtentedProperties(ObjectId AlignmentID, Transaction ta)
+        public static Model.Common.WelmeNoObjectProjectInfo GetExtendedProperties(ObjectId AlignmentID, Transaction ta)
         {
 
             // Uses the caller's transaction and opens for read only, so an alignment on a locked
