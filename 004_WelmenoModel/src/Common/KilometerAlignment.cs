@@ -90,8 +90,8 @@ public class KilometerAlignmentExtendedData
     /// </summary>
     public static void ADD(ObjectId AlignmentID, KilometerAlignment WelmeNoObject)
     {
-        var PropSetDefID = GetPropertySetDefinationID();
-        ApplyPropertySetDefination(AlignmentID, PropSetDefID);
+        var PropSetDefID = GetPropertySetDefinitionID();
+        ApplyPropertySetDefinition(AlignmentID, PropSetDefID);
         AddPropertiesToAlignment(AlignmentID, WelmeNoObject);
     }
 
@@ -99,7 +99,7 @@ public class KilometerAlignmentExtendedData
     /// Returns ObjectId.Null when no definition has this name. Records that fail to open or cast
     /// are skipped.
     /// </summary>
-    public static ObjectId GetPropertySetDefinationID()
+    public static ObjectId GetPropertySetDefinitionID()
     {
         var doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
         var db = doc.Database;
@@ -127,7 +127,7 @@ public class KilometerAlignmentExtendedData
         }); return PsetID;
     }
 
-    public static void ApplyPropertySetDefination(ObjectId objectID, ObjectId PropertySetID)
+    public static void ApplyPropertySetDefinition(ObjectId objectID, ObjectId PropertySetID)
     {
         AutoCAD.Extensions.DatabaseServices.TransactionHelper.Wrap(ta =>
         {

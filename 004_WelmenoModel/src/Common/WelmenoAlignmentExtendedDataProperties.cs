@@ -33,17 +33,17 @@ namespace Welmeno.Model.Common
         /// AddProperties must have run in the active database first, otherwise the lookup returns
         /// ObjectId.Null.
         /// </summary>
-        public static void ADD(ObjectId AlignmetID, HorizontalAlignment WelmeNoObject)
+        public static void ADD(ObjectId AlignmentID, HorizontalAlignment WelmeNoObject)
         {
-            ObjectId psdId = GetPropertySetDefinationID();
-            ApplyPropertySetDefination(AlignmetID, psdId);
-            AddPropertiesToAlignment(AlignmetID, WelmeNoObject);
+            ObjectId psdId = GetPropertySetDefinitionID();
+            ApplyPropertySetDefinition(AlignmentID, psdId);
+            AddPropertiesToAlignment(AlignmentID, WelmeNoObject);
         }
         /// <summary>
         /// Obtenir l'Objectid de la propriété  WelmenoAlignment
         /// </summary>
         /// <returns></returns>
-        public static ObjectId GetPropertySetDefinationID()
+        public static ObjectId GetPropertySetDefinitionID()
         {
             ObjectId PsetID;
 
@@ -80,7 +80,7 @@ namespace Welmeno.Model.Common
         /// </summary>
         /// <param name="objectID"></param>
         /// <param name="PropertySetID"></param>
-        public static void ApplyPropertySetDefination(ObjectId objectID, ObjectId PropertySetID)
+        public static void ApplyPropertySetDefinition(ObjectId objectID, ObjectId PropertySetID)
         {
             AutoCAD.Extensions.DatabaseServices.TransactionHelper.Wrap(ta =>
             {
