@@ -138,7 +138,7 @@ namespace Welmeno.Export
                             {
                                 Alignment alignment = ta.GetObject(expAx.ObjectID, OpenMode.ForRead) as Alignment;
 
-                                KilometerValues kilometerValues = KilometerAlignmentExtendedData.IsKilometerAlignment(ta, alignment.ObjectId);
+                                KilometerValues kilometerValues = KilometerAlignmentExtendedData.GetKilometerValues(ta, alignment.ObjectId);
                                 sw.WriteLine("@KILB\t" + kilometerValues.Kline.ToString() + "\t" + kilometerValues.Kaxis);
 
                                 Profile profile = null;

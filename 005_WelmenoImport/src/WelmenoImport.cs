@@ -40,7 +40,7 @@ namespace Welmeno.Import
                 string defaultAlignmentLabelSetName = CivilHelper.GetAlignmentLabelSetName();
                 // These property definitions are registered before the dialog result is checked,
                 // so they are added even when the user cancels.
-                KilometerAlignmentExtendedData.AddingKilometerSolidProperties();
+                KilometerAlignmentExtendedData.AddingKilometerAlignmentProperties();
                 WelmenoAlignmentExtendedDataProperties.AddProperties();
 
                 if (result == DialogResult.OK)

@@ -204,7 +204,7 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 
 		// W8: the property sets the import gives its alignments.
 		WelmenoAlignmentExtendedDataProperties.AddProperties();
-		KilometerAlignmentExtendedData.AddingKilometerSolidProperties();
+		KilometerAlignmentExtendedData.AddingKilometerAlignmentProperties();
 		WelmenoAlignmentExtendedDataProperties.ADD(track, read.objects[0].Alignment);
 		KilometerAlignmentExtendedData.ADD(kilometer, read.objects[2].KilometerAlignment);
 		TransactionHelper.Wrap(ta =>
@@ -258,7 +258,7 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 	{
 		NewDrawing();
 		ObjectId kilometer = DrawTrack("Achse Nord", new Point3d(2600000, 1200000, 0), 500, true, true);
-		KilometerAlignmentExtendedData.AddingKilometerSolidProperties();
+		KilometerAlignmentExtendedData.AddingKilometerAlignmentProperties();
 		KilometerAlignmentExtendedData.ADD(kilometer, Read(Lines(Sample)).objects[2].KilometerAlignment);
 		TransactionHelper.Wrap(ta =>
 		{
@@ -351,7 +351,7 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 	{
 		string dwg = NewDrawing();
 		ObjectId kilometer = DrawTrack("Achse Nord", new Point3d(2600000, 1200000, 0), 500, true, true, true);
-		KilometerAlignmentExtendedData.AddingKilometerSolidProperties();
+		KilometerAlignmentExtendedData.AddingKilometerAlignmentProperties();
 		KilometerAlignmentExtendedData.ADD(kilometer, Read(Lines(Sample)).objects[2].KilometerAlignment);
 		HostApplicationServices.WorkingDatabase.SaveAs(dwg, DwgVersion.Current);
 		var model = new ExportModel(CivilApplication.ActiveDocument);

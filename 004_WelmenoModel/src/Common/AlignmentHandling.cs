@@ -26,7 +26,7 @@ namespace Welmeno.Model.Common {
 
                     // An alignment is kept only if it is not a kilometer alignment, has at least
                     // one entity and is of rail type.
-                    if(!KilometerAlignmentExtendedData.IsKilometerAlignment(ta, id).IskAlignment)
+                    if(!KilometerAlignmentExtendedData.GetKilometerValues(ta, id).IskAlignment)
                     {
                         exportableAlignment.Name = alignment.Name;
                         exportableAlignment.Description = alignment.Description;
@@ -54,7 +54,7 @@ namespace Welmeno.Model.Common {
 
                     // This is the complement of the kilometer test in GetAlignments. The entity
                     // count and rail type rules are the same.
-                    if(KilometerAlignmentExtendedData.IsKilometerAlignment(ta, id).IskAlignment)
+                    if(KilometerAlignmentExtendedData.GetKilometerValues(ta, id).IskAlignment)
                     {
                         exportableAlignment.Name = alignment.Name;
                         exportableAlignment.Description = alignment.Description;

@@ -86,7 +86,7 @@ public class KilometerAlignmentExtendedData
 {
     /// <summary>
     /// Order matters: the definition must exist and be attached before its values can be written.
-    /// If AddingKilometerSolidProperties has not run, the lookup returns ObjectId.Null.
+    /// If AddingKilometerAlignmentProperties has not run, the lookup returns ObjectId.Null.
     /// </summary>
     public static void ADD(ObjectId AlignmentID, KilometerAlignment WelmeNoObject)
     {
@@ -138,7 +138,7 @@ public class KilometerAlignmentExtendedData
     /// <summary>
     /// Creates the definition once per drawing; it returns early if the name already exists.
     /// </summary>
-    public static void AddingKilometerSolidProperties()
+    public static void AddingKilometerAlignmentProperties()
     {
         AutoCAD.Extensions.DatabaseServices.TransactionHelper.Wrap(ta =>
         {
@@ -276,7 +276,7 @@ public class KilometerAlignmentExtendedData
     /// Reads the values back; if the property set is missing, it returns (0, "", false). Each value
     /// that fails to convert keeps its default.
     /// </summary>
-    public static KilometerValues IsKilometerAlignment(Transaction ta, ObjectId AlignmentID)
+    public static KilometerValues GetKilometerValues(Transaction ta, ObjectId AlignmentID)
     {
         KilometerValues KilometerValues = new KilometerValues(0, "", false);
 
