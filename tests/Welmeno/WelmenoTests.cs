@@ -248,7 +248,7 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 		var jump = km.Entities.Single(e => e.Type == TopoAlignmentEntityType.MilageJump).MilageJump;
 		Assert.Equal((100d, 1100d), (jump.Incoming, jump.Outgoing));
 		Assert.Equal("D R C R D", string.Join(" ", km.Entities.Where(e => e.Type != TopoAlignmentEntityType.MilageJump).Select(e => e.Prefix)));
-		Assert.DoesNotContain(km.Entities, e => e.StartRadius < 0 || e.EndRadius < 0 || e.HeightAtBegining != 0);
+		Assert.DoesNotContain(km.Entities, e => e.StartRadius < 0 || e.EndRadius < 0 || e.HeightAtBeginning != 0);
 	}
 
 	// A failure in the export reaches the caller instead of leaving a partial file that looks complete: a kilometre

@@ -44,7 +44,7 @@ namespace Welmeno.Model.Common
             this.Prefix = alignmentEntitystring[0];
             // An unknown prefix still yields a straight line, so a typo in the file is read as a
             // straight instead of failing.
-            this.Type = GetAlinmentEntityType(alignmentEntitystring[0]);
+            this.Type = GetAlignmentEntityType(alignmentEntitystring[0]);
             this.Easting = Convert.ToDouble(alignmentEntitystring[1], System.Globalization.CultureInfo.InvariantCulture);
             this.Northing = Convert.ToDouble(alignmentEntitystring[2], System.Globalization.CultureInfo.InvariantCulture);
             this.Azimuth = Convert.ToDouble(alignmentEntitystring[3], System.Globalization.CultureInfo.InvariantCulture);
@@ -299,7 +299,7 @@ namespace Welmeno.Model.Common
         /// <summary>
         /// The prefix must match exactly, case included.
         /// </summary>
-        public static TopoAlignmentEntityType GetAlinmentEntityType(string entityType)
+        public static TopoAlignmentEntityType GetAlignmentEntityType(string entityType)
         {
             switch (entityType)
             {

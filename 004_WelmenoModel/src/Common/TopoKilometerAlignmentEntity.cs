@@ -11,7 +11,7 @@ namespace Welmeno.Model.Common
     /// </summary>
     public class TopoKilometerAlignmentEntity : TopoAlignmentEntity
     {
-        public double HeightAtBegining { get; set; }
+        public double HeightAtBeginning { get; set; }
         public double LeftBand { get; set; }
         public double RightBand { get; set; }
         public MilageJump MilageJump { get; set; }
@@ -24,11 +24,11 @@ namespace Welmeno.Model.Common
         {
             try
             {
-                this.Type = GetAlinmentEntityType(alignmentEntitystring[0]);
+                this.Type = GetAlignmentEntityType(alignmentEntitystring[0]);
                 double oldMilage = Convert.ToDouble(alignmentEntitystring[1], System.Globalization.CultureInfo.InvariantCulture);
                 double newMilage = Convert.ToDouble(alignmentEntitystring[2], System.Globalization.CultureInfo.InvariantCulture);
-                double mjLenth = Convert.ToDouble(alignmentEntitystring[3], System.Globalization.CultureInfo.InvariantCulture);
-                this.MilageJump = new MilageJump(oldMilage, newMilage, mjLenth);
+                double mjLength = Convert.ToDouble(alignmentEntitystring[3], System.Globalization.CultureInfo.InvariantCulture);
+                this.MilageJump = new MilageJump(oldMilage, newMilage, mjLength);
                 this.IsAlreadyAdded = false;
                 this.IsKilometerAlignmentEntity = true;
             }
@@ -45,9 +45,9 @@ namespace Welmeno.Model.Common
         public TopoKilometerAlignmentEntity(string[] alignmentEntitystring,int entityID,string lineNumber) : base(alignmentEntitystring,entityID,lineNumber)
         {
             this.Prefix = alignmentEntitystring[0];
-            this.Type = GetAlinmentEntityType(alignmentEntitystring[0]);
+            this.Type = GetAlignmentEntityType(alignmentEntitystring[0]);
             this.StartStation = Convert.ToDouble(alignmentEntitystring[1], System.Globalization.CultureInfo.InvariantCulture);
-            this.HeightAtBegining = Convert.ToDouble(alignmentEntitystring[2], System.Globalization.CultureInfo.InvariantCulture);
+            this.HeightAtBeginning = Convert.ToDouble(alignmentEntitystring[2], System.Globalization.CultureInfo.InvariantCulture);
             this.LeftBand = Convert.ToDouble(alignmentEntitystring[3], System.Globalization.CultureInfo.InvariantCulture);
             this.RightBand = Convert.ToDouble(alignmentEntitystring[4], System.Globalization.CultureInfo.InvariantCulture);
             this.Easting = Convert.ToDouble(alignmentEntitystring[5], System.Globalization.CultureInfo.InvariantCulture);
@@ -154,7 +154,7 @@ namespace Welmeno.Model.Common
             this.Type = TopoAlignmentEntityType.StraightLineD;
             AlignmentLine line = (AlignmentLine)curve;
             this.StartStation = line.StartStation;
-            this.HeightAtBegining = 0;
+            this.HeightAtBeginning = 0;
             this.LeftBand = 0;
             this.RightBand = 0;
             this.Easting = Math.Round(curve.StartPoint.X, 5);
@@ -175,7 +175,7 @@ namespace Welmeno.Model.Common
             AlignmentArc arc = (AlignmentArc)curve;
             bool clockwise = arc.Clockwise;
             this.StartStation = arc.StartStation;
-            this.HeightAtBegining = 0;
+            this.HeightAtBeginning = 0;
             this.LeftBand = 0;
             this.RightBand = 0;
             this.Easting = Math.Round(arc.StartPoint.X, 5);
@@ -201,7 +201,7 @@ namespace Welmeno.Model.Common
             this.Type = TopoAlignmentEntityType.TransitionCurveR;
             AlignmentSpiral spiral = (AlignmentSpiral)curve;
             this.StartStation = spiral.StartStation;
-            this.HeightAtBegining = 0;
+            this.HeightAtBeginning = 0;
             this.LeftBand = 0;
             this.RightBand = 0;
             this.Easting = Math.Round(spiral.StartPoint.X, 5);
@@ -250,7 +250,7 @@ namespace Welmeno.Model.Common
             this.Type = TopoAlignmentEntityType.StraightLineD;
             AlignmentSubEntityLine line = (AlignmentSubEntityLine)curve;
             this.StartStation = line.StartStation;
-            this.HeightAtBegining = 0;
+            this.HeightAtBeginning = 0;
             this.LeftBand = 0;
             this.RightBand = 0;
             this.Easting = Math.Round(curve.StartPoint.X, 5);
@@ -271,7 +271,7 @@ namespace Welmeno.Model.Common
             AlignmentSubEntityArc arc = (AlignmentSubEntityArc)curve;
             bool clockwise = arc.Clockwise;
             this.StartStation = arc.StartStation;
-            this.HeightAtBegining = 0;
+            this.HeightAtBeginning = 0;
             this.LeftBand = 0;
             this.RightBand = 0;
             this.Easting = Math.Round(arc.StartPoint.X, 5);
@@ -295,7 +295,7 @@ namespace Welmeno.Model.Common
             this.Type = TopoAlignmentEntityType.TransitionCurveR;
             AlignmentSubEntitySpiral spiral = (AlignmentSubEntitySpiral)curve;
             this.StartStation = spiral.StartStation;
-            this.HeightAtBegining = 0;
+            this.HeightAtBeginning = 0;
             this.LeftBand = 0;
             this.RightBand = 0;
             this.Easting = Math.Round(spiral.StartPoint.X, 5);

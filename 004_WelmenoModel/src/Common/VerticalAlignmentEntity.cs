@@ -63,7 +63,7 @@ namespace Welmeno.Model.Common
             LineNumber = lineNumber;
 
             Prefix = alignmentEntitystring[0];
-            Type = GetVerticalAlinmentEntityType(alignmentEntitystring[0]);
+            Type = GetVerticalAlignmentEntityType(alignmentEntitystring[0]);
             Station = Convert.ToDouble(alignmentEntitystring[1], System.Globalization.CultureInfo.InvariantCulture);
             Length = Convert.ToDouble(alignmentEntitystring[2], System.Globalization.CultureInfo.InvariantCulture);
             Gradient = Convert.ToDouble(alignmentEntitystring[3], System.Globalization.CultureInfo.InvariantCulture);
@@ -348,7 +348,7 @@ namespace Welmeno.Model.Common
         /// Any prefix other than "c" is treated as a straight grade, including unknown or
         /// differently cased ones.
         /// </summary>
-        public static VerticalAlignmentEntityType GetVerticalAlinmentEntityType(string entityType)
+        public static VerticalAlignmentEntityType GetVerticalAlignmentEntityType(string entityType)
         {
             switch (entityType)
             {

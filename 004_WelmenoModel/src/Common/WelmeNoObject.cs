@@ -530,7 +530,7 @@ namespace Welmeno.Model.Common
             foreach (TopoKilometerAlignmentEntity entity in KilometerAlignment.Entities)
             {
                 double _profileHeight = profile.ElevationAt(entity.StartStation);
-                entity.HeightAtBegining = _profileHeight;
+                entity.HeightAtBeginning = _profileHeight;
             }
         }
 
@@ -548,7 +548,7 @@ namespace Welmeno.Model.Common
                 {
                     if (Double.IsNaN(entity.EndRadius) == true)
                     {
-                        sw.WriteLine(entity.Prefix + "\t" + entity.StartStation.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t" + entity.HeightAtBegining.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t" +
+                        sw.WriteLine(entity.Prefix + "\t" + entity.StartStation.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t" + entity.HeightAtBeginning.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t" +
                        entity.LeftBand.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t" + entity.RightBand.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t" +
                        entity.Easting.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t" + entity.Northing.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t" +
                        entity.Azimuth.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t" + entity.Length.ToString(System.Globalization.CultureInfo.InvariantCulture) +
@@ -556,7 +556,7 @@ namespace Welmeno.Model.Common
                     }
                     else
                     {
-                        sw.WriteLine(entity.Prefix + "\t" + entity.StartStation.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t" + entity.HeightAtBegining.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t" +
+                        sw.WriteLine(entity.Prefix + "\t" + entity.StartStation.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t" + entity.HeightAtBeginning.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t" +
                        entity.LeftBand.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t" + entity.RightBand.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t" +
                        entity.Easting.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t" + entity.Northing.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t" +
                        entity.Azimuth.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t" + entity.Length.ToString(System.Globalization.CultureInfo.InvariantCulture) +
