@@ -94,7 +94,7 @@ namespace Welmeno.Export
                                         // each alignment block in the file follows this sequence.
                                         welmeNoObject.WriteAlignmentEntities(sw);
                                         welmeNoObject.WriteProfileEntities(sw);
-                                        welmeNoObject.WriteCANTEntites(sw);
+                                        welmeNoObject.WriteCANTEntities(sw);
                                     }
 
                                     // Every exported alignment block ends with a separator.
@@ -154,7 +154,7 @@ namespace Welmeno.Export
                                 welmeNoObject.AddKilometerAlignmentSubEntities(alignment.GetSubEntities().ToList());
                                 // Station equations are added before sorting so that chainage
                                 // jumps fall into order with the geometry.
-                                welmeNoObject.AddMilateJumpsEntities(alignment.StationEquations);
+                                welmeNoObject.AddMilageJumpsEntities(alignment.StationEquations);
                                 welmeNoObject.SortKilometerAlignmentEntities();
                                 if (profile != null)
                                 {

@@ -165,7 +165,7 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 				sw.WriteLine("N\t1/2\tProjekt Nord\tN\tCM");
 				obj.WriteAlignmentEntities(sw);
 				obj.WriteProfileEntities(sw);
-				obj.WriteCANTEntites(sw);
+				obj.WriteCANTEntities(sw);
 			}
 			var back = Read(Lines(new StreamReader(new MemoryStream(stream.ToArray()), Encoding.Default).ReadToEnd())).objects.Single();
 

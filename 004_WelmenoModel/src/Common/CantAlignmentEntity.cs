@@ -25,7 +25,7 @@ namespace Welmeno.Model.Common
 
         /// <summary>
         /// Expects six fields in the order prefix, Metraege, length, start cant, end cant, speed,
-        /// as WriteCANTEntites writes them. A short row or a non-numeric field throws.
+        /// as WriteCANTEntities writes them. A short row or a non-numeric field throws.
         /// </summary>
         public CantAlignmentEntity(string[] cantAlignmentEntitystring, int entityID, string lineNumber)
         {

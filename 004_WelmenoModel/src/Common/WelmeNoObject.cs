@@ -249,7 +249,7 @@ namespace Welmeno.Model.Common
         /// because indexes 1 and 2 are read unconditionally. Fields 3 and 4 are optional and
         /// default to empty text.
         /// </summary>
-        public WelmeNoObject(string[] elements, string alignmentStyle, string alignmentLabelSetStyle, string profilestyle, List<ProjectInfo> Porjects)
+        public WelmeNoObject(string[] elements, string alignmentStyle, string alignmentLabelSetStyle, string profilestyle, List<ProjectInfo> Projects)
         {
             ObjectProjectInfo = new WelmeNoObjectProjectInfo();
             string _nameAlignment = elements[2];
@@ -299,7 +299,7 @@ namespace Welmeno.Model.Common
             }
 
             // Check if Project is in Project Database if yes get the Project
-            ObjectProjectInfo.ProjectInfo = Porjects.Where(p => p.Name == ObjectProjectInfo.ProjectName).FirstOrDefault();
+            ObjectProjectInfo.ProjectInfo = Projects.Where(p => p.Name == ObjectProjectInfo.ProjectName).FirstOrDefault();
             if (ObjectProjectInfo.ProjectInfo != null)
             {
                 // Get Construction and Demolition Phase and project
@@ -361,30 +361,30 @@ namespace Welmeno.Model.Common
         /// vertical alignment, Q to cant, and "/" is a mileage jump for the kilometer alignment.
         /// Any other prefix is ignored.
         /// </summary>
-        public void AddEntity(string[] EntityString, string LineNumnber,bool IsKilometerAlignment = false)
+        public void AddEntity(string[] EntityString, string LineNumber,bool IsKilometerAlignment = false)
         {
-            string _entityIdentifyer = EntityString[0];
-            if ((_entityIdentifyer == "D" || _entityIdentifyer == "C" || _entityIdentifyer == "R")&& IsKilometerAlignment)
+            string _entityIdentifier = EntityString[0];
+            if ((_entityIdentifier == "D" || _entityIdentifier == "C" || _entityIdentifier == "R")&& IsKilometerAlignment)
             {
-                KilometerAlignment.AddEntity(EntityString, LineNumnber.ToString(), false);
+                KilometerAlignment.AddEntity(EntityString, LineNumber.ToString(), false);
             }
-            else if (_entityIdentifyer == "D" || _entityIdentifyer == "C" || _entityIdentifyer == "R")
+            else if (_entityIdentifier == "D" || _entityIdentifier == "C" || _entityIdentifier == "R")
             {
-                Alignment.AddEntity(EntityString, LineNumnber.ToString());
+                Alignment.AddEntity(EntityString, LineNumber.ToString());
             }
             // Vertical Alignment
-            else if (_entityIdentifyer == "d" || _entityIdentifyer == "c")
+            else if (_entityIdentifier == "d" || _entityIdentifier == "c")
             {
-                VerticalAlignment.AddEntity(EntityString, LineNumnber.ToString());
+                VerticalAlignment.AddEntity(EntityString, LineNumber.ToString());
             }
             // CANT Alignment
-            else if (_entityIdentifyer == "Q")
+            else if (_entityIdentifier == "Q")
             {
-                CantAlignment.AddEntity(EntityString, LineNumnber.ToString());
+                CantAlignment.AddEntity(EntityString, LineNumber.ToString());
             }
-            else if (_entityIdentifyer == "/")
+            else if (_entityIdentifier == "/")
             {
-                KilometerAlignment.AddEntity(EntityString, LineNumnber.ToString(),true);
+                KilometerAlignment.AddEntity(EntityString, LineNumber.ToString(),true);
             }
         }
 
@@ -409,9 +409,9 @@ namespace Welmeno.Model.Common
             }
         }
 
-        public void AddProfileEntities(List<ProfileEntity> entites)
+        public void AddProfileEntities(List<ProfileEntity> entities)
         {
-            foreach (ProfileEntity entity in entites)
+            foreach (ProfileEntity entity in entities)
             {
                 VerticalAlignment.AddEntity(entity);
             }
@@ -473,7 +473,7 @@ namespace Welmeno.Model.Common
         /// <summary>
         /// Fields: prefix, Metraege, length, start cant, end cant, speed.
         /// </summary>
-        public void WriteCANTEntites(StreamWriter sw)
+        public void WriteCANTEntities(StreamWriter sw)
         {
             foreach (CantAlignmentEntity entity in CantAlignment.Entities)
             {
@@ -499,7 +499,7 @@ namespace Welmeno.Model.Common
             }   
         }
 
-        public void AddMilateJumpsEntities(StationEquationCollection Jumps)
+        public void AddMilageJumpsEntities(StationEquationCollection Jumps)
         {
             foreach (StationEquation entity in Jumps)
             {
@@ -529,8 +529,7 @@ namespace Welmeno.Model.Common
         {
             foreach (TopoKilometerAlignmentEntity entity in KilometerAlignment.Entities)
             {
-                double _profileHeight = profile.ElevationAt(entity.StartStation);
-                entity.HeightAtBeginning = _profileHeight;
+                entity.HeightAtBeginning = profile.ElevationAt(entity.StartStation);
             }
         }
 
