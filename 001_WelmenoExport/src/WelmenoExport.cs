@@ -61,7 +61,7 @@ namespace Welmeno.Export
                                         Alignment alignment = ta.GetObject(expAx.ObjectID, OpenMode.ForRead) as Alignment;
 
                                         WelmeNoObjectProjectInfo alignmentProjectInfo = WelmenoAlignmentExtendedDataProperties.GetExtendedProperties(alignment.ObjectId, ta);
-                                        sw.WriteLine("N\t" + alignmentProjectInfo.PhaseConstructionNumber.ToString() + "/" + alignmentProjectInfo.PhaseDemolitionNumber.ToString() + "\t" + alignmentProjectInfo.ProjectName + "\t" + alignmentProjectInfo.Guage + "\t" + alignmentProjectInfo.Quality);
+                                        sw.WriteLine("N\t" + alignmentProjectInfo.PhaseConstructionNumber.ToString() + "/" + alignmentProjectInfo.PhaseDemolitionNumber.ToString() + "\t" + alignmentProjectInfo.ProjectName + "\t" + alignmentProjectInfo.Gauge + "\t" + alignmentProjectInfo.Quality);
 
                                         Profile profile = null;
                                         // A missing or unreadable profile is tolerated here; the

@@ -210,7 +210,7 @@ D	100	450.5	0	0	2600100.000	1200000.000	100.00000	100.000	0
 		TransactionHelper.Wrap(ta =>
 		{
 			var info = WelmenoAlignmentExtendedDataProperties.GetExtendedProperties(track, ta);
-			Assert.Equal(("Projekt Nord", "1", "2", "N", "CM"), (info.ProjectName, info.PhaseConstructionNumber, info.PhaseDemolitionNumber, info.Guage, info.Quality));
+			Assert.Equal(("Projekt Nord", "1", "2", "N", "CM"), (info.ProjectName, info.PhaseConstructionNumber, info.PhaseDemolitionNumber, info.Gauge, info.Quality));
 		});
 
 		// W1: the export model (it creates the "Welmeno" point classification); W5: the sample's points, created

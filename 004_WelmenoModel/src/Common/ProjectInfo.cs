@@ -140,8 +140,8 @@ public class WelmeNoObjectProjectInfo
     public string PhaseConstructionNumber { get; set; }
     public string PhaseDemolitionNumber { get; set; }
     public string ProjectName { get; set; }
-    // Added Member for Guage and Quality
-    public string Guage { get; set; }
+    // Added Member for Gauge and Quality
+    public string Gauge { get; set; }
     public string Quality { get; set; }
     public string ProjectDescription { get; set; }
     public string Projectcreator { get; set; }
@@ -161,7 +161,7 @@ public class WelmeNoObjectProjectInfo
         PhaseConstructionNumber = 0.ToString();
         PhaseDemolitionNumber = 0.ToString();
         // setting guage to default n and quality to default CM
-        Guage = "N";
+        Gauge = "N";
         Quality = "CM";
     }
 }

@@ -281,11 +281,11 @@ namespace Welmeno.Model.Common
             // Number 3
             if (elements.Length >= 4)
             {
-                ObjectProjectInfo.Guage = elements[3];
+                ObjectProjectInfo.Gauge = elements[3];
             }
             else
             {
-                ObjectProjectInfo.Guage = "";
+                ObjectProjectInfo.Gauge = "";
             }
 
             // Number 4
@@ -337,7 +337,7 @@ namespace Welmeno.Model.Common
             }
 
             // Aligment aktuell erzeugen mit dem namen
-            Alignment = new HorizontalAlignment(_nameAlignment, _descriptionAlignment,ObjectProjectInfo.ProjectInfo, ObjectProjectInfo.PhaseConstruction,ObjectProjectInfo.PhaseDemolition, ObjectProjectInfo.Guage,ObjectProjectInfo.Quality);
+            Alignment = new HorizontalAlignment(_nameAlignment, _descriptionAlignment,ObjectProjectInfo.ProjectInfo, ObjectProjectInfo.PhaseConstruction,ObjectProjectInfo.PhaseDemolition, ObjectProjectInfo.Gauge,ObjectProjectInfo.Quality);
             Name = Alignment.Name;
         }
         /// <summary>

@@ -343,7 +343,7 @@ namespace Welmeno.Model.Common
                         {
                             try
                             {
-                                WelmeNoObject.Guage = value.ToString();
+                                WelmeNoObject.Gauge = value.ToString();
                             }
                             catch { }
                         }
