@@ -29,9 +29,9 @@ namespace Welmeno.Model.Import {
         private IEnumerable<TopoPointObject> _PointObjects;
         private string _ImportPath;
         private string _filterProjectName;
-        private string _filterPhsaeConstruction;
+        private string _filterPhaseConstruction;
         private string _filterPhaseDemolition;
-        private PivotMethodType _PivodMethod;
+        private PivotMethodType _PivotMethod;
         private AddhocCANTType _addhocCANTType;
         public Visibility _isFunctionAvailable;
         #endregion Fields
@@ -69,7 +69,7 @@ namespace Welmeno.Model.Import {
         public IEnumerable<string> ProfileLabelSets { get; set; }
         public IEnumerable<string> ProfileStyles { get; set; }
         public IEnumerable<string> PointStyles { get; set; }
-        public IEnumerable<string> PointLayelStyles { get; set; }
+        public IEnumerable<string> PointLabelStyles { get; set; }
 
         public string ImportPath {
             get => this._ImportPath;
@@ -95,10 +95,10 @@ namespace Welmeno.Model.Import {
         /// Same refresh rule as FilterProjectName. A leading "~" inverts this construction phase
         /// filter.
         /// </summary>
-        public string FilterPhsaeConstruction {
-            get => this._filterPhsaeConstruction;
+        public string FilterPhaseConstruction {
+            get => this._filterPhaseConstruction;
             set {
-                this._filterPhsaeConstruction = value;
+                this._filterPhaseConstruction = value;
                 this.AlignmentObjects.Refresh();
             }
         }
@@ -114,9 +114,9 @@ namespace Welmeno.Model.Import {
             }
         }
         public PivotMethodType PivotMethod {
-            get => this._PivodMethod;
+            get => this._PivotMethod;
             set {
-                this._PivodMethod = value;
+                this._PivotMethod = value;
                 this.NotifyPropertyChanged("PivotMethod");
             }
         }
@@ -151,7 +151,7 @@ namespace Welmeno.Model.Import {
             this.ProfileStyles = CivilHelper.GetProfileStyleNames(currentDocument);
             this.ProfileLabelSets = CivilHelper.GetProfilelabelSetNames(currentDocument);
             this.PointStyles = CivilHelper.GetPointStyleNames(currentDocument);
-            this.PointLayelStyles = CivilHelper.GetPointLabelStyleNames(currentDocument);
+            this.PointLabelStyles = CivilHelper.GetPointLabelStyleNames(currentDocument);
 
             PointUDPHandling.CreateWelmeNoClassification(currentDocument);
 
@@ -188,41 +188,41 @@ namespace Welmeno.Model.Import {
             try {
                 // Filters that are null or empty are ignored. With all three ignored, every item
                 // passes. The non-empty filters are combined with AND.
-                if(string.IsNullOrEmpty(this.FilterProjectName) && string.IsNullOrEmpty(this.FilterPhsaeConstruction) && string.IsNullOrEmpty(this.FilterPhaseDemolition))
+                if(string.IsNullOrEmpty(this.FilterProjectName) && string.IsNullOrEmpty(this.FilterPhaseConstruction) && string.IsNullOrEmpty(this.FilterPhaseDemolition))
                 {
                     return true;
                 }
-                if(string.IsNullOrEmpty(this.FilterProjectName) && string.IsNullOrEmpty(this.FilterPhsaeConstruction) && !string.IsNullOrEmpty(this.FilterPhaseDemolition))
+                if(string.IsNullOrEmpty(this.FilterProjectName) && string.IsNullOrEmpty(this.FilterPhaseConstruction) && !string.IsNullOrEmpty(this.FilterPhaseDemolition))
                 {
                     return railObject.PhaseDemolition.ToLower().StartsWith(this.FilterPhaseDemolition.ToLower());
                 }
-                if(string.IsNullOrEmpty(this.FilterProjectName) && !string.IsNullOrEmpty(this.FilterPhsaeConstruction) && string.IsNullOrEmpty(this.FilterPhaseDemolition))
+                if(string.IsNullOrEmpty(this.FilterProjectName) && !string.IsNullOrEmpty(this.FilterPhaseConstruction) && string.IsNullOrEmpty(this.FilterPhaseDemolition))
                 {
-                    return railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhsaeConstruction.ToLower());
+                    return railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhaseConstruction.ToLower());
                 }
-                if(string.IsNullOrEmpty(this.FilterProjectName) && !string.IsNullOrEmpty(this.FilterPhsaeConstruction) && !string.IsNullOrEmpty(this.FilterPhaseDemolition))
+                if(string.IsNullOrEmpty(this.FilterProjectName) && !string.IsNullOrEmpty(this.FilterPhaseConstruction) && !string.IsNullOrEmpty(this.FilterPhaseDemolition))
                 {
-                    return railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhsaeConstruction.ToLower()) &&
+                    return railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhaseConstruction.ToLower()) &&
                            railObject.PhaseDemolition.ToLower().StartsWith(this.FilterPhaseDemolition.ToLower());
                 }
-                if(!string.IsNullOrEmpty(this.FilterProjectName) && string.IsNullOrEmpty(this.FilterPhsaeConstruction) && string.IsNullOrEmpty(this.FilterPhaseDemolition))
+                if(!string.IsNullOrEmpty(this.FilterProjectName) && string.IsNullOrEmpty(this.FilterPhaseConstruction) && string.IsNullOrEmpty(this.FilterPhaseDemolition))
                 {
                     return railObject.Name.ToLower().Contains(this.FilterProjectName.ToLower());
                 }
-                if(!string.IsNullOrEmpty(this.FilterProjectName) && string.IsNullOrEmpty(this.FilterPhsaeConstruction) && !string.IsNullOrEmpty(this.FilterPhaseDemolition))
+                if(!string.IsNullOrEmpty(this.FilterProjectName) && string.IsNullOrEmpty(this.FilterPhaseConstruction) && !string.IsNullOrEmpty(this.FilterPhaseDemolition))
                 {
                     return railObject.Name.ToLower().Contains(this.FilterProjectName.ToLower()) &&
                            railObject.PhaseDemolition.ToLower().StartsWith(this.FilterPhaseDemolition.ToLower());
                 }
-                if(!string.IsNullOrEmpty(this.FilterProjectName) && !string.IsNullOrEmpty(this.FilterPhsaeConstruction) && string.IsNullOrEmpty(this.FilterPhaseDemolition))
+                if(!string.IsNullOrEmpty(this.FilterProjectName) && !string.IsNullOrEmpty(this.FilterPhaseConstruction) && string.IsNullOrEmpty(this.FilterPhaseDemolition))
                 {
                     return railObject.Name.ToLower().Contains(this.FilterProjectName.ToLower()) &&
-                           railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhsaeConstruction.ToLower());
+                           railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhaseConstruction.ToLower());
                 }
-                if(!string.IsNullOrEmpty(this.FilterProjectName) && !string.IsNullOrEmpty(this.FilterPhsaeConstruction) && !string.IsNullOrEmpty(this.FilterPhaseDemolition))
+                if(!string.IsNullOrEmpty(this.FilterProjectName) && !string.IsNullOrEmpty(this.FilterPhaseConstruction) && !string.IsNullOrEmpty(this.FilterPhaseDemolition))
                 {
                     return railObject.Name.ToLower().Contains(this.FilterProjectName.ToLower()) &&
-                           railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhsaeConstruction.ToLower()) &&
+                           railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhaseConstruction.ToLower()) &&
                            railObject.PhaseDemolition.ToLower().StartsWith(this.FilterPhaseDemolition.ToLower());
                 }
 
@@ -251,14 +251,14 @@ namespace Welmeno.Model.Import {
             try
             {
                 // With no filter set, the view shows every alignment.
-                if(string.IsNullOrEmpty(this.FilterProjectName) && string.IsNullOrEmpty(this.FilterPhsaeConstruction) && string.IsNullOrEmpty(this.FilterPhaseDemolition))
+                if(string.IsNullOrEmpty(this.FilterProjectName) && string.IsNullOrEmpty(this.FilterPhaseConstruction) && string.IsNullOrEmpty(this.FilterPhaseDemolition))
                 {
                     return true;
                 }
 
                 #region For Demolition filter
                 // Only the demolition filter is set.
-                if(string.IsNullOrEmpty(this.FilterProjectName) && string.IsNullOrEmpty(this.FilterPhsaeConstruction) && !string.IsNullOrEmpty(this.FilterPhaseDemolition))
+                if(string.IsNullOrEmpty(this.FilterProjectName) && string.IsNullOrEmpty(this.FilterPhaseConstruction) && !string.IsNullOrEmpty(this.FilterPhaseDemolition))
                 {
                     // Remove(0, 1) strips the "~" before comparing, so "~12" hides the phases that
                     // start with "12". A filter of just "~" leaves an empty prefix, which every
@@ -276,14 +276,14 @@ namespace Welmeno.Model.Import {
                 // Only the construction filter is set. The "~" handling is the same as in the
                 // demolition branch. Lowering does not change "~", so testing it before or after
                 // ToLower gives the same result.
-                if(string.IsNullOrEmpty(this.FilterProjectName) && !string.IsNullOrEmpty(this.FilterPhsaeConstruction) && string.IsNullOrEmpty(this.FilterPhaseDemolition))
+                if(string.IsNullOrEmpty(this.FilterProjectName) && !string.IsNullOrEmpty(this.FilterPhaseConstruction) && string.IsNullOrEmpty(this.FilterPhaseDemolition))
                 {
-                    if(this.FilterPhsaeConstruction.StartsWith("~")) // 0000 1.1.in.es.ex
+                    if(this.FilterPhaseConstruction.StartsWith("~")) // 0000 1.1.in.es.ex
                     {
-                        return !railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhsaeConstruction.ToLower().Remove(0, 1));
+                        return !railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhaseConstruction.ToLower().Remove(0, 1));
                     }
                     return railObject.PhaseConstruction.ToLower().StartsWith( // 1111 1.1.in.es.ex
-                        this.FilterPhsaeConstruction.ToLower());
+                        this.FilterPhaseConstruction.ToLower());
                 }
                 #endregion For Construction filter
 
@@ -291,30 +291,30 @@ namespace Welmeno.Model.Import {
                 // Both phase filters are set and the name filter is empty. The three explicit
                 // cases and the final return cover all four "~" combinations, and the final return
                 // is reached only when both filters start with "~".
-                if(string.IsNullOrEmpty(this.FilterProjectName) && !string.IsNullOrEmpty(this.FilterPhsaeConstruction) && !string.IsNullOrEmpty(this.FilterPhaseDemolition))
+                if(string.IsNullOrEmpty(this.FilterProjectName) && !string.IsNullOrEmpty(this.FilterPhaseConstruction) && !string.IsNullOrEmpty(this.FilterPhaseDemolition))
                 {
-                    if(!this.FilterPhsaeConstruction.StartsWith("~") && !this.FilterPhaseDemolition.StartsWith("~")) // 1111 1.1.in.es.ex
+                    if(!this.FilterPhaseConstruction.StartsWith("~") && !this.FilterPhaseDemolition.StartsWith("~")) // 1111 1.1.in.es.ex
                     {
-                        return railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhsaeConstruction.ToLower()) &&
+                        return railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhaseConstruction.ToLower()) &&
                                railObject.PhaseDemolition.ToLower().StartsWith(this.FilterPhaseDemolition.ToLower());
                     }
 
                     // 1010 1.1.in.es.in
-                    if(!this.FilterPhsaeConstruction.StartsWith("~") && this.FilterPhaseDemolition.StartsWith("~"))
+                    if(!this.FilterPhaseConstruction.StartsWith("~") && this.FilterPhaseDemolition.StartsWith("~"))
                     {
-                        return railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhsaeConstruction.ToLower()) &&
+                        return railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhaseConstruction.ToLower()) &&
                            !railObject.PhaseDemolition.ToLower().StartsWith(this.FilterPhaseDemolition.ToLower().Remove(0, 1));
                     }
 
                     // 0101 1.1.in.in.ex
-                    if(this.FilterPhsaeConstruction.StartsWith("~") && !this.FilterPhaseDemolition.StartsWith("~"))
+                    if(this.FilterPhaseConstruction.StartsWith("~") && !this.FilterPhaseDemolition.StartsWith("~"))
                     {
-                        return !railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhsaeConstruction.ToLower().Remove(0, 1)) &&
+                        return !railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhaseConstruction.ToLower().Remove(0, 1)) &&
                                railObject.PhaseDemolition.ToLower().StartsWith(this.FilterPhaseDemolition.ToLower());
                     }
 
                     // 0000 1.1.in.in.in
-                    return !railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhsaeConstruction.ToLower().Remove(0, 1)) &&
+                    return !railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhaseConstruction.ToLower().Remove(0, 1)) &&
                            !railObject.PhaseDemolition.ToLower().StartsWith(this.FilterPhaseDemolition.ToLower().Remove(0, 1));
                 }
                 #endregion For Construction and Demolition filter
@@ -322,7 +322,7 @@ namespace Welmeno.Model.Import {
                 #region For Naam filter
                 // Only the name filter is set. It must match the start of the name, so "ab" hides
                 // an alignment named "cab".
-                if(!string.IsNullOrEmpty(this.FilterProjectName) && string.IsNullOrEmpty(this.FilterPhsaeConstruction) && string.IsNullOrEmpty(this.FilterPhaseDemolition)) // 0001
+                if(!string.IsNullOrEmpty(this.FilterProjectName) && string.IsNullOrEmpty(this.FilterPhaseConstruction) && string.IsNullOrEmpty(this.FilterPhaseDemolition)) // 0001
                 {
                     if(this.FilterProjectName.ToLower().StartsWith("~")) // 0000 1.1.in.es.ex
                     {
@@ -335,7 +335,7 @@ namespace Welmeno.Model.Import {
                 #region For Name and Demolition filter
                 // Name and demolition filters are set. Each "~" applies to its own filter, and the
                 // final return handles both being inverted.
-                if(!string.IsNullOrEmpty(this.FilterProjectName) && string.IsNullOrEmpty(this.FilterPhsaeConstruction) && !string.IsNullOrEmpty(this.FilterPhaseDemolition))
+                if(!string.IsNullOrEmpty(this.FilterProjectName) && string.IsNullOrEmpty(this.FilterPhaseConstruction) && !string.IsNullOrEmpty(this.FilterPhaseDemolition))
                 {
                     if(!this.FilterProjectName.StartsWith("~") && !this.FilterPhaseDemolition.StartsWith("~")) // 1111 2.1.in.es.ex
                     {
@@ -366,31 +366,31 @@ namespace Welmeno.Model.Import {
                 #region For Name and Construction filter
                 // Name and construction filters are set. Each "~" applies to its own filter, and
                 // the final return handles both being inverted.
-                if(!string.IsNullOrEmpty(this.FilterProjectName) && !string.IsNullOrEmpty(this.FilterPhsaeConstruction) && string.IsNullOrEmpty(this.FilterPhaseDemolition))
+                if(!string.IsNullOrEmpty(this.FilterProjectName) && !string.IsNullOrEmpty(this.FilterPhaseConstruction) && string.IsNullOrEmpty(this.FilterPhaseDemolition))
                 {
-                    if(!this.FilterProjectName.StartsWith("~") && !this.FilterPhsaeConstruction.StartsWith("~")) // 1111 2.1.in.es.ex
+                    if(!this.FilterProjectName.StartsWith("~") && !this.FilterPhaseConstruction.StartsWith("~")) // 1111 2.1.in.es.ex
                     {
                         return  railObject.Name.ToLower().StartsWith(this.FilterProjectName.ToLower()) &&
-                                railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhsaeConstruction.ToLower());
+                                railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhaseConstruction.ToLower());
                     }
 
                     // 1011 2.1.in.es.in
-                    if(!this.FilterProjectName.StartsWith("~") && this.FilterPhsaeConstruction.StartsWith("~"))
+                    if(!this.FilterProjectName.StartsWith("~") && this.FilterPhaseConstruction.StartsWith("~"))
                     {
                         return  railObject.Name.ToLower().StartsWith(this.FilterProjectName.ToLower()) &&
-                                !railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhsaeConstruction.ToLower().Remove(0, 1));
+                                !railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhaseConstruction.ToLower().Remove(0, 1));
                     }
 
                     // 0111 2.1.in.in.ex
-                    if(this.FilterProjectName.StartsWith("~") && !this.FilterPhsaeConstruction.StartsWith("~"))
+                    if(this.FilterProjectName.StartsWith("~") && !this.FilterPhaseConstruction.StartsWith("~"))
                     {
                         return  !railObject.Name.ToLower().StartsWith(this.FilterProjectName.ToLower().Remove(0, 1)) &&
-                                railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhsaeConstruction.ToLower());
+                                railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhaseConstruction.ToLower());
                     }
 
                     // 0000 2.1.in.in.in
                     return  !railObject.Name.ToLower().StartsWith(this.FilterProjectName.ToLower().Remove(0, 1)) &&
-                            !railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhsaeConstruction.ToLower().Remove(0, 1));
+                            !railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhaseConstruction.ToLower().Remove(0, 1));
                    
                 }
                 #endregion For Name and Construction filter
@@ -398,60 +398,60 @@ namespace Welmeno.Model.Import {
                 #region For Name, Construction and Demolition
                 // All three filters are set. The seven explicit branches cover every mix of "~",
                 // and the final return handles all three being inverted.
-                if(!string.IsNullOrEmpty(this.FilterProjectName) && !string.IsNullOrEmpty(this.FilterPhsaeConstruction) && !string.IsNullOrEmpty(this.FilterPhaseDemolition))
+                if(!string.IsNullOrEmpty(this.FilterProjectName) && !string.IsNullOrEmpty(this.FilterPhaseConstruction) && !string.IsNullOrEmpty(this.FilterPhaseDemolition))
                 {
                     // 1111 3.1.in.es.ex
-                    if(!this.FilterProjectName.StartsWith("~") && !this.FilterPhsaeConstruction.StartsWith("~") && !this.FilterPhaseDemolition.StartsWith("~"))
+                    if(!this.FilterProjectName.StartsWith("~") && !this.FilterPhaseConstruction.StartsWith("~") && !this.FilterPhaseDemolition.StartsWith("~"))
                     {
                         return  railObject.Name.ToLower().StartsWith(this.FilterProjectName.ToLower()) &&
-                                railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhsaeConstruction.ToLower()) &&
+                                railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhaseConstruction.ToLower()) &&
                                 railObject.PhaseDemolition.ToLower().StartsWith(this.FilterPhaseDemolition.ToLower());
                     }
                     // 1101 3.1.in.es.in
-                    if(!this.FilterProjectName.StartsWith("~") && !this.FilterPhsaeConstruction.StartsWith("~") && this.FilterPhaseDemolition.StartsWith("~"))
+                    if(!this.FilterProjectName.StartsWith("~") && !this.FilterPhaseConstruction.StartsWith("~") && this.FilterPhaseDemolition.StartsWith("~"))
                     {
                         return  railObject.Name.ToLower().StartsWith(this.FilterProjectName.ToLower()) &&
-                                railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhsaeConstruction.ToLower()) &&
+                                railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhaseConstruction.ToLower()) &&
                                 !railObject.PhaseDemolition.ToLower().StartsWith(this.FilterPhaseDemolition.ToLower().Remove(0, 1));
                     }
                     // 1011 3.1.in.in.ex
-                    if(!this.FilterProjectName.StartsWith("~") && this.FilterPhsaeConstruction.StartsWith("~") && !this.FilterPhaseDemolition.StartsWith("~"))
+                    if(!this.FilterProjectName.StartsWith("~") && this.FilterPhaseConstruction.StartsWith("~") && !this.FilterPhaseDemolition.StartsWith("~"))
                     {
                         return  railObject.Name.ToLower().StartsWith(this.FilterProjectName.ToLower()) &&
-                                !railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhsaeConstruction.ToLower().Remove(0, 1)) &&
+                                !railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhaseConstruction.ToLower().Remove(0, 1)) &&
                                 railObject.PhaseDemolition.ToLower().StartsWith(this.FilterPhaseDemolition.ToLower());
                     }
                     // 1001 3.1.in.in.in
-                    if(!this.FilterProjectName.StartsWith("~") && this.FilterPhsaeConstruction.StartsWith("~") && this.FilterPhaseDemolition.StartsWith("~"))
+                    if(!this.FilterProjectName.StartsWith("~") && this.FilterPhaseConstruction.StartsWith("~") && this.FilterPhaseDemolition.StartsWith("~"))
                     {
                         return  railObject.Name.ToLower().StartsWith(this.FilterProjectName.ToLower()) &&
-                                !railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhsaeConstruction.ToLower().Remove(0, 1)) &&
+                                !railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhaseConstruction.ToLower().Remove(0, 1)) &&
                                 !railObject.PhaseDemolition.ToLower().StartsWith(this.FilterPhaseDemolition.ToLower().Remove(0, 1));
                     }
                     // 0111 3.1.es.es.ex
-                    if(this.FilterProjectName.StartsWith("~") && !this.FilterPhsaeConstruction.StartsWith("~") && !this.FilterPhaseDemolition.StartsWith("~"))
+                    if(this.FilterProjectName.StartsWith("~") && !this.FilterPhaseConstruction.StartsWith("~") && !this.FilterPhaseDemolition.StartsWith("~"))
                     {
                         return !railObject.Name.ToLower().StartsWith(this.FilterProjectName.ToLower().Remove(0, 1)) &&
-                               railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhsaeConstruction.ToLower()) &&
+                               railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhaseConstruction.ToLower()) &&
                                railObject.PhaseDemolition.ToLower().StartsWith(this.FilterPhaseDemolition.ToLower());
                     }
                     // 0101 3.1.es.es.in
-                    if(this.FilterProjectName.StartsWith("~") && !this.FilterPhsaeConstruction.StartsWith("~") && this.FilterPhaseDemolition.StartsWith("~"))
+                    if(this.FilterProjectName.StartsWith("~") && !this.FilterPhaseConstruction.StartsWith("~") && this.FilterPhaseDemolition.StartsWith("~"))
                     {
                         return !railObject.Name.ToLower().StartsWith(this.FilterProjectName.ToLower().Remove(0, 1)) &&
-                               railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhsaeConstruction.ToLower()) &&
+                               railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhaseConstruction.ToLower()) &&
                                !railObject.PhaseDemolition.ToLower().StartsWith(this.FilterPhaseDemolition.ToLower().Remove(0, 1));
                     }
                     // 0011 3.1.in.in.ex
-                    if(this.FilterProjectName.StartsWith("~") && this.FilterPhsaeConstruction.StartsWith("~") && !this.FilterPhaseDemolition.StartsWith("~"))
+                    if(this.FilterProjectName.StartsWith("~") && this.FilterPhaseConstruction.StartsWith("~") && !this.FilterPhaseDemolition.StartsWith("~"))
                     {
                         return !railObject.Name.ToLower().StartsWith(this.FilterProjectName.ToLower().Remove(0, 1)) &&
-                               !railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhsaeConstruction.ToLower().Remove(0, 1)) &&
+                               !railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhaseConstruction.ToLower().Remove(0, 1)) &&
                                railObject.PhaseDemolition.ToLower().StartsWith(this.FilterPhaseDemolition.ToLower());
                     }
                     // 0000 3.1.es.es.es
                     return !railObject.Name.ToLower().StartsWith(this.FilterProjectName.ToLower().Remove(0, 1)) &&
-                           !railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhsaeConstruction.ToLower().Remove(0, 1)) &&
+                           !railObject.PhaseConstruction.ToLower().StartsWith(this.FilterPhaseConstruction.ToLower().Remove(0, 1)) &&
                            !railObject.PhaseDemolition.ToLower().StartsWith(this.FilterPhaseDemolition.ToLower().Remove(0, 1));
                 }
                 #endregion For Name, Construction and Demolition
