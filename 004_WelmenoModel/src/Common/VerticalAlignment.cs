@@ -79,8 +79,7 @@ namespace Welmeno.Model.Common
                         // Simple Algorithm
                         else if (entity.Type == VerticalAlignmentEntityType.Arcc && i != Entities.Count - 1)
                         {
-                            VerticalAlignmentEntity testEntity = Entities[i + 1];
-                            entity.CalculatePIThroughSimpleAlgorithm(testEntity);
+                            entity.CalculatePIThroughSimpleAlgorithm(Entities[i + 1]);
                         }
 
                         // Standardfall wenn ARC letztes Profilelement

@@ -209,13 +209,12 @@ namespace Welmeno.Model.Common
             // A vertical line at the end station. It is 100 units tall only to give it a direction
             // for the extended intersection.
             var P2 = P1.Add(Vector2d.YAxis.MultiplyBy(100));
-            using var taraz_Khat = new Line(P1.To3d(), P2.To3d());
+            using var endStationLine = new Line(P1.To3d(), P2.To3d());
 
             //eshtrak taraz khat ba anyeye estegah mozod az taraf
-            var intersectionTaraz_khat_befoEmpty_istgah = CivilAlignment.GetIntersectionPointExtended(taraz_Khat, c1, StartPoint.To3d(), true).To2d();
+            var endStationIntersection = CivilAlignment.GetIntersectionPointExtended(endStationLine, c1, StartPoint.To3d(), true).To2d();
 
-            var intersectionTaraz_Khat_Doovom = new Point2d(P1.X, intersectionTaraz_khat_befoEmpty_istgah.Y);
-            EndPoint = intersectionTaraz_Khat_Doovom;
+            EndPoint = new Point2d(P1.X, endStationIntersection.Y);
 
             var start_Angle = circleCenter.To2d().GetVectorTo(StartPoint).Angle;
             var End_Angle = circleCenter.To2d().GetVectorTo(EndPoint).Angle;
@@ -233,10 +232,10 @@ namespace Welmeno.Model.Common
             }
             // Tangent length T = R·tan(Δ/2). For example, R = 1000 and Δ = 0.02 rad gives about
             // 10.0. The PI lies T along the incoming grade from StartPoint.
-            var finaOfesetDistance = Math.Abs(Math.Abs(Radius) * Math.Tan(cur .TotalAngle/ 2));
+            var finalOffsetDistance = Math.Abs(Math.Abs(Radius) * Math.Tan(cur .TotalAngle/ 2));
             var dirOffset_distance = Vector2d.XAxis;
             dirOffset_distance = dirOffset_distance.RotateBy(Theta);
-            var dispOffset_Distance=dirOffset_distance.MultiplyBy(finaOfesetDistance);
+            var dispOffset_Distance=dirOffset_distance.MultiplyBy(finalOffsetDistance);
             var offsetPoint = StartPoint.Add(dispOffset_Distance);
 
             PIPOINT = offsetPoint;
@@ -264,13 +263,12 @@ namespace Welmeno.Model.Common
 
             var P1 = StartPoint.Add(Vector2d.XAxis.MultiplyBy(Length));
             var P2 = P1.Add(Vector2d.YAxis.MultiplyBy(100));
-            using var taraz_Khat = new Line(P1.To3d(), P2.To3d());
+            using var endStationLine = new Line(P1.To3d(), P2.To3d());
 
             //eshtrak taraz khat ba anyeye estegah mozod az taraf
-            var intersectionTaraz_khat_befoEmpty_istgah = CivilAlignment.GetIntersectionPointExtended(taraz_Khat, c1, StartPoint.To3d(), true).To2d();
+            var endStationIntersection = CivilAlignment.GetIntersectionPointExtended(endStationLine, c1, StartPoint.To3d(), true).To2d();
 
-            var intersectionTaraz_Khat_Doovom = new Point2d(P1.X, intersectionTaraz_khat_befoEmpty_istgah.Y);
-            EndPoint = intersectionTaraz_Khat_Doovom;
+            EndPoint = new Point2d(P1.X, endStationIntersection.Y);
 
             var start_Angle = circleCenter.To2d().GetVectorTo(StartPoint).Angle;
             var End_Angle = circleCenter.To2d().GetVectorTo(EndPoint).Angle;
@@ -284,10 +282,10 @@ namespace Welmeno.Model.Common
             {
                 cur = new Arc(circleCenter, Math.Abs(Radius), End_Angle, start_Angle);
             }
-            var finaOfesetDistance = Math.Abs(Math.Abs(Radius) * Math.Tan(cur.TotalAngle / 2));
+            var finalOffsetDistance = Math.Abs(Math.Abs(Radius) * Math.Tan(cur.TotalAngle / 2));
             var dirOffset_distance = Vector2d.XAxis;
             dirOffset_distance = dirOffset_distance.RotateBy(Theta);
-            var dispOffset_Distance = dirOffset_distance.MultiplyBy(finaOfesetDistance);
+            var dispOffset_Distance = dirOffset_distance.MultiplyBy(finalOffsetDistance);
             var offsetPoint = StartPoint.Add(dispOffset_Distance);
 
             PIPOINT = offsetPoint;
@@ -314,13 +312,12 @@ namespace Welmeno.Model.Common
 
             var P1 = StartPoint.Add(Vector2d.XAxis.MultiplyBy(EndStation-StartPoint.X));
             var P2 = P1.Add(Vector2d.YAxis.MultiplyBy(100));
-            using var taraz_Khat = new Line(P1.To3d(), P2.To3d());
+            using var endStationLine = new Line(P1.To3d(), P2.To3d());
 
             //eshtrak taraz khat ba anyeye estegah mozod az taraf
-            var intersectionTaraz_khat_befoEmpty_istgah = CivilAlignment.GetIntersectionPointExtended(taraz_Khat, c1, StartPoint.To3d(), true).To2d();
+            var endStationIntersection = CivilAlignment.GetIntersectionPointExtended(endStationLine, c1, StartPoint.To3d(), true).To2d();
 
-            var intersectionTaraz_Khat_Doovom = new Point2d(P1.X, intersectionTaraz_khat_befoEmpty_istgah.Y);
-            EndPoint = intersectionTaraz_Khat_Doovom;
+            EndPoint = new Point2d(P1.X, endStationIntersection.Y);
 
             var start_Angle = circleCenter.To2d().GetVectorTo(StartPoint).Angle;
             var End_Angle = circleCenter.To2d().GetVectorTo(EndPoint).Angle;
@@ -334,10 +331,10 @@ namespace Welmeno.Model.Common
             {
                 cur = new Arc(circleCenter, Math.Abs(Radius), End_Angle, start_Angle);
             }
-            var finaOfesetDistance = Math.Abs(Math.Abs(Radius) * Math.Tan(cur.TotalAngle / 2));
+            var finalOffsetDistance = Math.Abs(Math.Abs(Radius) * Math.Tan(cur.TotalAngle / 2));
             var dirOffset_distance = Vector2d.XAxis;
             dirOffset_distance = dirOffset_distance.RotateBy(Theta);
-            var dispOffset_Distance = dirOffset_distance.MultiplyBy(finaOfesetDistance);
+            var dispOffset_Distance = dirOffset_distance.MultiplyBy(finalOffsetDistance);
             var offsetPoint = StartPoint.Add(dispOffset_Distance);
 
             PIPOINT = offsetPoint;
