@@ -88,8 +88,7 @@ namespace Welmeno.Model.Common
         /// Each call appends a new point, so a record passed twice appears twice in Points.
         /// </summary>
         public void AddPoint(string[] elements) {
-            TopoPoint point = new TopoPoint(elements);
-            Points.Add(point); 
+            Points.Add(new TopoPoint(elements));
         
         }
 

@@ -153,12 +153,12 @@ namespace Welmeno.Model.Common
                         // attached set reads back as phase number 0 and empty text.
                         if (def.Item2 == DataType.Integer)
                         {
-                            propDef.DefaultData = (int)0;
+                            propDef.DefaultData = 0;
 
                         }
                         else if (def.Item2 == DataType.Text)
                         {
-                            propDef.DefaultData = (string)"";
+                            propDef.DefaultData = "";
                         }
                         pSetDef.Definitions.Add(propDef);
 
