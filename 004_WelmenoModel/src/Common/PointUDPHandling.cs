@@ -56,15 +56,15 @@ public abstract class PointUDPHandling
     {
         if (doc.PointUDPClassifications.Contains(ClassificationName))
             return;
-        var NewClas = doc.PointUDPClassifications.Add(ClassificationName);
+        var newClassification = doc.PointUDPClassifications.Add(ClassificationName);
 
-        AddProperty(NewClas, "Welmeno_SBB_Code", "SBB code");
-        AddProperty(NewClas, "Welmeno_Number", "Number");
-        AddProperty(NewClas, "Welmeno_Date", "Date of Creation; Format YYYYMMDD Datum der Erstellung, Format JJJJMMTT");
-        AddProperty(NewClas, "Welmeno_Remark", "Remarks, Comments Bemerkung");
-        AddProperty(NewClas, "Welmeno_Creator", "Creator");
-        AddProperty(NewClas, "Welmeno_Cant", "Cant in mm Überhöhung in mm");
-        AddProperty(NewClas, "Welmeno_Azimut", "Azimit of the rail track Azimut des Gleises");
+        AddProperty(newClassification, "Welmeno_SBB_Code", "SBB code");
+        AddProperty(newClassification, "Welmeno_Number", "Number");
+        AddProperty(newClassification, "Welmeno_Date", "Date of Creation; Format YYYYMMDD Datum der Erstellung, Format JJJJMMTT");
+        AddProperty(newClassification, "Welmeno_Remark", "Remarks, Comments Bemerkung");
+        AddProperty(newClassification, "Welmeno_Creator", "Creator");
+        AddProperty(newClassification, "Welmeno_Cant", "Cant in mm Überhöhung in mm");
+        AddProperty(newClassification, "Welmeno_Azimut", "Azimit of the rail track Azimut des Gleises");
     }
 
     private static void AddProperty(UDPClassification classification, string Name, string Description)
