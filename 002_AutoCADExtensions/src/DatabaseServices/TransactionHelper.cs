@@ -38,29 +38,29 @@ namespace AutoCAD.Extensions.DatabaseServices
 			// does that.
 			bool newTransaction = createNew || db.TransactionManager.NumberOfActiveTransactions == 0;
 
-			Transaction currTacopie = newTransaction
+			Transaction currTa = newTransaction
 						? openClose ? db.TransactionManager.StartOpenCloseTransaction() : db.TransactionManager.StartTransaction()
 						: db.TransactionManager.TopTransaction;
 
 			try
 			{
-				todo.Invoke(currTacopie);
+				todo.Invoke(currTa);
 				if (newTransaction)
-					currTacopie.Commit();
+					currTa.Commit();
 			}
 			catch (Exception)
 			{
 				// A transaction started here is aborted on any exception, and the exception is
 				// rethrown.
 				if (newTransaction)
-					currTacopie.Abort();
+					currTa.Abort();
 
 				throw;
 			}
 			finally
 			{
 				if (newTransaction)
-					currTacopie.Dispose();
+					currTa.Dispose();
 
 				if (synchronize)
 					Monitor.Exit(isBusy);
