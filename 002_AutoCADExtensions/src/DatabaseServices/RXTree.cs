@@ -25,12 +25,12 @@ namespace AutoCAD.Extensions.DatabaseServices
 			{
 				// Skips single-child levels that hold no ids. With only Line ids under DBObject,
 				// the chain DBObject > Entity > Curve > Line collapses and Root is the Line item.
-				RXTreeItem rootClassExtensibleDictionaryItem = RegisteredClasses[RootClass];
+				RXTreeItem rootItem = RegisteredClasses[RootClass];
 
-				while (rootClassExtensibleDictionaryItem.Items.Count == 1 && rootClassExtensibleDictionaryItem.ObjectIds.Count == 0)
-					rootClassExtensibleDictionaryItem = rootClassExtensibleDictionaryItem.Items[0];
+				while (rootItem.Items.Count == 1 && rootItem.ObjectIds.Count == 0)
+					rootItem = rootItem.Items[0];
 
-				return rootClassExtensibleDictionaryItem;
+				return rootItem;
 			}
 		}
 
