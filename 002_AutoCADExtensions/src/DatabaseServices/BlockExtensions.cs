@@ -139,9 +139,9 @@ namespace AutoCAD.Extensions.DatabaseServices
 
                     using (doc.LockDocument())
                     {
-                        var currentSpace = SymbolUtilityServices.GetBlockModelSpaceId(doc.Database);
-                        var currentSpaceObj = currentSpace.GetObject(OpenMode.ForWrite) as BlockTableRecord;
-                        var brId = currentSpaceObj.AppendEntity(br);
+                        var modelSpaceId = SymbolUtilityServices.GetBlockModelSpaceId(doc.Database);
+                        var modelSpace = modelSpaceId.GetObject(OpenMode.ForWrite) as BlockTableRecord;
+                        var brId = modelSpace.AppendEntity(br);
                         // The reference must be in the database before attributes are appended to
                         // it.
                         ta.AddNewlyCreatedDBObject(br, true);

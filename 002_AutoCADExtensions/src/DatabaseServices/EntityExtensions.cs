@@ -27,12 +27,12 @@ namespace AutoCAD.Extensions.DatabaseServices
             {
                 // The record is opened for write because AppendEntity changes it; the entity joins
                 // the block it was given, not necessarily the current space.
-                using (var btrCurSpace = ta.GetObject(blockId, OpenMode.ForWrite) as BlockTableRecord)
+                using (var btr = ta.GetObject(blockId, OpenMode.ForWrite) as BlockTableRecord)
                 {
                     // AppendEntity gives the entity its ObjectId and database; it must come before
                     // AddNewlyCreatedDBObject, which needs an entity that already belongs to a
                     // database.
-                    var id = btrCurSpace.AppendEntity(entity);
+                    var id = btr.AppendEntity(entity);
                     // Registering the new entity with the transaction lets the transaction manage
                     // it, so the addition is kept on commit and undone on abort.
                     ta.AddNewlyCreatedDBObject(entity, true);
