@@ -19,10 +19,10 @@ namespace AutoCAD.Extensions.Geometry
             Point3dCollection result = [];
             // Every point of the projected curve lies in the plane. Its intersections with the
             // original curve are therefore exactly the points where the original meets the plane.
-            using var curve2 = curve.GetProjectedCurve(plane, plane.Normal);
+            using var projectedCurve = curve.GetProjectedCurve(plane, plane.Normal);
             // The two zero arguments are the graphics system markers, meaning no subentity is
             // selected.
-            curve.IntersectWith(curve2, Intersect.OnBothOperands, result, System.IntPtr.Zero, System.IntPtr.Zero);
+            curve.IntersectWith(projectedCurve, Intersect.OnBothOperands, result, System.IntPtr.Zero, System.IntPtr.Zero);
             return result;
         }
     }
