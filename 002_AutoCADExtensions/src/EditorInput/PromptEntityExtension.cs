@@ -69,7 +69,7 @@ namespace AutoCAD.Extensions.EditorInput
         public static IEnumerable<ObjectId<T>> GetSelectionIds<T>(this Editor ed, string message, params Type[] allowedTypes)
             where T : DBObject
         {
-            var peo = new PromptSelectionOptions { MessageForAdding = message };
+            var pso = new PromptSelectionOptions { MessageForAdding = message };
 
             var returnType = typeof(T);
 
@@ -97,7 +97,7 @@ namespace AutoCAD.Extensions.EditorInput
                     }))),
                     new TypedValue((int)DxfCode.Operator, "OR>")
                 });
-                psr = ed.GetSelection(peo, filter);
+                psr = ed.GetSelection(pso, filter);
             }
             else
             {
@@ -113,7 +113,7 @@ namespace AutoCAD.Extensions.EditorInput
                 };
 
                 ed.SelectionAdded += handler;
-                psr = ed.GetSelection(peo);
+                psr = ed.GetSelection(pso);
                 // Detached right after the prompt so the handler never filters later selections.
                 ed.SelectionAdded -= handler;
             }
