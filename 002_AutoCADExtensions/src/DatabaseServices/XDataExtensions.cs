@@ -155,7 +155,7 @@ namespace AutoCAD.Extensions.DatabaseServices
 				return;
 
 			string lastRegApp = string.Empty;
-			ApplicationXData xdea = new ApplicationXData();
+			ApplicationXData xDataOfApplication = new ApplicationXData();
 
 			foreach (TypedValue item in rb)
 			{
@@ -163,24 +163,24 @@ namespace AutoCAD.Extensions.DatabaseServices
 				{
 					case (int)DxfCode.ExtendedDataRegAppName:
 						lastRegApp = (string)item.Value;
-						xdea = new ApplicationXData();
+						xDataOfApplication = new ApplicationXData();
 						break;
 
 					case (int)DxfCode.ExtendedDataControlString:
 						switch ((string)item.Value)
 						{
 							case "{":
-								xdea = new ApplicationXData();
+								xDataOfApplication = new ApplicationXData();
 								break;
 
 							case "}":
-								Add(lastRegApp, xdea);
+								Add(lastRegApp, xDataOfApplication);
 								break;
 						}
 						break;
 
 					default:
-						xdea.Add(item);
+						xDataOfApplication.Add(item);
 						break;
 				}
 			}
@@ -226,9 +226,9 @@ namespace AutoCAD.Extensions.DatabaseServices
 		{
 			get
 			{
-				if (tryGetKeyRecord(key, out TypedValue kvP))
+				if (tryGetKeyRecord(key, out TypedValue keyRecord))
 				{
-					int index = IndexOfKey(kvP);
+					int index = IndexOfKey(keyRecord);
 					return Count <= index + 1 ? null : this[index + 1].Value;
 				}
 				return null;
@@ -258,8 +258,8 @@ namespace AutoCAD.Extensions.DatabaseServices
 		{
 			// An existing key keeps its position and only the following record is replaced. A new
 			// key is appended as an ASCII string followed by the value.
-			if (tryGetKeyRecord(key, out TypedValue kvP))
-				this[IndexOfKey(kvP) + 1] = value;
+			if (tryGetKeyRecord(key, out TypedValue keyRecord))
+				this[IndexOfKey(keyRecord) + 1] = value;
 			else
 			{
 				Add(new TypedValue((int)DxfCode.ExtendedDataAsciiString, key));
