@@ -108,8 +108,7 @@ namespace AutoCAD.Extensions.DatabaseServices
                     using (doc.LockDocument())
                     {
                         // Inserts the whole drawing as a block definition with that name.
-                        var id = doc.Database.Insert(blockName, importDb, true);
-                        return id;
+                        return doc.Database.Insert(blockName, importDb, true);
                     }
                 }
             });

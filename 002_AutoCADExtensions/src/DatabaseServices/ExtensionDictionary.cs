@@ -122,8 +122,7 @@ namespace AutoCAD.Extensions.DatabaseServices
         {
             if (_dbDictionary.Contains(key))
             {
-                ObjectId value = _dbDictionary.GetAt(key);
-                using (Xrecord r = (Xrecord)value.GetObject(OpenMode.ForRead))
+                using (Xrecord r = (Xrecord)_dbDictionary.GetAt(key).GetObject(OpenMode.ForRead))
                 {
                     return r.Select(typedValue => typeof(T) == typeof(bool) ? (T)(object)Convert.ToBoolean(typedValue.Value) : (T)typedValue.Value).ToArray();
                 }

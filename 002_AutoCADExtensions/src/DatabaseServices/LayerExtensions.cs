@@ -84,8 +84,7 @@ namespace AutoCAD.Extensions.DatabaseServices
             // any use of the returned records.
             TransactionHelper.Check(nameof(GetAllLayers));
 
-            ObjectId layerTableId = db.LayerTableId;
-            LayerTable layerTable = layerTableId.GetObject(OpenMode.ForRead) as LayerTable;
+            LayerTable layerTable = db.LayerTableId.GetObject(OpenMode.ForRead) as LayerTable;
             List<LayerTableRecord> layerTableRecords = new List<LayerTableRecord>();
             foreach (ObjectId layerId in layerTable)
             {
@@ -103,8 +102,7 @@ namespace AutoCAD.Extensions.DatabaseServices
             TransactionHelper.Check(nameof(GetCurrentLayer));
             // Opens the current layer with the top transaction, so it must stay open while the
             // record is used.
-            LayerTableRecord ltr = db.Clayer.GetObject(mode) as LayerTableRecord;
-            return ltr;
+            return db.Clayer.GetObject(mode) as LayerTableRecord;
         }
 
         /// <summary>

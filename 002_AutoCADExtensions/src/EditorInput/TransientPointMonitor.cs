@@ -32,8 +32,7 @@ namespace AutoCAD.Extensions.EditorInput
         /// </summary>
         void Editor_PointMonitor(object sender, PointMonitorEventArgs e)
         {
-            var monitoredPoint = e.Context.RawPoint;
-            _update(monitoredPoint);
+            _update(e.Context.RawPoint);
             TransientManager.CurrentTransientManager.UpdateTransient(
                 _transientGraphic,
                 new IntegerCollection());
