@@ -1,7 +1,6 @@
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.DatabaseServices;
 using System.Linq;
-using System.Collections;
 using System;
 
 namespace AutoCAD.Extensions.EditorInput
@@ -38,7 +37,7 @@ namespace AutoCAD.Extensions.EditorInput
                 }
 
                 // A typed keyword comes back as its global name, which counts as a keyword reply.
-                if (((IEnumerable)promptOptions.Keywords).Cast<Keyword>().Any(kw => kw.GlobalName == promptResult.StringResult))
+                if (promptOptions.Keywords.Cast<Keyword>().Any(kw => kw.GlobalName == promptResult.StringResult))
                     return new PromptUIntResult(options.DefaultValue, PromptStatus.Keyword, promptResult.StringResult);
 
                 try
