@@ -49,7 +49,7 @@ namespace AutoCAD.Extensions.Geometry
         {
             // Coordinates are summed component by component, starting at the origin. For example,
             // (0,0,0) and (2,4,6) sum to (2,4,6), which gives the centroid (1,2,3).
-            var sum = points.Aggregate(new Point3d(0, 0, 0), (a, p) => a.add(p));
+            var sum = points.Aggregate(Point3d.Origin, (a, p) => a.add(p));
             // An empty array divides 0 by 0 in double arithmetic, giving NaN coordinates rather
             // than an exception.
             return new(sum.X / points.Count(), sum.Y / points.Count(), sum.Z / points.Count());
