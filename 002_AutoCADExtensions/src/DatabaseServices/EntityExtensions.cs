@@ -285,7 +285,7 @@ namespace AutoCAD.Extensions.DatabaseServices
                         // This error status is treated as a missing linetype: the method returns
                         // false and leaves the entity unchanged. Any other error aborts the
                         // transaction and is rethrown.
-                        if (ex.ErrorStatus == (Autodesk.AutoCAD.Runtime.ErrorStatus)162)
+                        if (ex.ErrorStatus == Autodesk.AutoCAD.Runtime.ErrorStatus.UndefinedLineType)
                         {
                             tr.Commit();
                             return false;
