@@ -312,7 +312,7 @@ namespace Autodesk.AutoCAD.EditorInput
 	}
 
 	/// <summary>
-	/// DxfCode.Start (0) matches the class DXF names (a comma list); the "&lt;OR"/"OR&gt;" group that 002 builds around
+	/// DxfCode.Start (0) matches the class DXF names (a comma list); the "&lt;OR"/"OR&gt;" group that AutoCAD.Extensions builds around
 	/// it holds that one condition, so the operators are passed over.
 	/// </summary>
 	public sealed class SelectionFilter
