@@ -257,7 +257,7 @@ namespace Tests.Syleto
 			});
 		}
 
-		// The import window lists the cant types and pivot methods by the descriptions from 007's resources.
+		// The import window lists the cant types and pivot methods by the descriptions from Syleto.Import's resources.
 		[Fact]
 		public void ImportChoices_ReadTheirDescriptionsFromTheResources()
 		{

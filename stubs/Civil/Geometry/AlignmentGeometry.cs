@@ -1,10 +1,10 @@
 // Stand-in for the host's horizontal alignment geometry: lines, circular arcs and transition spirals computed for real.
 //
-// Conventions (taken from how the project's code converts them, Welmeno.Model CivilAlignment/TopoAlignmentEntity, 007 TrackRecord/TraEntities):
+// Conventions (taken from how the project's code converts them, Welmeno.Model CivilAlignment/TopoAlignmentEntity, Syleto.Import TrackRecord/TraEntities):
 // - Inside this engine a heading is the plain math angle: radians, counter-clockwise from the +X axis.
 // - Every direction the API hands out (AlignmentLine.Direction, Arc/Spiral StartDirection/EndDirection) is an azimuth:
 //   radians, clockwise from north (+Y), in [0, 2π). azimuth = π/2 − heading. The project turns it into gon with *200/π
-//   (Welmeno.Model) or writes it as the TRA tangent angle, whose GetAngle() = π/2 − angle undoes it (007).
+//   (Welmeno.Model) or writes it as the TRA tangent angle, whose GetAngle() = π/2 − angle undoes it (Syleto.Import).
 // - Curvature is signed: positive turns left (counter-clockwise), negative turns right (clockwise); 0 is straight.
 //   A radius of double.PositiveInfinity is a straight end.
 // - Offsets are signed: positive right of the direction of travel, negative left.

@@ -1,4 +1,4 @@
-// 007 reads Application as the core one, so the host application of acmgd is reached through an alias.
+// Syleto.Import reads Application as the core one, so the host application of acmgd is reached through an alias.
 extern alias acmgd;
 
 using Autodesk.AutoCAD.Runtime;
